@@ -1,0 +1,9 @@
+namespace GalmeTo
+{
+    public class SeatEntry
+    {
+        public SeatEntry()
+        {
+        }
+    }
+}

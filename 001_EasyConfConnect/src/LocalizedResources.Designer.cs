@@ -1,0 +1,32 @@
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.Globalization;
+using System.Resources;
+
+[GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "16.0.0.0")]
+[DebuggerNonUserCode]
+internal sealed class LocalizedResources
+{
+  private static ResourceManager resourceManager;
+
+  private static CultureInfo resourceCulture;
+
+  internal static ResourceManager GetResourceManager()
+  {
+    if (resourceManager == null)
+    {
+      resourceManager = new ResourceManager(StringTable.ctw(-1219226398), typeof(LocalizedResources).Assembly);
+    }
+    return resourceManager;
+  }
+
+  internal static CultureInfo GetCulture()
+  {
+    return resourceCulture;
+  }
+
+  internal static void SetCulture(CultureInfo value)
+  {
+    resourceCulture = value;
+  }
+}

@@ -1,0 +1,12 @@
+public sealed class StringPair
+{
+    public string First;
+
+    public string Second;
+
+    public StringPair()
+    {
+        this.First = string.Empty;
+        this.Second = string.Empty;
+    }
+}
