@@ -83,6 +83,20 @@ namespace GalmeTo
 
         MeetingBehaviorUpdated,
 
+        // The connect library's names; a name of a type above takes that type's value.
+        NewRequestList = RequestListUpdated,
+        DiscussionRequestList = RequestListUpdated,
+        AddedNewSession = SessionStarted,
+        VotingEnded = VotingStopped,
+        Restart = 50,
+        Info = 51,
+        Update = 52,
+        Upgrade = 53,
+        Create = 54,
+        Remove = 55,
+        Voting = 56,
+        VotingStartedCustom = 57,
+
         /// <summary>
         /// SpeechTimeUpdated and RaiseHandsListUpdated have fixed values, so changes above them do
         /// not move them.

@@ -14,7 +14,9 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
     {
         VideoRawH264 = 1,
         VideoRawH264SPS = 2,
-        AudioRawOpusMono44800 = 3
+        AudioRawOpusMono44800 = 3,
+        UDP_RawAudioStream = 4,
+        UDP_RawVideoStream = 5
     }
 
     /// <summary>
@@ -136,7 +138,45 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         ApproveDelegateFromWaitingList = 71,
         ToAllRequestsTemplate = 72,
         OneToOneCall = 73,
-        SendDelegateToWaitingList = 74
+        SendDelegateToWaitingList = 74,
+
+        // The connect client's names. Where a name above is the same command, the new name takes
+        // its value; the rest count on from 75.
+        ConnectHandshakeRequest = KeepAlive,
+        Identification = Identify,
+        SSLUpgradeConfirm = HomeClientConnectionResponse,
+        SerializedActivity = BoschSWSMD,
+        TCP_ForConnectionLess = RawAVdata,
+        TCP_Disconnect = DoDisconnect,
+        mvi_CTS_UDetails = TellUIdetails,
+        mvi_STC_UIdetails = SendUIcontent,
+        AudioChannel = RequestAudioChannel,
+        ChannelRequest = RequestVideoChannel,
+        ParticipantRequestJoinMeeting = JoinMeeting,
+        QueryMicrophoneActive = RequestMike,
+        QueryApproveDelegate = ApproveDelegateFromWaitingList,
+        QueryDelegateToWaitingroom = SendDelegateToWaitingList,
+        OneToOneCallState = OneToOneCall,
+        ScreenShare = RequestScreenSharing,
+        ScreenShareState = ScreenSharingIsLive,
+        mvi_STC_Screenshare_Begin = StartScreenSharing,
+        mvi_STC_Screenshare_End = StopScreenSharing,
+        DeviceStatus = ConnectClientDeviceStatus,
+        Tunnel = TCPIPtunnel,
+        mvi_STC_ControlClient_TunnelData = ControlClientTunnel,
+        mvi_STC_RequestKeyframe = RequestKeyframe,
+        VideoChannelCountDecrease = AVsyncMessage,
+        mvi_STC_TractorBeamStart = Upgrade,
+        SerializedActivityOperation = 75,
+        mvi_STC_Identity = 76,
+        QueryRaisedHand = 77,
+        mvi_STC_Screenshare_Ok = 78,
+        mvi_STC_ParticipantsStatus = 79,
+        mvi_oneToOneCallUpdate = 80,
+        RestTunnel = 81,
+        RestTunnelUI = 82,
+        UploadCompleted = 83,
+        ViewingCloseRequest = 84
     }
 
     /// <summary>
@@ -667,7 +707,8 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         RoomCamSoftware,
         RoomServer,
         Special1, // was: INWEBvideo
-        RoomRedistServer
+        RoomRedistServer,
+        Normal
     }
     [Serializable()]
     [Obfuscation(Feature = "renaming", ApplyToMembers = true)]
@@ -726,8 +767,17 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         RemoteServerNotTrustedCertificate,
         ClientNotLocalHost,
         ClientInWaitingQueue,
-        ApprovedAsTechnician
-        
+        ApprovedAsTechnician,
+        NotSet = none,
+        ServerCertificateRejected = RemoteServerNotTrustedCertificate,
+        Accepted = ApprovedAsTechnician + 1,
+        SwapFail,
+        SSLUpgradeRequest,
+        SoftwareUpgrading,
+        UserDisconnected,
+        SystemNotPrivilaged,
+        LocationNotPrivilaged,
+        InvalidOrNotLoadedInviteFile
     }
     /// <summary>
     /// Pages are numbered from 0, so LandingPage is the default view.
@@ -737,13 +787,22 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         LandingPage,
         WaitingRoomPage,
         InMeeting,
-        TechnicianPage
+        TechnicianPage,
+        /// <summary>
+        /// The connect library's states; NotConnected is 0, the state before any meeting.
+        /// </summary>
+        NotConnected = LandingPage,
+        MeetingDelegate = InMeeting,
+        MeetingOrigin = TechnicianPage + 1,
+        NotAllowedPopup
     }
     public enum RequestStatus
     {
         None,
         Requested,
-        Active
+        Active,
+        NotRequested = None,
+        Approved = Active
     }
 
     /// <summary>
@@ -755,5 +814,56 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         UpdateVotingResults,
         ToVotingEndTemplate,
         ToVotingStartTemplate
+    }
+
+    /// <summary>
+    /// The topic of a serialized activity: the first four bytes of its header. Both names of a
+    /// topic share one value.
+    /// </summary>
+    [Serializable()]
+    [Obfuscation(Feature = "renaming", ApplyToMembers = true)]
+    public enum EnumTopic
+    {
+        MeetingAct = 1,
+        SeatAct,
+        DiscussionAct,
+        VotingAct,
+        ParticipantAct,
+        SessionAct,
+        MeetingActivity = MeetingAct,
+        SeatActivity = SeatAct,
+        DiscussionActivity = DiscussionAct,
+        VotingActivity = VotingAct,
+        ParticipantActivity = ParticipantAct,
+        SessionActivity = SessionAct
+    }
+
+    [Serializable()]
+    [Obfuscation(Feature = "renaming", ApplyToMembers = true)]
+    public enum ClientDeviceApp
+    {
+        Windows,
+        Mac,
+        SuperSlim,
+        MVI_ECCService
+    }
+
+    /// <summary>
+    /// The state of a one-to-one call.
+    /// </summary>
+    [Serializable()]
+    [Obfuscation(Feature = "renaming", ApplyToMembers = true)]
+    public enum ConnectionState
+    {
+        Disconnected,
+        inConnection
+    }
+
+    [Serializable()]
+    [Obfuscation(Feature = "renaming", ApplyToMembers = true)]
+    public enum EnumConferenceType
+    {
+        None,
+        ParticipantVideo
     }
 }

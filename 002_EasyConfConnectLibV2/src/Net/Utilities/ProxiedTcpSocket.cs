@@ -4,7 +4,7 @@ using System.Text;
 using System.Net;
 using System.Net.Sockets;
 
-namespace Dorvelix.ProxiedTcpClient
+namespace EasyConfConnectLibV2.Net.Utilities
 {
 	/// <summary>
 	/// Opens a TCP socket either directly or through an HTTP CONNECT proxy. The route alternates
@@ -12,6 +12,8 @@ namespace Dorvelix.ProxiedTcpClient
 	/// </summary>
 	public static class ProxiedTcpSocket
     {
+		private static readonly Logger log = new Logger();
+
 		//Reset, allways try with empty-proxy, never knew when changed...
 		static bool tryWithProxy = false;
 
@@ -89,14 +91,14 @@ namespace Dorvelix.ProxiedTcpClient
 			
 					//Connect to remote object if possible
 					destSocket.Connect(destinationHost, 2000);
-					GalmeTo.GlobalObjects.utils?.AddMessageStampedUdpAndFile("After connect");
+					log.Info("After connect");
 
 		            Success = true;
 		            clientSocket = destSocket;
 				}
                 catch (Exception ex)
 	            {
-		            GalmeTo.GlobalObjects.utils?.AddMessageStampedUdpAndFile("Connection to server exception: " + destination.Host + " Message: " + ex.Message);
+		            log.Info("Connection to server exception: " + destination.Host + " Message: " + ex.Message);
 		            Success = false;
 
 		            clientSocket = null;
@@ -166,7 +168,7 @@ namespace Dorvelix.ProxiedTcpClient
                 );
 
                 byte[] buf = Encoding.UTF8.GetBytes(request);
-                GalmeTo.Utilities.ClienSocketSend(proxySocket, buf);
+                proxySocket.Send(buf);
 
                 // 0x19000 is 102400 bytes. Only what the first Receive returns is examined.
                 byte[] resultBytes = new byte[0x19000];
@@ -183,20 +185,20 @@ namespace Dorvelix.ProxiedTcpClient
 				    if (received.StartsWith("HTTP/1.1 407"))
 					    AuthenticationRequired = true;
 
-                    GalmeTo.GlobalObjects.utils?.AddMessageStampedUdpAndFile(string.Format("Error connecting to proxy server {0}:{1}. Response: {2}", destination.Host, destination.Port, received));
+                    log.Info(string.Format("Error connecting to proxy server {0}:{1}. Response: {2}", destination.Host, destination.Port, received));
 				    // Success stays false here, so Create will toggle the route.
 				    return null;
 			    }
                 AuthenticationRequired = false;
                 Success = true;
 
-                GalmeTo.GlobalObjects.utils?.AddMessageStampedUdpAndFile(string.Format("Sucesfully connect through proxy server {0}:{1}.", proxy.Host, proxy.Port));
+                log.Info(string.Format("Sucesfully connect through proxy server {0}:{1}.", proxy.Host, proxy.Port));
             } catch (Exception ex)
             {
                 proxySocket = null;
                 Success = false;
                 AuthenticationRequired = false;
-                GalmeTo.GlobalObjects.utils?.AddMessageStampedUdpAndFile(string.Format("Exception connecting to proxy server {0}:{1}. Exception: {2}", destination.Host, destination.Port, ex.StackTrace));
+                log.Info(string.Format("Exception connecting to proxy server {0}:{1}. Exception: {2}", destination.Host, destination.Port, ex.StackTrace));
             }
 
             return proxySocket;

@@ -1,3 +1,5 @@
+using System;
+
 namespace EasyConfConnect
 {
     public class MeetingOwnerInfo

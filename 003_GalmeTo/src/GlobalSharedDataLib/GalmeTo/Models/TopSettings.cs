@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+
+namespace GlobalSharedDataLib.GalmeTo.Models
+{
+    /// <summary>
+    /// The client's settings, stored as one object.
+    /// </summary>
+    [Serializable]
+    public class TopSettings
+    {
+        private ProxySettings proxySettings = new ProxySettings();
+
+        public HomeUserAccountData homeUserAccountData;
+        public ApplicationSettings applicationSettings = new ApplicationSettings();
+        public bool InstantJoin;
+        public bool InstantMic;
+        public bool AutoListenToFloorWhenSpeaking;
+        public bool UseAlternativePort;
+        public int VersionUpper;
+        public int VersionLower;
+        public int VersionBuild;
+
+        /// <summary>
+        /// Never null: assigning null keeps an empty proxy setting.
+        /// </summary>
+        public ProxySettings ProxySettings
+        {
+            get { return proxySettings; }
+            set { proxySettings = value ?? new ProxySettings(); }
+        }
+    }
+
+    [Serializable]
+    public class ApplicationSettings
+    {
+        /// <summary>
+        /// The audio channel listened to; 0 is the floor.
+        /// </summary>
+        public byte ChannelNumber;
+        /// <summary>
+        /// Thumbprints of the server certificates the user trusts.
+        /// </summary>
+        public List<string> AudioSettings = new List<string>();
+    }
+
+    [Serializable]
+    public class ProxySettings
+    {
+        public bool UsePreferedProxyAddress;
+        public string ProxyAddress = "";
+        public int ProxyPort;
+        public string Username = "";
+        public string Password = "";
+    }
+}
