@@ -128,6 +128,7 @@ namespace NameSpaceSynopticEditor
         public string GroupOrCountry = string.Empty;
         public bool CropVideo = false;
         public bool TemplateCurrentControl = true;
+        public bool TemplateAllUsers = false;
         public bool TemplateAllControl = false;
         public bool TemplateOpenAppOnDevices = false;
         public NameSpaceMeetingPresenter.EnumVolumeType volumeType = NameSpaceMeetingPresenter.EnumVolumeType.Mic;

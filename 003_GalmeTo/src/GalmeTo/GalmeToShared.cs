@@ -192,7 +192,8 @@ namespace GalmeTo
         request,
         response,
         Group,
-        raisehands
+        raisehands,
+        DrawNothing = none
     }
 
     /// <summary>

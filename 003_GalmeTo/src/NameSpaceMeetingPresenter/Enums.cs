@@ -310,7 +310,9 @@ namespace NameSpaceMeetingPresenter
         ResponseActive,
         LastAttendance,
         LastAttendanceChairman,
-        CurrentDelegate
+        CurrentDelegate,
+        None,
+        none = None
     }
 
     /// <summary>
@@ -338,6 +340,8 @@ namespace NameSpaceMeetingPresenter
         DanteOut2VolumeWiredDicentis,
         DanteIn1VolumeWiredDicentis,
         DanteIn2VolumeWiredDicentis,
-        HeadPhoneVolumeSeat
+        HeadPhoneVolumeSeat,
+        NoVolume,
+        Mic
     }
 }

@@ -49,14 +49,6 @@ namespace GlobalSharedDataLib.GalmeTo.Models
     }
 
     [Serializable]
-    public class ParticipantContainer
-    {
-        public Guid guid;
-        public ParticipantData ParticipantData = new ParticipantData();
-        public SeatContainer Seat = new SeatContainer();
-    }
-
-    [Serializable]
     public class ParticipantList
     {
         public List<ParticipantContainer> ParticipantContainer = new List<ParticipantContainer>();
@@ -209,5 +201,21 @@ namespace GlobalSharedDataLib.GalmeTo.Models
     public class VotingActivity : Activity
     {
         public VotingContainer Voting = new VotingContainer();
+    }
+}
+
+namespace GalmeTo
+{
+    using GlobalSharedDataLib.GalmeTo.Models;
+
+    /// <summary>
+    /// A participant of the meeting with the seat it sits on.
+    /// </summary>
+    [Serializable]
+    public class ParticipantContainer
+    {
+        public Guid guid;
+        public ParticipantData ParticipantData = new ParticipantData();
+        public SeatContainer Seat = new SeatContainer();
     }
 }

@@ -1,0 +1,7 @@
+namespace NameSpaceSynopticEditor
+{
+    [Serializable()]
+    public class CameraSeatsListSettings
+    {
+    }
+}
