@@ -1,0 +1,45 @@
+using System;
+using System.Runtime.InteropServices;
+using Xunit;
+
+namespace EasyConfConnect.Tests
+{
+    /// <summary>
+    /// The structures that native code reads and writes in place must keep the native sizes and
+    /// offsets (64-bit layouts of codec_app_def.h, winuser.h and interactioncontext.h).
+    /// </summary>
+    public class NativeLayerTests
+    {
+        private static Type Native(string name)
+        {
+            return typeof(H264Encoder).Assembly.GetType(name, true);
+        }
+
+        private static int Offset(string type, string field)
+        {
+            return (int)Marshal.OffsetOf(Native(type), field);
+        }
+
+        [Fact]
+        public void OpenH264StructuresKeepTheLibraryLayout()
+        {
+            Assert.Equal(8, IntPtr.Size);
+            Assert.Equal(24, Marshal.SizeOf(Native("ff")));            // SEncParamBase
+            Assert.Equal(16, Marshal.SizeOf(Native("ni")));            // OpenH264Version
+            Assert.Equal(24, Offset("SourcePicture", "jxm"));          // SSourcePicture.pData[0]
+            Assert.Equal(64, Offset("SourcePicture", "jxs"));          // uiTimeStamp
+            Assert.Equal(72, Marshal.SizeOf(Native("SourcePicture")));
+            Assert.Equal(32, Offset("LayerInfo", "cut"));              // SLayerBSInfo.pBsBuf
+            Assert.Equal(8, Offset("kl", "cva"));                      // SFrameBSInfo.sLayerInfo[0]
+            Assert.Equal(8 + 128 * 40, Offset("kl", "czy"));           // eFrameType after 128 layers
+            Assert.Equal(8 + 128 * 40 + 4, Offset("kl", "czz"));       // iFrameSizeInBytes
+            Assert.Equal(5144, Marshal.SizeOf(Native("kl")));
+        }
+
+        [Fact]
+        public void WithoutTheOpenH264LibraryTheEncoderConstructorThrows()
+        {
+            Assert.Throws<DllNotFoundException>(() => new H264Encoder(64, 48, 100000, 30f, false, new HighResolutionClock()));
+        }
+    }
+}
