@@ -37,6 +37,20 @@ namespace EasyConfConnect.Tests
         }
 
         [Fact]
+        public void PointerAndInteractionStructuresKeepTheWindowsLayout()
+        {
+            Assert.Equal(8, IntPtr.Size);
+            Assert.Equal(80, Offset("PointerInterop+PointerInfo", "PerformanceCounter"));
+            Assert.Equal(96, Marshal.SizeOf(Native("PointerInterop+PointerInfo")));       // POINTER_INFO
+            Assert.Equal(144, Marshal.SizeOf(Native("PointerInterop+TouchContact")));     // POINTER_TOUCH_INFO
+            Assert.Equal(120, Marshal.SizeOf(Native("PointerInterop+PointerPenInfo")));   // POINTER_PEN_INFO
+            Assert.Equal(24, Marshal.SizeOf(Native("PointerInterop+CursorInfo")));        // CURSORINFO
+            Assert.Equal(8, Marshal.SizeOf(Native("PointerInterop+ConfigEntry")));        // INTERACTION_CONTEXT_CONFIGURATION
+            Assert.Equal(80, Marshal.SizeOf(Native("PointerInterop+InteractionPayload"))); // INTERACTION_CONTEXT_OUTPUT
+            Assert.Equal(56, Offset("PointerInterop+InteractionArgument", "State")); // railsState after two transforms and the velocities
+        }
+
+        [Fact]
         public void WithoutTheOpenH264LibraryTheEncoderConstructorThrows()
         {
             Assert.Throws<DllNotFoundException>(() => new H264Encoder(64, 48, 100000, 30f, false, new HighResolutionClock()));
