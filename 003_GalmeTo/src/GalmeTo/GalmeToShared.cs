@@ -96,6 +96,9 @@ namespace GalmeTo
         Remove = 55,
         Voting = 56,
         VotingStartedCustom = 57,
+        // No activity yet: the type of a new activity.
+        None = SystemStarted,
+        Election = VotingStopped,
 
         /// <summary>
         /// SpeechTimeUpdated and RaiseHandsListUpdated have fixed values, so changes above them do
@@ -115,7 +118,11 @@ namespace GalmeTo
     {
         Middle = 0,
         Left,
-        Right
+        Right,
+        center = Middle,
+        left = Left,
+        right = Right,
+        STRETCH = Left
     }
 
     /// <summary>

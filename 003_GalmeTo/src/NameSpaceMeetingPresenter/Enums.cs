@@ -289,7 +289,36 @@ namespace NameSpaceMeetingPresenter
         AddDelegateSeatList,
         RemoveDelegateSeatList,
         StoreDelegateSeatList,
-        RecallDelegateSeatList
+        RecallDelegateSeatList,
+
+        // The Windows client's names. A name of an action above takes that action's value; the
+        // rest count on from 256.
+        DisplayNothing = none,
+        EnumTouchControlActionRequestQueueMicrophone = ToggleCurrentSeatMic,
+        ClassTouchControlToggleMicrofon = ToggleCurrentSeatMic,
+        EnumTouchControlActionRun = ConnectMuteCamera,
+        PushToTalkAcknowledgeAgenda = ConnectMuteCamera,
+        EnumTouchControlActionStartTechnicalBreak = ConnectMuteMicrophone,
+        PushToTalkAcknowledgeHostMute = ConnectMuteMicrophone,
+        EnumTouchControlActionRequestQueueSpeaking = RaiseHand,
+        PushToTalkAcknowledgeTechno = RaiseHand,
+        EnumTouchControlActionTetchnicalDelegate2Participant = AllowFromWaitingListSelected,
+        EnumTouchControlActionTetchnicalDelegate2WaitingRoom = SendToWaitingListSelected,
+        EnumTouchControlActionTechnicalClearParticipant = UnselectDelegate,
+        EnumTouchControlActionOneOnOne = OneToOneCallMic,
+        PushToCall = OneToOneCallMic,
+        EnumTouchControlActionMenu = OpenClientSettings,
+        EnumTouchControlActionZoomIn = ConnectJoinMeeting,
+        PushToTalk = ConnectJoinMeeting,
+        EnumTouchControlActionZoomOut = ConnectLeaveMeeting,
+        EnumTouchControlActionRequestQueueScreenshare = RequestScreenSharing,
+        PushToTalkAcknowledge = RequestScreenSharing,
+        EnumTouchControlActionScreenManageMinus = ConnectManageOpenEasyConfControl,
+        EnumTouchControlActionScreenManagePlus = ConnectManageOpenExtraVideo1,
+        EnumTouchControlActionEmpty = RecallDelegateSeatList + 1,
+        EnumTouchControlActionNA,
+        EnumTouchControlActionTouchRight,
+        EnumTouchControlActionTouchLeft
     }
 
     /// <summary>

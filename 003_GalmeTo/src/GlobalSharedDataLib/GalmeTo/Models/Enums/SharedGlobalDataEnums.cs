@@ -176,7 +176,12 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         RestTunnel = 81,
         RestTunnelUI = 82,
         UploadCompleted = 83,
-        ViewingCloseRequest = 84
+        ViewingCloseRequest = 84,
+        EventRelease = MouseCoordinates,
+        Heart_BeatMessage = StartEchoAudioRecord,
+        Heart_BeatCompleteMessage = StopEchoAudioRecord,
+        Heart_BeatMessage_ACK = 85,
+        Heart_Beat = 86
     }
 
     /// <summary>
@@ -612,6 +617,56 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         #endregion
         #endregion
 
+        // The Windows client's names. A name of a type above takes that type's value; the rest
+        // count on from 218.
+        EnumDragDropIcon = TouchControlAction,
+        EnumDragDropTypeListBoxMenu = TouchControlAction,
+        EnumDragDropButton = TouchChangeTemplate,
+        EnumDragDropTypeListBoxRoll = TouchChangeTemplate,
+        EnumDragDropTranslationChannel = TouchPlusAction,
+        EnumDragDropTypeChannelUp = TouchPlusAction,
+        EnumDragDropTranslationChannelMinus = TouchMinusAction,
+        EnumDragDropTypeChannelDown = TouchMinusAction,
+        EnumDragDropMultivoteTouchControl = TouchAnswerMultiVote,
+        EnumDragDropTypeListBoxProperty = TouchAnswerMultiVote,
+        EnumDragDropMultiVoteNumber = AnswerMultiVote,
+        EnumDragDropMultiVoteContainer = labelMultiVote,
+        EnumDragDropMultiVoteBarContainer = VotingBarVertical,
+        EnumDragDropMultiVoteNameText = VoteTitle,
+        EnumDragDropMultiVoteMajorityText = MajorityTextResult,
+        EnumDragDropMultiVoteQuorumText = QuorumTextResult,
+        EnumDragDropMultiVoteTotalCastsText = TotalVoted,
+        EnumDragDropMultiVoteNumberOfVotersWithoutVoteText = TotalNotVoted,
+        EnumDragDropMultiVoteStopIcon = ParticipantChatNotificationCount,
+        EnumDragDropVoting = ConnectRejectedReason,
+        SpeechTimeIcon = AllDelegates,
+        EnumDragDropTouchpadStatus = VideoWindow,
+        EnumDragDropClosingTimeColor = VideoWindowWebcam,
+        EnumDragDropInfoTouchpadColor = VideoWindowSelectedRemote,
+        EnumDragDropTouchControlPadEdit = SelectedVideoWindow,
+        EnumDragDropDefaultText = Label,
+        EnumDragDropMeetingSubject = MeetingTitle2,
+        EnumDragDropAgendaLabelHost = AgendaTitle2,
+        EnumDragDropPresenterLabel = SystemName,
+        EnumDragDropDateLabel = CurrentDate,
+        EnumDragDropTimeLabel = CurrentTime,
+        EnumDragDropUser = VariousDelegateName,
+        BUILTIN_CONNECTALLQUICKCONTROL = ConnectAllAudioControl,
+        None = VideoTemplateInputPosition + 1,
+        EnumDragDropTranslationChannelNumber,
+        EnumDragDropTypeListBoxChannels = EnumDragDropTranslationChannelNumber,
+        EnumDragDropTypeListBoxVoting = EnumDragDropTranslationChannelNumber + 1,
+        EnumDragDropAgendaLabel,
+        EnumDragDropStatusText,
+        EnumDragDropStatusColor,
+        EnumDragDropStopCamPositionIcon,
+        EnumDragDropPinnedVideoIcon,
+        EnumDragDropAllVideosIcon,
+        EnumDragDropIconPositionMic,
+        EnumDragDropMeetingSubjectNum,
+        EnumDragDropAgendaLabelHostNum,
+        EnumDragDropDefaultTextNum,
+        EnumDragDropEventLabel
     }
     /// <summary>
     /// Members are numbered by position from 0, so none is the default value.
@@ -625,7 +680,9 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         rightdown,
         rightup,
         wheelup,
-        wheeldown
+        wheeldown,
+        Down = down,
+        Up = up
     }
 
     /// <summary>
@@ -716,7 +773,10 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
     {
         data,
         connect,
-        disconnect
+        disconnect,
+        Data = data,
+        Open = connect,
+        Close = disconnect
     }
     /// <summary>
     /// NoServerActive is set to 1 and every later member counts on from it. For example,
@@ -777,7 +837,8 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         UserDisconnected,
         SystemNotPrivilaged,
         LocationNotPrivilaged,
-        InvalidOrNotLoadedInviteFile
+        InvalidOrNotLoadedInviteFile,
+        hostWaiting = ClientInWaitingQueue
     }
     /// <summary>
     /// Pages are numbered from 0, so LandingPage is the default view.
@@ -794,7 +855,10 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         NotConnected = LandingPage,
         MeetingDelegate = InMeeting,
         MeetingOrigin = TechnicianPage + 1,
-        NotAllowedPopup
+        NotAllowedPopup,
+        WaitingRoom = WaitingRoomPage,
+        Meeting = InMeeting,
+        Technician = TechnicianPage
     }
     public enum RequestStatus
     {
@@ -802,7 +866,17 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         Requested,
         Active,
         NotRequested = None,
-        Approved = Active
+        Approved = Active,
+        // The names the Windows client's files use.
+        RequestStatus_None = None,
+        none = None,
+        NONE = None,
+        requested = Requested,
+        WAITING = Requested,
+        Pending = Requested,
+        TALKING = Active,
+        Granted = Active,
+        Accepted = Active
     }
 
     /// <summary>
@@ -856,7 +930,10 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
     public enum ConnectionState
     {
         Disconnected,
-        inConnection
+        inConnection,
+        ConnectionState_Filled = Disconnected,
+        ConnectionState_Converse = inConnection,
+        OnCall = inConnection
     }
 
     [Serializable()]
