@@ -67,16 +67,16 @@ public struct IntPair
 /// Carries out touch panel drops. Every exception inside is swallowed, so an action that throws
 /// stops where it failed and nothing is reported.
 /// </summary>
-internal sealed class IconDropHandler : IInteractionHandler
+internal sealed class IconDropHandler : IMouseEventListener
 {
-    public void HandleDrop(ClassIconObjectPair myIconObjectPair)
+    public void ControlClicked(ClassIconObjectPair myIconObjectPair)
     {
         try
         {
             // RunOnce and the interface refresh happen before the switch, so they apply even to
             // drop types that have no case.
             myIconObjectPair.RunOnce = true;
-            AppContext2.GetInstance().UpdateInterface();
+            TemplateHandler.Instance.UpdateScreen();
 
             switch (myIconObjectPair.iconobject.type)
             {
@@ -89,8 +89,8 @@ internal sealed class IconDropHandler : IInteractionHandler
                         if (EasyConfConnectLibV2.Net.Models.GlobalObjects.topSettings.applicationSettings.ChannelNumber != 0)
                         {
                             EasyConfConnectLibV2.Net.Models.GlobalObjects.topSettings.applicationSettings.ChannelNumber--;
-                            FormEasyConfConnect.conferenceLib.StreamChannel.DoChangeAudioChannel = true;
-                            AppContext2.GetInstance().UpdateInterface();
+                            FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.DoChangeChannel = true;
+                            TemplateHandler.Instance.UpdateScreen();
                         }
                     }
                     break;
@@ -103,23 +103,23 @@ internal sealed class IconDropHandler : IInteractionHandler
                         if (EasyConfConnectLibV2.Net.Models.GlobalObjects.topSettings.applicationSettings.ChannelNumber < EasyConfConnectLibV2.Net.Models.GlobalObjects.AmountOfTranslationChannels)
                         {
                             EasyConfConnectLibV2.Net.Models.GlobalObjects.topSettings.applicationSettings.ChannelNumber++;
-                            FormEasyConfConnect.conferenceLib.StreamChannel.DoChangeAudioChannel = true;
-                            AppContext2.GetInstance().UpdateInterface();
+                            FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.DoChangeChannel = true;
+                            TemplateHandler.Instance.UpdateScreen();
                         }
                     }
                     break;
                 case GlobalSharedDataLib.GalmeTo.Models.Enums.EnumDragDropType.EnumDragDropTypeListBoxProperty:
-                    AppContext2.GetInstance().ChangeProperty(myIconObjectPair.iconobject.Value);
+                    TemplateHandler.Instance.CastVote(myIconObjectPair.iconobject.Value);
                     break;
                 case GlobalSharedDataLib.GalmeTo.Models.Enums.EnumDragDropType.EnumDragDropTypeListBoxRoll:
                 case GlobalSharedDataLib.GalmeTo.Models.Enums.EnumDragDropType.EnumDragDropTypeListBoxVoting:
                     _ =myIconObjectPair.iconobject.type;
                     // Missing meeting conditions or voting activity count as None, which still
                     // lets the roll run. Any other activity type blocks it.
-                    var activityType = (FormEasyConfConnect.conferenceLib.StreamChannel.controlState.myIdentity.initialMeetingConditions?.votingActivity?.Type ?? GalmeTo.EnumActivityType.None);
+                    var activityType = (FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.myIdentity.initialMeetingConditions?.votingActivity?.Type ?? GalmeTo.EnumActivityType.None);
                     if ((activityType == GalmeTo.EnumActivityType.Voting || activityType == GalmeTo.EnumActivityType.Election) || (activityType == GalmeTo.EnumActivityType.None))
                     {
-                        AppContext2.GetInstance().RunRoll(myIconObjectPair.iconobject.TemplateID);
+                        TemplateHandler.Instance.ChangeTemplate(myIconObjectPair.iconobject.TemplateID);
                     }
                     break;
                 case GlobalSharedDataLib.GalmeTo.Models.Enums.EnumDragDropType.EnumDragDropTypeListBoxMenu:
@@ -128,57 +128,57 @@ internal sealed class IconDropHandler : IInteractionHandler
                         case NameSpaceMeetingPresenter.EnumTouchControlAction.EnumTouchControlActionRequestQueueMicrophone:
                             // Only status None sends a request. Any other status withdraws it, so
                             // a second press cancels.
-                            if (FormEasyConfConnect.conferenceLib.CurrentParticipant.MicrophoneStatus == GlobalSharedDataLib.GalmeTo.Models.Enums.RequestStatus.RequestStatus_None)
+                            if (FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.MicrophoneStatus == GlobalSharedDataLib.GalmeTo.Models.Enums.RequestStatus.RequestStatus_None)
                             {
-                                FormEasyConfConnect.conferenceLib.RequestMicrophone();
+                                FormEasyConfConnect.MainLiveAudioVideoStream.RequestMicrophone();
                             }
                             else
                             {
-                                FormEasyConfConnect.conferenceLib.UnrequestMicrophone();
+                                FormEasyConfConnect.MainLiveAudioVideoStream.UnrequestMicrophone();
                             }
                             break;
                         case NameSpaceMeetingPresenter.EnumTouchControlAction.EnumTouchControlActionRun:
-                            AppState.MainForm.ToggleWebcam();
-                            AppContext2.GetInstance().UpdateInterface();
+                            FormEasyConfConnect.main.ToggleMuteCamera();
+                            TemplateHandler.Instance.UpdateScreen();
                             break;
                         case NameSpaceMeetingPresenter.EnumTouchControlAction.EnumTouchControlActionStartTechnicalBreak:
-                            FormEasyConfConnect.Instance.SetDisplayActive(FormEasyConfConnect.Instance.IsDisplayAvailable());
-                            AppContext2.GetInstance().UpdateInterface();
+                            AudioInputControl.ToggleMicMute();
+                            TemplateHandler.Instance.UpdateScreen();
                             break;
                         case NameSpaceMeetingPresenter.EnumTouchControlAction.EnumTouchControlActionRequestQueueSpeaking:
-                            if (FormEasyConfConnect.conferenceLib.CurrentParticipant.RaiseHandStatus == false)
+                            if (FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.RaiseHandStatus == false)
                             {
-                                FormEasyConfConnect.conferenceLib.RaiseHand();
+                                FormEasyConfConnect.MainLiveAudioVideoStream.RaiseHand();
                             }
                             else
                             {
-                                FormEasyConfConnect.conferenceLib.LowerHand();
+                                FormEasyConfConnect.MainLiveAudioVideoStream.LowerHand();
                             }
                             break;
                         case NameSpaceMeetingPresenter.EnumTouchControlAction.EnumTouchControlActionTetchnicalDelegate2Participant:
                             // Technician only, and only while a participant with a non-empty ID is
                             // selected.
-                            if (FormEasyConfConnect.conferenceLib.CurrentParticipant.IsTechnician == true)
+                            if (FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.Istechnician == true)
                             {
                                 if (SynopticCanvas.currentParticipant.ID != Guid.Empty)
                                 {
-                                    FormEasyConfConnect.conferenceLib.ApproveDelegate(SynopticCanvas.currentParticipant.ID);
+                                    FormEasyConfConnect.MainLiveAudioVideoStream.ApproveDelegate(SynopticCanvas.currentParticipant.ID);
 
                                     // After approving, the one-to-one call is put back to Filled
                                     // with the source microphone off, and the change is sent.
-                                    FormEasyConfConnect.conferenceLib.oneToOneCall.SourceMicActive = false;
-                                    FormEasyConfConnect.conferenceLib.oneToOneCall.state = GlobalSharedDataLib.GalmeTo.Models.Enums.ConnectionState.ConnectionState_Filled;
+                                    FormEasyConfConnect.MainLiveAudioVideoStream.oneToOneCall.SourceMicActive = false;
+                                    FormEasyConfConnect.MainLiveAudioVideoStream.oneToOneCall.state = GlobalSharedDataLib.GalmeTo.Models.Enums.ConnectionState.ConnectionState_Filled;
 
-                                    FormEasyConfConnect.conferenceLib.SendOneOnOneUpdate();
+                                    FormEasyConfConnect.MainLiveAudioVideoStream.SendOneOnOneUpdate();
                                 }
                             }
                             break;
                         case NameSpaceMeetingPresenter.EnumTouchControlAction.EnumTouchControlActionTetchnicalDelegate2WaitingRoom:
-                            if (FormEasyConfConnect.conferenceLib.CurrentParticipant.IsTechnician == true)
+                            if (FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.Istechnician == true)
                             {
                                 if (SynopticCanvas.currentParticipant.ID != Guid.Empty)
                                 {
-                                    FormEasyConfConnect.conferenceLib.SendDelegateToWaitingRoom(SynopticCanvas.currentParticipant.ID);
+                                    FormEasyConfConnect.MainLiveAudioVideoStream.SendDelegateToWaitingRoom(SynopticCanvas.currentParticipant.ID);
                                 }
                             }
                             break;
@@ -186,69 +186,69 @@ internal sealed class IconDropHandler : IInteractionHandler
                             SynopticCanvas.OnParticipantSelected(new EasyConfConnectLibV2.Net.Models.Api.Participant());
                             break;
                         case NameSpaceMeetingPresenter.EnumTouchControlAction.EnumTouchControlActionOneOnOne:
-                            if (FormEasyConfConnect.conferenceLib.CurrentParticipant.IsTechnician == true)
+                            if (FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.Istechnician == true)
                             {
                                 // For a technician this toggles the call. An active microphone
                                 // ends the conversation; otherwise a conversation with the
                                 // selected participant opens.
-                                if (FormEasyConfConnect.conferenceLib.oneToOneCall.SourceMicActive)
+                                if (FormEasyConfConnect.MainLiveAudioVideoStream.oneToOneCall.SourceMicActive)
                                 {
-                                    FormEasyConfConnect.conferenceLib.oneToOneCall.SourceMicActive = false;
-                                    FormEasyConfConnect.conferenceLib.oneToOneCall.state = GlobalSharedDataLib.GalmeTo.Models.Enums.ConnectionState.ConnectionState_Filled;
+                                    FormEasyConfConnect.MainLiveAudioVideoStream.oneToOneCall.SourceMicActive = false;
+                                    FormEasyConfConnect.MainLiveAudioVideoStream.oneToOneCall.state = GlobalSharedDataLib.GalmeTo.Models.Enums.ConnectionState.ConnectionState_Filled;
                                 }
                                 else
                                 {
-                                    FormEasyConfConnect.conferenceLib.oneToOneCall.state = GlobalSharedDataLib.GalmeTo.Models.Enums.ConnectionState.ConnectionState_Converse;
-                                    FormEasyConfConnect.conferenceLib.oneToOneCall.DestinationChannelID = FormEasyConfConnect.conferenceLib.CurrentParticipant.VideoChannel;
-                                    FormEasyConfConnect.conferenceLib.oneToOneCall.SourceMicActive = true;
-                                    FormEasyConfConnect.conferenceLib.oneToOneCall.DestinationPersonID = SynopticCanvas.currentParticipant.ID;
-                                    FormEasyConfConnect.conferenceLib.oneToOneCall.DestinationChannelID = SynopticCanvas.currentParticipant.VideoChannel;
+                                    FormEasyConfConnect.MainLiveAudioVideoStream.oneToOneCall.state = GlobalSharedDataLib.GalmeTo.Models.Enums.ConnectionState.ConnectionState_Converse;
+                                    FormEasyConfConnect.MainLiveAudioVideoStream.oneToOneCall.DestinationChannelID = FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.VideoChannel;
+                                    FormEasyConfConnect.MainLiveAudioVideoStream.oneToOneCall.SourceMicActive = true;
+                                    FormEasyConfConnect.MainLiveAudioVideoStream.oneToOneCall.DestinationPersonID = SynopticCanvas.currentParticipant.ID;
+                                    FormEasyConfConnect.MainLiveAudioVideoStream.oneToOneCall.DestinationChannelID = SynopticCanvas.currentParticipant.VideoChannel;
                                 }
-                                FormEasyConfConnect.conferenceLib.SendOneOnOneUpdate();
+                                FormEasyConfConnect.MainLiveAudioVideoStream.SendOneOnOneUpdate();
                             }
                             else
                             {
                                 // Non-technicians can only flip their own microphone, and only
                                 // while the call state is Converse.
-                                if (FormEasyConfConnect.conferenceLib.oneToOneCall.state == GlobalSharedDataLib.GalmeTo.Models.Enums.ConnectionState.ConnectionState_Converse)
+                                if (FormEasyConfConnect.MainLiveAudioVideoStream.oneToOneCall.state == GlobalSharedDataLib.GalmeTo.Models.Enums.ConnectionState.ConnectionState_Converse)
                                 {
-                                    FormEasyConfConnect.conferenceLib.oneToOneCall.SourceMicActive = !FormEasyConfConnect.conferenceLib.oneToOneCall.SourceMicActive;
-                                    FormEasyConfConnect.conferenceLib.SendOneOnOneUpdate();
+                                    FormEasyConfConnect.MainLiveAudioVideoStream.oneToOneCall.SourceMicActive = !FormEasyConfConnect.MainLiveAudioVideoStream.oneToOneCall.SourceMicActive;
+                                    FormEasyConfConnect.MainLiveAudioVideoStream.SendOneOnOneUpdate();
                                 }
                             }
                             break;
                         case NameSpaceMeetingPresenter.EnumTouchControlAction.EnumTouchControlActionMenu:
-                            AppState.MainForm.ShowStatusWindow();
+                            FormEasyConfConnect.main.OpenSettings();
                             break;
                         case NameSpaceMeetingPresenter.EnumTouchControlAction.EnumTouchControlActionZoomIn:
-                            AppState.MainForm.JoinMeeting();
+                            FormEasyConfConnect.MainLiveAudioVideoStream.JoinMeeting();
                             break;
                         case NameSpaceMeetingPresenter.EnumTouchControlAction.EnumTouchControlActionZoomOut:
-                            AppState.MainForm.LeaveMeeting();
+                            FormEasyConfConnect.main.LeaveMeeting();
                             break;
                         case NameSpaceMeetingPresenter.EnumTouchControlAction.EnumTouchControlActionRequestQueueScreenshare:
-                            if (FormEasyConfConnect.conferenceLib.CurrentParticipant.ScreenShareStatus == GlobalSharedDataLib.GalmeTo.Models.Enums.RequestStatus.RequestStatus_None)
+                            if (FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.ScreenShareStatus == GlobalSharedDataLib.GalmeTo.Models.Enums.RequestStatus.RequestStatus_None)
                             {
-                                FormEasyConfConnect.conferenceLib.RequestScreenShare();
+                                FormEasyConfConnect.MainLiveAudioVideoStream.RequestScreenShare();
                             }
                             else
                             {
-                                FormEasyConfConnect.conferenceLib.UnrequestScreenShare();
+                                FormEasyConfConnect.MainLiveAudioVideoStream.UnrequestScreenShare();
                             }
-                            AppContext2.GetInstance().UpdateInterface();
+                            TemplateHandler.Instance.UpdateScreen();
                             break;
                         case NameSpaceMeetingPresenter.EnumTouchControlAction.EnumTouchControlActionScreenManageMinus:
                             // Screen management steps apply only while the manage buttons are
                             // shown.
-                            if (FormEasyConfConnect.conferenceLib.StreamChannel.ShowManageButtons)
+                            if (FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.ShowManageButtons)
                             {
-                                AppState.MainForm.ScreenManageMinus();
+                                FormEasyConfConnect.main.OpenExtraControlScreenOutput();
                             }
                             break;
                         case NameSpaceMeetingPresenter.EnumTouchControlAction.EnumTouchControlActionScreenManagePlus:
-                            if (FormEasyConfConnect.conferenceLib.StreamChannel.ShowManageButtons)
+                            if (FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.ShowManageButtons)
                             {
-                                AppState.MainForm.ScreenManagePlus();
+                                FormEasyConfConnect.main.mainDisplayView.ShowAlert("Extra video is not available in this app.");
                             }
                             break;
                         // These actions have no effect.
@@ -271,10 +271,10 @@ internal sealed class IconDropHandler : IInteractionHandler
     /// <summary>
     /// Double clicks and indexed drops have no effect in this handler.
     /// </summary>
-    public void OnDoubleClick(ClassIconObjectPair iconObject, System.Drawing.Point From, System.Drawing.Point To) { }
+    public void ControlDragged(ClassIconObjectPair iconObject, System.Drawing.Point From, System.Drawing.Point To) { }
     #endregion
 
     #region Not implemented
-    public void HandleDropIndex(ClassIconObjectPair iconObject, int parameter) { }
+    public void ControlScrolled(ClassIconObjectPair iconObject, int parameter) { }
     #endregion
 }

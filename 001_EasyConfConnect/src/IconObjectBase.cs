@@ -6,6 +6,10 @@ using NameSpaceSynopticEditor;
 
 public abstract class IconObjectBase : ClassIconObjectPair
 {
+    protected IconObjectBase(ClassIconObject iconObject) : base(iconObject)
+    {
+    }
+
     /// <summary>
     /// Rectangle.Contains excludes the right and bottom edges, so points on them miss.
     /// </summary>

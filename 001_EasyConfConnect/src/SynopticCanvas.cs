@@ -21,9 +21,9 @@ internal sealed partial class SynopticCanvas : IDisposable {
 
 	private NameSpaceSynopticEditor.ClassTemplateLayout fallbackLayout;
 
-	private IInteractionHandler interactionHandler;
+	private IMouseEventListener interactionHandler;
 
-	private IIconRenderer iconRenderer;
+	private IClassIconObjectPainter iconRenderer;
 
 	private Bitmap mainImage;
 	private Bitmap backgroundImage;
@@ -100,7 +100,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 	/// <summary>
 	/// Rendering runs on the thread pool, and this call returns at once.
 	/// </summary>
-	internal void BeginRender(ClassTemplateLayout pw, IInteractionHandler hza, IIconRenderer hzc) {
+	internal void BeginRender(ClassTemplateLayout pw, IMouseEventListener hza, IClassIconObjectPainter hzc) {
 		RenderRequest request = new RenderRequest();
 		request.owner = this;
 		request.layout = pw;
@@ -132,7 +132,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 	/// </summary>
 	internal void HandleDragRegion(PointF start, PointF end) {
 		if (this.currentLayout != null) {
-			Size size = AppContext2.yo().za();
+			Size size = TemplateHandler.Instance.RenderSize;
 			Point startPoint = new Point((int)(start.X * size.Width), (int)(start.Y * size.Height));
 			Point endPoint = new Point((int)(end.X * size.Width), (int)(end.Y * size.Height));
 			if (this.selectedPair != null) {
@@ -140,7 +140,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 				if (iconObject != null) {
 					iconObject.SetCorners(startPoint, endPoint);
 				} else {
-					this.interactionHandler.__nb8a35bbde7dfaace0ec27359(this.selectedPair, startPoint, endPoint);
+					this.interactionHandler.ControlDragged(this.selectedPair, startPoint, endPoint);
 				}
 			}
 		}
@@ -199,14 +199,14 @@ internal sealed partial class SynopticCanvas : IDisposable {
 
 	private void DrawStaticIcons(Graphics kcm_, List<ClassIconObject> iconObjects) {
 		lock (SynopticCanvas.syncRoot) {
-			Size size = AppContext2.yo().za();
+			Size size = TemplateHandler.Instance.RenderSize;
 			foreach (ClassIconObject classIconObject in iconObjects) {
 				// Icons tagged "bartenders only" are drawn only while manage buttons are shown.
-				if (classIconObject.TagVisibility.Contains("bartenders only") && !FormEasyConfConnect.conferenceLib.StreamChannel.ShowManageButtons) {
+				if (classIconObject.TagVisibility.Contains("bartenders only") && !FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.ShowManageButtons) {
 					continue;
 				}
 				switch ((int)classIconObject.type) {
-				case 130:
+				case (int)EnumDragDropType.Rectangle:
 				{
 					Pen pen = new Pen(Color.FromArgb(classIconObject.LabelColor), classIconObject.LabelFontSize);
 					try {
@@ -230,9 +230,9 @@ internal sealed partial class SynopticCanvas : IDisposable {
 						}
 					}
 					break;
-				case 122:
-				case 125:
-				case 126:
+				case (int)EnumDragDropType.VideoWindow:
+				case (int)EnumDragDropType.VideoChannelsWindow:
+				case (int)EnumDragDropType.SelectedVideoWindow:
 				{
 					// This applies a black shade with alpha 60 over the area of types 122, 125 and
 					// 126.
@@ -268,7 +268,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 				if (this.mainImage == null || this.overlayImage == null || this.iconRenderer == null) {
 					return;
 				}
-				this.iconRenderer.__na04000bb17a62b98c1ae101e();
+				this.iconRenderer.StartDrawing();
 				using (Graphics graphics = Graphics.FromImage(this.mainImage)) {
 					graphics.Clear(Color.Transparent);
 					if (this.backgroundImage != null) {
@@ -277,11 +277,11 @@ internal sealed partial class SynopticCanvas : IDisposable {
 					foreach (ClassIconObjectPair classIconObjectPair in this.iconPairs) {
 						i++;
 						try {
-							this.iconRenderer.__n92c21ec2ca5a46d1a323b5b7(graphics, classIconObjectPair);
+							this.iconRenderer.DrawIconObject(graphics, classIconObjectPair);
 						} catch {
 						}
 						int type = (int)classIconObjectPair.iconobject.type;
-						if (type == 122 || type == 123) {
+						if (type == (int)EnumDragDropType.VideoWindow || type == (int)EnumDragDropType.VideoWindowWebcam) {
 							break;
 						}
 					}
@@ -290,24 +290,24 @@ internal sealed partial class SynopticCanvas : IDisposable {
 					graphics2.Clear(Color.Transparent);
 					foreach (ClassIconObjectPair input in this.iconPairs.Skip(i)) {
 						try {
-							this.iconRenderer.__n92c21ec2ca5a46d1a323b5b7(graphics2, input);
+							this.iconRenderer.DrawIconObject(graphics2, input);
 						} catch {
 						}
 					}
 				}
-				this.iconRenderer.__n2196e0354d71b64af464b011();
+				this.iconRenderer.EndDrawing();
 				// Handlers receive the shared bitmaps, which Resize and Dispose later dispose. A
 				// handler that keeps an image must copy it.
 				this.renderedHandler?.Invoke(this.mainImage, this.overlayImage);
 			} catch (Exception ex) {
 				Console.WriteLine(ex.StackTrace);
-				AppState.ErrorLogger.cmo(StringTable.ctw(-1219219394) + ex.Message);
+				GlobalObjects.utils.LogInstanceMessage(StringTable.ctw(-1219219394) + ex.Message);
 			}
 		}
 	}
 
 	internal void HandleMouseUp(MouseButtons hzd, float hze, float hzf) {
-		Size size = AppContext2.yo().za();
+		Size size = TemplateHandler.Instance.RenderSize;
 		int num = (int)(hze * size.Width);
 		int num2 = (int)(hzf * size.Height);
 		// FindObjectAt also replaces selectedPair, so a click changes the selection that dragging
@@ -318,7 +318,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 			if (iconObject != null) {
 				iconObject.SetLocation(num, num2);
 			} else {
-				this.interactionHandler.__nd2c4b31037e7e6a68f5d2257(hzg);
+				this.interactionHandler.ControlClicked(hzg);
 			}
 		}
 	}
@@ -335,7 +335,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 			case 96:
 				classIconObjectPair = null;
 				break;
-			case 62:
+			case (int)EnumDragDropType.AllDelegates:
 			{
 				ParticipantListView participantListView = new ParticipantListView(classIconObject);
 				// A static method group is used so that Dispose can remove an equal delegate.
@@ -343,7 +343,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 				classIconObjectPair = participantListView;
 				break;
 			}
-			case 197:
+			case (int)EnumDragDropType.ConnectAllAudioControl:
 				classIconObjectPair = new AudioInputControl(classIconObject);
 				break;
 			default:
@@ -359,7 +359,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 		// is left as it was.
 		foreach (ClassIconObjectPair classIconObjectPair2 in this.iconPairs) {
 			int type = (int)classIconObjectPair2.iconobject.type;
-			if (type == 89 || type == 90) {
+			if (type == (int)EnumDragDropType.TouchPlusAction || type == (int)EnumDragDropType.TouchMinusAction) {
 				this.LinkPinnedObject(classIconObjectPair2);
 			}
 		}
@@ -370,13 +370,13 @@ internal sealed partial class SynopticCanvas : IDisposable {
 	/// </summary>
 	internal static void OnParticipantSelected(object ppz) {
 		SynopticCanvas.currentParticipant = (Participant)ppz;
-		AppContext2.yo().aap();
-		if (FormEasyConfConnect.conferenceLib.CurrentParticipant.IsTechnician) {
-			AppState.pd[4].VideoChannelDecodeNumber = SynopticCanvas.currentParticipant.VideoChannel;
+		TemplateHandler.Instance.UpdateScreen();
+		if (FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.Istechnician) {
+			GlobalObjects.StreamCameras[4].VideoChannelDecodeNumber = SynopticCanvas.currentParticipant.VideoChannel;
 			// The channel is sent as a byte, so only values from 0 to 255 pass through unchanged.
-			FormEasyConfConnect.conferenceLib.RequestVideoChannel(5, (byte)SynopticCanvas.currentParticipant.VideoChannel);
-			FormEasyConfConnect.conferenceLib.oneToOneCall = new OneToOneCallClass();
-			FormEasyConfConnect.conferenceLib.SendOneOnOneUpdate();
+			FormEasyConfConnect.MainLiveAudioVideoStream.RequestVideoChannel(5, (byte)SynopticCanvas.currentParticipant.VideoChannel);
+			FormEasyConfConnect.MainLiveAudioVideoStream.oneToOneCall = new OneToOneCallClass();
+			FormEasyConfConnect.MainLiveAudioVideoStream.SendOneOnOneUpdate();
 			ChatSelectedParticipantEvent selectedEvent = new ChatSelectedParticipantEvent() { SelectedParticipantGuid = SynopticCanvas.currentParticipant.ID };
 			// The chat selection is posted only once WebView2 has created its core. Before that,
 			// the selection is not forwarded to the page.
@@ -399,7 +399,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 
 	internal void HandleMouseWheel(int kcm_, float param1, float param2) {
 		if (this.currentLayout != null) {
-			Size size = AppContext2.yo().za();
+			Size size = TemplateHandler.Instance.RenderSize;
 			int num = (int)(param1 * size.Width);
 			int num2 = (int)(param2 * size.Height);
 			ClassIconObjectPair classIconObjectPair = this.FindObjectAt(new Point(num, num2));
@@ -413,7 +413,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 						iconObject.Offset(num, num2);
 					}
 				} else {
-					this.interactionHandler.__n15a217a18a6ed5be7a420798(classIconObjectPair, kcm_);
+					this.interactionHandler.ControlScrolled(classIconObjectPair, kcm_);
 				}
 			}
 		}
@@ -426,7 +426,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 	/// </summary>
 	public ClassIconObjectPair FindObjectAt(Point FPLL) {
 		ClassIconObjectPair classIconObjectPair = null;
-		Size size = AppContext2.yo().za();
+		Size size = TemplateHandler.Instance.RenderSize;
 		foreach (ClassIconObjectPair classIconObjectPair2 in this.iconPairs) {
 			IconObjectBase iconObject = classIconObjectPair2 as IconObjectBase;
 			if (iconObject != null) {
@@ -519,9 +519,9 @@ internal sealed partial class SynopticCanvas : IDisposable {
 		// When the selection leaves a type-197 audio input, including a click on nothing, its
 		// selection is reset before the new pair, possibly null, is stored.
 		if (this.selectedPair != null && (classIconObjectPair == null || classIconObjectPair != this.selectedPair)) {
-			if ((int)this.selectedPair.iconobject.type == 197) {
+			if ((int)this.selectedPair.iconobject.type == (int)EnumDragDropType.ConnectAllAudioControl) {
 				(this.selectedPair as AudioInputControl).ResetSelection();
-				AppContext2.yo().aap();
+				TemplateHandler.Instance.UpdateScreen();
 			}
 		}
 		this.selectedPair = classIconObjectPair;
@@ -576,7 +576,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 	private sealed partial class RenderRequest {
 		public SynopticCanvas owner;
 		public NameSpaceSynopticEditor.ClassTemplateLayout layout;
-		public IInteractionHandler handler;
-		public IIconRenderer renderer;
+		public IMouseEventListener handler;
+		public IClassIconObjectPainter renderer;
 	}
 }

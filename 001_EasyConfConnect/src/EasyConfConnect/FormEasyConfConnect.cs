@@ -1,14 +1,10 @@
 using System;
 using System.IO;
-using AppKit;
 using CameraNameDisplay;
-using CoreGraphics;
 using EasyConfConnectLibV2;
 using EasyConfConnectLibV2.Net.Models;
 using EasyConfConnectLibV2.Net.Models.Api;
-using EasyConfConnectMACOS;
 using GalmeTo;
-using Foundation;
 using System.Collections.Generic;
 using NameSpaceMeetingPresenter;
 using GlobalSharedDataLib.GalmeTo.Models;
@@ -17,12 +13,12 @@ using System.Diagnostics;
 using GlobalSharedDataLib.GalmeTo.Models.Enums;
 using GlobalSharedDataLib.Net.Encryption;
 using GlobalSharedDataLib.Net.Utilities;
-using GlobalSharedDataLib.Net.Models;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Drawing;
 using System.Threading;
-using EasyConfConnectMACOS.TemplateHandling;
+using Microsoft.Win32;
+using System.Windows.Forms;
 using GlobalObjects = GalmeTo.GlobalObjects;
 using LibGlobalObjects = EasyConfConnectLibV2.Net.Models.GlobalObjects;
 
@@ -40,7 +36,7 @@ namespace EasyConfConnect
         public object _ExtraScreenOutputLocal = null;
         public object _ExtraScreenOutput1 = null;
         public object _ExtraScreenOutput2 = null;
-        internal ControlViewController _ExtraControlScreenOutput = null;
+        internal VideoStreamRenderer sharedWindow = null;
         private GalmeTo.EncodedAvDataHandler _EncodedAvDataHandler;
         internal static FormEasyConfConnect main = null;
         public static int MessageBoxResult = -1;
@@ -52,18 +48,16 @@ namespace EasyConfConnect
         internal static DateTime LastAVsyncTime = DateTime.MinValue;
         internal static DateTime LastEncodeStamp = DateTime.MinValue;
         bool OnceStartMVIclient = false;
-        public EasyConfConnectMACOS.ViewController mainDisplayView;
+        public MainWindow mainDisplayView;
 
 
-        ControlWindowController controlWindowController = null;
+        RegistryKey preferences = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\RalreNia");
 
-        NSUserDefaults preferences = new NSUserDefaults();
-
-        System.Collections.Generic.List<NORRIRAAudio.NORRIRAAudioBuffer> audioBuffers = new System.Collections.Generic.List<NORRIRAAudio.NORRIRAAudioBuffer>();
+        System.Collections.Generic.List<AudioStreamPlayer.AudioChannel2> audioBuffers = new System.Collections.Generic.List<AudioStreamPlayer.AudioChannel2>();
         long bitsInLast16Seconds = 0;
         DateTime last16SecondsInterval = DateTime.MinValue;
 
-        public FormEasyConfConnect(EasyConfConnectMACOS.ViewController view)
+        public FormEasyConfConnect(MainWindow view)
         {
             System.Console.WriteLine("Mainloop");
             mainDisplayView = view;
@@ -95,7 +89,7 @@ namespace EasyConfConnect
             mainDisplayView.InvokeOnMainThread(() =>
             {
                 OnceStartMVIclient = false;
-                controlWindowController?.Close();
+                sharedWindow?.RenderForm?.Close();
             });
         }
 
@@ -108,48 +102,47 @@ namespace EasyConfConnect
         {
             mainDisplayView.InvokeOnMainThread(() =>
             {
-                if (controlWindowController == null)
+                if (sharedWindow == null)
                 {
-                    var story = NSStoryboard.FromName("Main", null);
-                    controlWindowController = story.InstantiateControllerWithIdentifier("SimpleWindow") as ControlWindowController;
+                    sharedWindow = new VideoStreamRenderer(new SharpDX.Toolkit.Game(), "EasyConf Connect", GlobalObjects.StreamCameras[0]);
                 }
-                controlWindowController.ShowWindow(mainDisplayView);
+                sharedWindow.RenderForm.Show(mainDisplayView);
             });
 
         }
 
         public string GetSetting(string key)
         {
-            string value = preferences.StringForKey("EasyConfCONNECT_" + key) as string;
+            string value = preferences.GetValue("EasyConfCONNECT_" + key) as string;
             return value != null ? value : "";
         }
 
         public void SetSetting(string key, string value)
         {
-            preferences.SetString(value, "EasyConfCONNECT_" + key);
+            preferences.SetValue("EasyConfCONNECT_" + key, value);
         }
 
         void SaveHash(string value)
         {
-            preferences.SetString(value, "EasyConfCONNECT");
+            preferences.SetValue("EasyConfCONNECT", value);
         }
 
         protected string RetrieveHash()
         {
-            string value = preferences.StringForKey("EasyConfCONNECT") as string;
+            string value = preferences.GetValue("EasyConfCONNECT") as string;
             return value != null ? value : "";
         }
 
 
         public void Setup()
         {
-            GlobalObjects.utils = new Utilities();
+            GlobalObjects.utils = new AppUtilities();
             GlobalObjects.mainDisplay = this;
 
             CreatePathsCameraNameAndControl();
             GlobalObjects.LoadSettings();
 
-            Utilities.PathSynopticImages = Path.Combine(LibGlobalObjects.ApplicationRootPath , "LandingPage");
+            AppUtilities.cacheDirectory = Path.Combine(LibGlobalObjects.ApplicationRootPath , "LandingPage");
 
 
             if (LibGlobalObjects.StartUpHash != "")
@@ -295,7 +288,7 @@ namespace EasyConfConnect
             {
                 GlobalObjects.mainDisplay.mainDisplayView.BeginInvokeOnMainThread(() =>
                 {
-                    WebviewFactory.SetInFormUsingIconObject(main.mainDisplayView.View);
+                    WebViewHost.SetInFormUsingIconObject(main.mainDisplayView);
                 });
                 TemplateHandler.Instance.UpdateScreen();
             };
@@ -392,16 +385,8 @@ namespace EasyConfConnect
 
                 GlobalObjects.mainDisplay.mainDisplayView.InvokeOnMainThread(() =>
                 {
-                    var alert = new NSAlert()
-                    {
-                        AlertStyle = NSAlertStyle.Warning,
-                        InformativeText = message,
-                        MessageText = "EasyConf Connect"
-                    };
-                    alert.AddButton("Yes");
-                    alert.AddButton("No");
-                    nint button = alert.RunModal();
-                    if (button == (nint)1000)
+                    DialogResult button = MessageBox.Show(mainDisplayView, message, "EasyConf Connect", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
+                    if (button == DialogResult.Yes)
                         FormEasyConfConnect.MessageBoxResult = 1;
                     else
                         MainLiveAudioVideoStream.StreamChannel.LastIgnoredThumPrint = thumb;
@@ -428,7 +413,7 @@ namespace EasyConfConnect
 
         public void OpenSettings()
         {
-            mainDisplayView.PerformSegue("ShowPreferences", mainDisplayView);
+            new MediaSettingsForm().Show(mainDisplayView);
         }
 
         static bool CreatePathsCameraNameAndControl()
@@ -437,10 +422,10 @@ namespace EasyConfConnect
             {
                 var current = System.IO.Directory.GetCurrentDirectory();
                 string root = "";
-                string pathToApplicationSupport = Foundation.NSFileManager.DefaultManager.GetUrls(Foundation.NSSearchPathDirectory.ApplicationSupportDirectory, Foundation.NSSearchPathDomain.User).FirstOrDefault().Path;
+                string pathToApplicationSupport = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 string FoldertoCheckAndCreate = pathToApplicationSupport + "/NORRIRA";
-                if (!Foundation.NSFileManager.DefaultManager.FileExists(FoldertoCheckAndCreate))
-                    Foundation.NSFileManager.DefaultManager.CreateDirectory(FoldertoCheckAndCreate, true, null);
+                if (!Directory.Exists(FoldertoCheckAndCreate))
+                    Directory.CreateDirectory(FoldertoCheckAndCreate);
                 EasyConfConnectLibV2.Net.Models.GlobalObjects.ApplicationRootPath = FoldertoCheckAndCreate;
                 System.IO.Directory.SetCurrentDirectory(current);
             }
@@ -453,9 +438,9 @@ namespace EasyConfConnect
 
         public void Initialize()
         {
-            GlobalObjects._NORRIRAAudioInt = new CameraNameDisplay.NORRIRAAudio(LibGlobalObjects.topSettings.applicationSettings.audioOutputs[0], null);
-            GlobalObjects._AudioInput = new CameraNameDisplay.AudioInput(0, LibGlobalObjects.topSettings.applicationSettings);
-            GlobalObjects._NORRIRAAudio = new CameraNameDisplay.NORRIRAAudio(LibGlobalObjects.topSettings.applicationSettings.audioOutputs[0], GlobalObjects._AudioInput);
+            GlobalObjects._NORRIRAAudioInt = new AudioStreamPlayer(LibGlobalObjects.topSettings.applicationSettings.audioOutputs[0], null);
+            GlobalObjects._AudioInput = new MicrophoneCapture(LibGlobalObjects.topSettings.applicationSettings.audioInputs[0], false);
+            GlobalObjects._NORRIRAAudio = new AudioStreamPlayer(LibGlobalObjects.topSettings.applicationSettings.audioOutputs[0], GlobalObjects._AudioInput);
 
             GlobalObjects.StreamCameras[0] = new CamerasHome() { CameraNumber = 0 };
             for (int index = 1; index <= 5; index++)
@@ -468,7 +453,7 @@ namespace EasyConfConnect
                 };
             }
 
-            MainLiveAudioVideoStream = new EasyConfConnectLibV2.EasyConfConnectLib(ClientDeviceApp.Mac, LibGlobalObjects.topSettings, true);
+            MainLiveAudioVideoStream = new EasyConfConnectLibV2.EasyConfConnectLib(ClientDeviceApp.Windows, LibGlobalObjects.topSettings, true);
             MainLiveAudioVideoStream.OnDisconnect += MainLiveAudioVideoStream_OnDisconnect;
             MainLiveAudioVideoStream.OnRequestKeyframe += MainLiveAudioVideoStream_OnRequestKeyframe;
             MainLiveAudioVideoStream.OnOneToOneReceived += MainLiveAudioVideoStream_OnOneToOneReceived;
@@ -538,14 +523,14 @@ namespace EasyConfConnect
                    {
                        int audiosindex = 0;
                        while (packet.ID >= audioBuffers.Count)
-                           audioBuffers.Add(GlobalObjects._NORRIRAAudio.CreateAudioBuffer(1.0f, $"ID={audiosindex++}"));
+                           audioBuffers.Add(GlobalObjects._NORRIRAAudio.CreateClient(1.0f, $"ID={audiosindex++}"));
 
                        int index;
                        if (packet.ID == 0)
                            index = 1;
                        else
                            index = packet.ID;
-                       audioBuffers[index - 1].DecodeAndAddSample(packet);
+                       audioBuffers[index - 1].DecodePacket(packet);
                    };
             }
         }
@@ -565,7 +550,7 @@ namespace EasyConfConnect
             mainDisplayView.SetOneOnOnePosition(pos);
         }
 
-        private void Instance_ScreenUpdated(AppKit.NSImage obj, AppKit.NSImage obj2)
+        private void Instance_ScreenUpdated(Bitmap obj, Bitmap obj2)
         {
             GlobalObjects.mainDisplay.mainDisplayView.DisplayToMainview(obj, obj2);
         }
@@ -577,16 +562,16 @@ namespace EasyConfConnect
                (float)y / (float)height);
         }
 
-        public void Drag(CGPoint location, CGPoint previousLocation, int width, int height)
+        public void Drag(PointF location, PointF previousLocation, int width, int height)
         {
             var l = new PointF((float)location.X / width, (float)location.Y / height);
             var p = new PointF((float)previousLocation.X / width, (float)previousLocation.Y / height);
             TemplateHandler.Instance.MouseDrag(l, p);
         }
 
-        internal void ScrollWheel(nfloat scrollingDeltaY, int x, int y, int width, int height)
+        internal void ScrollWheel(float scrollingDeltaY, int x, int y, int width, int height)
         {
-            TemplateHandler.Instance.MouseWheel((int)((nfloat)50.0f * scrollingDeltaY), (float)x / (float)width, (float)y / (float)height);
+            TemplateHandler.Instance.MouseWheel((int)(50.0f * scrollingDeltaY), (float)x / (float)width, (float)y / (float)height);
         }
 
         public void AddEncodedH264Frame(byte[] frame, uint frameTimeStamp, bool screenShare = false)

@@ -1,5 +1,3 @@
-using AppKit;
-using Foundation;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -7,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using SynopticEditor.Renderer.Helper;
 using NameSpaceSynopticEditor;
 
 namespace EasyConfConnect
@@ -87,14 +84,14 @@ namespace EasyConfConnect
             }
         }
 
-        internal ActiveTemplate ActiveTemplate { get; set; } = null;
+        internal SynopticCanvas ActiveTemplate { get; set; } = null;
 
         /// <summary>
         /// Starts at 1920x1080 until a layout sets its own size.
         /// </summary>
         internal Size RenderSize { get; private set; } = new Size(1920, 1080);
         internal event Action<Size> RenderSizeChanged;
-        internal event Action<NSImage, NSImage> ScreenUpdated;
+        internal event Action<Bitmap, Bitmap> ScreenUpdated;
 
         private Size screenSize = new Size(1920, 1080);
 
@@ -128,8 +125,8 @@ namespace EasyConfConnect
         /// </summary>
         private ReaderWriterLockSlim templatesReadWriteLockerSlim = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
 
-        private EasyConfIconObjectPainter objectPainter = new EasyConfIconObjectPainter();
-        private EasyConfConnectMouseEventListener mouseEventListener = new EasyConfConnectMouseEventListener();
+        private MeetingIconRenderer objectPainter = new MeetingIconRenderer();
+        private IconDropHandler mouseEventListener = new IconDropHandler();
 
         internal int CastedVoteIndex { get; set; } = -1;
 
@@ -140,7 +137,7 @@ namespace EasyConfConnect
         private TemplateHandler()
         {
             InitializeScreenUpdateThread();
-            GalmeTo.Utilities.PathSynopticImages = Path.Combine(EasyConfConnectLibV2.Net.Models.GlobalObjects.ApplicationRootPath, "LandingPage");
+            AppUtilities.cacheDirectory = Path.Combine(EasyConfConnectLibV2.Net.Models.GlobalObjects.ApplicationRootPath, "LandingPage");
             LoadKnownTemplates();
         }
 
@@ -180,7 +177,7 @@ namespace EasyConfConnect
                             // render runs is kept and served on the next pass instead of being
                             // lost.
                             _updateScreen = false;
-                            ActiveTemplate.RenderTemplate();
+                            ActiveTemplate.Refresh();
                             // Subtracts the render time from the 100 ms budget; a render of 30 ms
                             // sleeps 70 ms, and a render over 100 ms does not sleep, so redraws
                             // never run more often than about ten per second.
@@ -261,7 +258,7 @@ namespace EasyConfConnect
         {
             if (ActiveTemplate != null)
             {
-                return ActiveTemplate.GetAllowGrow();
+                return ActiveTemplate.CanGrow();
             }
             // Without an active layout the window is locked to the layout size rather than grown.
             return false;
@@ -271,7 +268,7 @@ namespace EasyConfConnect
         {
             if (ActiveTemplate != null)
             {
-                return ActiveTemplate.GetSize();
+                return ActiveTemplate.GetLayoutSize();
             }
             // Without an active layout the size falls back to 1920x1080, matching the start value
             // of RenderSize.
@@ -460,7 +457,7 @@ namespace EasyConfConnect
             }
             catch (Exception ex)
             {
-                GalmeTo.GlobalObjects.utils?.AddMessageStampedUdpAndFile("Warning: LoadKnownTemplates() failed for reason:" + ex.StackTrace);
+                GalmeTo.GlobalObjects.utils?.LogInstanceMessage("Warning: LoadKnownTemplates() failed for reason:" + ex.StackTrace);
             }
         }
 
@@ -642,8 +639,8 @@ namespace EasyConfConnect
                         {
                             // Handlers are removed before Dispose so the disposed object no longer
                             // raises screen updates or receives resize calls.
-                            ActiveTemplate.ScreenUpdated -= ActiveTemplate_ScreenUpdated;
-                            RenderSizeChanged -= ActiveTemplate.RenderFullTemplate;
+                            ActiveTemplate.RemoveRendered(ActiveTemplate_ScreenUpdated);
+                            RenderSizeChanged -= ActiveTemplate.Resize;
                             ActiveTemplate.Dispose();
                             ActiveTemplate = null;
                         }
@@ -668,12 +665,12 @@ namespace EasyConfConnect
                         string fullPath = Path.Combine(path, relativePathImages);
                         // The image path must be set before Initialize, which builds the layout
                         // from these images.
-                        ImageHandler.BaseImagePath = fullPath;
+                        TextRenderer.SetImageFolder(fullPath);
 
-                        ActiveTemplate = new ActiveTemplate();
-                        ActiveTemplate.Initialize(templates[_templateIdCurrentActiveTemplate], mouseEventListener, objectPainter);
-                        ActiveTemplate.ScreenUpdated -= ActiveTemplate_ScreenUpdated;
-                        ActiveTemplate.ScreenUpdated += ActiveTemplate_ScreenUpdated;
+                        ActiveTemplate = new SynopticCanvas();
+                        ActiveTemplate.BeginRender(templates[_templateIdCurrentActiveTemplate], mouseEventListener, objectPainter);
+                        ActiveTemplate.RemoveRendered(ActiveTemplate_ScreenUpdated);
+                        ActiveTemplate.AddRendered(ActiveTemplate_ScreenUpdated);
                     }
                     else
                     {
@@ -693,7 +690,7 @@ namespace EasyConfConnect
 
 
 
-        private void ActiveTemplate_ScreenUpdated(NSImage image, NSImage imageFront)
+        private void ActiveTemplate_ScreenUpdated(Bitmap image, Bitmap imageFront)
         {
             ScreenUpdated?.Invoke(image, imageFront);
         }
@@ -760,7 +757,7 @@ namespace EasyConfConnect
         {
             if (ActiveTemplate != null)
             {
-                ActiveTemplate.Click(x, y);
+                ActiveTemplate.HandleMouseUp(System.Windows.Forms.MouseButtons.Left, x, y);
             }
             else
             {
@@ -772,7 +769,7 @@ namespace EasyConfConnect
         {
             if (ActiveTemplate != null)
             {
-                ActiveTemplate.MouseWheel(delta, x, y);
+                ActiveTemplate.HandleMouseWheel(delta, x, y);
             }
             else
             {
@@ -784,7 +781,7 @@ namespace EasyConfConnect
         {
             if (ActiveTemplate != null)
             {
-                ActiveTemplate.MouseDrag(locationPoint, previousLocationPoint);
+                ActiveTemplate.HandleDragRegion(locationPoint, previousLocationPoint);
             }
             else
             {
@@ -807,7 +804,7 @@ namespace EasyConfConnect
                 {
                     if (templates.ContainsKey(owner.ReferenceTemplateId))
                     {
-                        return GalmeTo.Utilities.DeepCloneXML<ClassTemplateLayout>(templates[owner.ReferenceTemplateId]);
+                        return AppUtilities.XmlDeepCopy<ClassTemplateLayout>(templates[owner.ReferenceTemplateId]);
                     }
                     else return null;
                 }
@@ -910,7 +907,7 @@ namespace EasyConfConnect
         /// </summary>
         internal void ChangeToLandingPage()
         {
-            WebviewFactory.UnsetInForm(FormEasyConfConnect.main.form, true);
+            WebViewHost.UnsetInForm(FormEasyConfConnect.main.renderForm, true);
             if (_landingPage!=null)
             {
                 // The portrait landing page is used only in portrait orientation and only if one
@@ -981,109 +978,109 @@ namespace EasyConfConnect
         {
             if (template.clockSettings != null)
             {
-                GalmeTo.Utilities.CreateImageAndHash(ref template.clockSettings.ImageClockBytes, ref template.clockSettings.ImageClockBytesHash);
-                GalmeTo.Utilities.CreateImageAndHash(ref template.clockSettings.ImageClockDialHourBytes, ref template.clockSettings.ImageClockDialHourBytesHash);
-                GalmeTo.Utilities.CreateImageAndHash(ref template.clockSettings.ImageClockDialMinuteBytes, ref template.clockSettings.ImageClockDialMinuteBytesHash);
-                GalmeTo.Utilities.CreateImageAndHash(ref template.clockSettings.ImageClockDialSecondBytes, ref template.clockSettings.ImageClockDialSecondBytesHash);
-                GalmeTo.Utilities.CreateImageAndHash(ref template.clockSettings.ImageClockTopBytes, ref template.clockSettings.ImageClockTopBytesHash);
+                AppUtilities.SaveToCache(ref template.clockSettings.ImageClockBytes, ref template.clockSettings.ImageClockBytesHash);
+                AppUtilities.SaveToCache(ref template.clockSettings.ImageClockDialHourBytes, ref template.clockSettings.ImageClockDialHourBytesHash);
+                AppUtilities.SaveToCache(ref template.clockSettings.ImageClockDialMinuteBytes, ref template.clockSettings.ImageClockDialMinuteBytesHash);
+                AppUtilities.SaveToCache(ref template.clockSettings.ImageClockDialSecondBytes, ref template.clockSettings.ImageClockDialSecondBytesHash);
+                AppUtilities.SaveToCache(ref template.clockSettings.ImageClockTopBytes, ref template.clockSettings.ImageClockTopBytesHash);
             }
 
 
-            GalmeTo.Utilities.CreateImageAndHash(ref template.ImageBackGround, ref template.ImageBackGroundHash);
+            AppUtilities.SaveToCache(ref template.ImageBackGround, ref template.ImageBackGroundHash);
 
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconImage, ref template.IconImageHash);
+            AppUtilities.SaveToCache(ref template.IconImage, ref template.IconImageHash);
 
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconImageDefaultNoImage, ref template.IconImageDefaultNoImageHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconImageDefaultNoDelegateImage, ref template.IconImageDefaultNoDelegateImageHash);
-
-
-            GalmeTo.Utilities.CreateImageAndHash(ref template.AttendanceImage, ref template.AttendanceImageHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.AttendanceVotingImage, ref template.AttendanceVotingImageHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.SpeakerImageRed, ref template.SpeakerImageRedHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.SpeakerImageYellow, ref template.SpeakerImageYellowHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.SpeakerImageGreen, ref template.SpeakerImageGreenHash);
-
-            GalmeTo.Utilities.CreateImageAndHash(ref template.AttendanceImagePhoto, ref template.AttendanceImagePhotoHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.AttendanceVotingImagePhoto, ref template.AttendanceVotingImagePhotoHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.SpeakerImageRedPhoto, ref template.SpeakerImageRedPhotoHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.SpeakerImageYellowPhoto, ref template.SpeakerImageYellowPhotoHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.SpeakerImageGreenPhoto, ref template.SpeakerImageGreenPhotoHash);
-
-            GalmeTo.Utilities.CreateImageAndHash(ref template.ChairmanImage, ref template.ChairmanImageHash);
+            AppUtilities.SaveToCache(ref template.IconImageDefaultNoImage, ref template.IconImageDefaultNoImageHash);
+            AppUtilities.SaveToCache(ref template.IconImageDefaultNoDelegateImage, ref template.IconImageDefaultNoDelegateImageHash);
 
 
+            AppUtilities.SaveToCache(ref template.AttendanceImage, ref template.AttendanceImageHash);
+            AppUtilities.SaveToCache(ref template.AttendanceVotingImage, ref template.AttendanceVotingImageHash);
+            AppUtilities.SaveToCache(ref template.SpeakerImageRed, ref template.SpeakerImageRedHash);
+            AppUtilities.SaveToCache(ref template.SpeakerImageYellow, ref template.SpeakerImageYellowHash);
+            AppUtilities.SaveToCache(ref template.SpeakerImageGreen, ref template.SpeakerImageGreenHash);
 
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconImageVoteCasted, ref template.IconImageVoteCastedHash);
+            AppUtilities.SaveToCache(ref template.AttendanceImagePhoto, ref template.AttendanceImagePhotoHash);
+            AppUtilities.SaveToCache(ref template.AttendanceVotingImagePhoto, ref template.AttendanceVotingImagePhotoHash);
+            AppUtilities.SaveToCache(ref template.SpeakerImageRedPhoto, ref template.SpeakerImageRedPhotoHash);
+            AppUtilities.SaveToCache(ref template.SpeakerImageYellowPhoto, ref template.SpeakerImageYellowPhotoHash);
+            AppUtilities.SaveToCache(ref template.SpeakerImageGreenPhoto, ref template.SpeakerImageGreenPhotoHash);
 
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconImageVoteCastedPhoto, ref template.IconImageVoteCastedPhotoHash);
+            AppUtilities.SaveToCache(ref template.ChairmanImage, ref template.ChairmanImageHash);
+
+
+
+            AppUtilities.SaveToCache(ref template.IconImageVoteCasted, ref template.IconImageVoteCastedHash);
+
+            AppUtilities.SaveToCache(ref template.IconImageVoteCastedPhoto, ref template.IconImageVoteCastedPhotoHash);
 
             // Loops run over the hash arrays, so each image array must be at least as long as its
             // hash array.
             for (int i = 0; i < template.IconVotingAnswerHash.Length; i++)
-                GalmeTo.Utilities.CreateImageAndHash(ref template.IconVotingAnswer[i], ref template.IconVotingAnswerHash[i]);
+                AppUtilities.SaveToCache(ref template.IconVotingAnswer[i], ref template.IconVotingAnswerHash[i]);
 
             for (int i = 0; i < template.IconVotingAnswerPhotoHash.Length; i++)
-                GalmeTo.Utilities.CreateImageAndHash(ref template.IconVotingAnswerPhoto[i], ref template.IconVotingAnswerPhotoHash[i]);
+                AppUtilities.SaveToCache(ref template.IconVotingAnswerPhoto[i], ref template.IconVotingAnswerPhotoHash[i]);
 
 
             for (int i = 0; i < template.IconVotingAnswerMultiHash.Length; i++)
-                GalmeTo.Utilities.CreateImageAndHash(ref template.IconVotingAnswerMulti[i], ref template.IconVotingAnswerMultiHash[i]);
+                AppUtilities.SaveToCache(ref template.IconVotingAnswerMulti[i], ref template.IconVotingAnswerMultiHash[i]);
 
             for (int i = 0; i < template.IconVotingAnswerMultiPhotoHash.Length; i++)
-                GalmeTo.Utilities.CreateImageAndHash(ref template.IconVotingAnswerMultiPhoto[i], ref template.IconVotingAnswerMultiPhotoHash[i]);
+                AppUtilities.SaveToCache(ref template.IconVotingAnswerMultiPhoto[i], ref template.IconVotingAnswerMultiPhotoHash[i]);
 
 
             for (int i = 0; i < template.IconVotingAnswerMultiIndivHash.Length; i++)
-                GalmeTo.Utilities.CreateImageAndHash(ref template.IconVotingAnswerMultiIndiv[i], ref template.IconVotingAnswerMultiIndivHash[i]);
+                AppUtilities.SaveToCache(ref template.IconVotingAnswerMultiIndiv[i], ref template.IconVotingAnswerMultiIndivHash[i]);
 
             for (int i = 0; i < template.IndivIconVotingAnswerHash.Length; i++)
-                GalmeTo.Utilities.CreateImageAndHash(ref template.IndivIconVotingAnswer[i], ref template.IndivIconVotingAnswerHash[i]);
+                AppUtilities.SaveToCache(ref template.IndivIconVotingAnswer[i], ref template.IndivIconVotingAnswerHash[i]);
 
             for (int i = 0; i < template.TouchIconVotingAnswerHash.Length; i++)
-                GalmeTo.Utilities.CreateImageAndHash(ref template.TouchIconVotingAnswer[i], ref template.TouchIconVotingAnswerHash[i]);
+                AppUtilities.SaveToCache(ref template.TouchIconVotingAnswer[i], ref template.TouchIconVotingAnswerHash[i]);
 
             if (template.TouchIconMultivoteAnswerHash != null)
             {
                 for (int i = 0; i < template.TouchIconMultivoteAnswerHash.Length; i++)
-                    GalmeTo.Utilities.CreateImageAndHash(ref template.TouchIconMultivoteAnswer[i], ref template.TouchIconMultivoteAnswerHash[i]);
+                    AppUtilities.SaveToCache(ref template.TouchIconMultivoteAnswer[i], ref template.TouchIconMultivoteAnswerHash[i]);
             }
 
             for (int i = 0; i < template.BatteryStatusHash.Length; i++)
-                GalmeTo.Utilities.CreateImageAndHash(ref template.BatteryStatus[i], ref template.BatteryStatusHash[i]);
+                AppUtilities.SaveToCache(ref template.BatteryStatus[i], ref template.BatteryStatusHash[i]);
 
             for (int i = 0; i < template.SignalStrengthStatusHash.Length; i++)
-                GalmeTo.Utilities.CreateImageAndHash(ref template.SignalStrengthStatus[i], ref template.SignalStrengthStatusHash[i]);
+                AppUtilities.SaveToCache(ref template.SignalStrengthStatus[i], ref template.SignalStrengthStatusHash[i]);
 
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconVotingAnswerCastedOnly, ref template.IconVotingAnswerCastedOnlyHash);
-
-
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconPlus, ref template.IconPlusHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconMinus, ref template.IconMinusHash);
-
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconOK, ref template.IconOKHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconEdit, ref template.IconEditHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconListUp, ref template.IconListUpHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconListDown, ref template.IconListDownHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconListDelOn, ref template.IconListDelOnHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconListDelRequest, ref template.IconListDelRequestHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconListDelNeutral, ref template.IconListDelNeutralHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconListCancel, ref template.IconListCancelHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconListMicNeutral, ref template.IconListMicNeutralHash);
-
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IndivIconNotVoted, ref template.IndivIconNotVotedHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.TouchIconImage, ref template.TouchIconImageHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.TouchActive, ref template.TouchActiveHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.TouchInactive, ref template.TouchInactiveHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconListExpandMinus, ref template.IconListExpandMinusHash);
-            GalmeTo.Utilities.CreateImageAndHash(ref template.IconListExpandPlus, ref template.IconListExpandPlusHash);
+            AppUtilities.SaveToCache(ref template.IconVotingAnswerCastedOnly, ref template.IconVotingAnswerCastedOnlyHash);
 
 
-            GalmeTo.Utilities.CreateImageAndHash(ref template.SynopticCameraIcon, ref template.SynopticCameraIconHash);
+            AppUtilities.SaveToCache(ref template.IconPlus, ref template.IconPlusHash);
+            AppUtilities.SaveToCache(ref template.IconMinus, ref template.IconMinusHash);
+
+            AppUtilities.SaveToCache(ref template.IconOK, ref template.IconOKHash);
+            AppUtilities.SaveToCache(ref template.IconEdit, ref template.IconEditHash);
+            AppUtilities.SaveToCache(ref template.IconListUp, ref template.IconListUpHash);
+            AppUtilities.SaveToCache(ref template.IconListDown, ref template.IconListDownHash);
+            AppUtilities.SaveToCache(ref template.IconListDelOn, ref template.IconListDelOnHash);
+            AppUtilities.SaveToCache(ref template.IconListDelRequest, ref template.IconListDelRequestHash);
+            AppUtilities.SaveToCache(ref template.IconListDelNeutral, ref template.IconListDelNeutralHash);
+            AppUtilities.SaveToCache(ref template.IconListCancel, ref template.IconListCancelHash);
+            AppUtilities.SaveToCache(ref template.IconListMicNeutral, ref template.IconListMicNeutralHash);
+
+            AppUtilities.SaveToCache(ref template.IndivIconNotVoted, ref template.IndivIconNotVotedHash);
+            AppUtilities.SaveToCache(ref template.TouchIconImage, ref template.TouchIconImageHash);
+            AppUtilities.SaveToCache(ref template.TouchActive, ref template.TouchActiveHash);
+            AppUtilities.SaveToCache(ref template.TouchInactive, ref template.TouchInactiveHash);
+            AppUtilities.SaveToCache(ref template.IconListExpandMinus, ref template.IconListExpandMinusHash);
+            AppUtilities.SaveToCache(ref template.IconListExpandPlus, ref template.IconListExpandPlusHash);
+
+
+            AppUtilities.SaveToCache(ref template.SynopticCameraIcon, ref template.SynopticCameraIconHash);
 
             foreach (var io in template.IconObjects)
             {
-                GalmeTo.Utilities.CreateImageAndHash(ref io.IconImage, ref io.IconImageHash);
-                GalmeTo.Utilities.CreateImageAndHash(ref io.IconActiveImage, ref io.IconActiveImageHash);
+                AppUtilities.SaveToCache(ref io.IconImage, ref io.IconImageHash);
+                AppUtilities.SaveToCache(ref io.IconActiveImage, ref io.IconActiveImageHash);
 
                 switch (io.type)
                 {
@@ -1093,8 +1090,8 @@ namespace EasyConfConnect
                         ConnectAllAudioControlSettings con = io.ConnectAllAudioControlSettings;
                         if (con != null)
                         {
-                            GalmeTo.Utilities.CreateImageAndHash(ref con.InputIcon, ref con.InputIconHash);
-                            GalmeTo.Utilities.CreateImageAndHash(ref con.OutputIcon, ref con.OutputIconHash);
+                            AppUtilities.SaveToCache(ref con.InputIcon, ref con.InputIconHash);
+                            AppUtilities.SaveToCache(ref con.OutputIcon, ref con.OutputIconHash);
                         }
                         break;
                 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using GlobalSharedDataLib.GalmeTo.Models;
 
 namespace EasyConfConnectLibV2.Net.Models
@@ -18,6 +19,17 @@ namespace EasyConfConnectLibV2.Net.Models
         /// </summary>
         public static string StartUpHash = "";
         public static StreamSettings streamSettingsHome = new StreamSettings();
+        /// <summary>
+        /// The interface languages, the chosen one, and its texts by identifier.
+        /// </summary>
+        public static List<LanguageClass> Languages = new List<LanguageClass>();
+        public static string LanguageName = "";
+        public static Dictionary<string, string> Language2 = new Dictionary<string, string>();
+        /// <summary>
+        /// The interpretation channels besides the floor (channel 0): EasyConfConnectLib's audio
+        /// channels 1 to 5.
+        /// </summary>
+        public static int AmountOfTranslationChannels = 5;
     }
 
     /// <summary>

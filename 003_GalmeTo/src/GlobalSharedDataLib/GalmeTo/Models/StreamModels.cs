@@ -26,6 +26,11 @@ namespace GlobalSharedDataLib.GalmeTo.Models
     {
         public ConnectionState state;
         public bool SourceMicActive;
+        /// <summary>
+        /// The participant called, and the video channel the call is heard on.
+        /// </summary>
+        public Guid DestinationPersonID;
+        public int DestinationChannelID;
     }
 
     [Serializable]
