@@ -28,7 +28,7 @@ static class Localization
     /// </summary>
     static Localization()
     {
-        string json = Encoding.UTF8.GetString(LocalizedResources2.GetBytesResource2());
+        string json = Encoding.UTF8.GetString(LocalizedResources.GetBytesResource2());
         // If the resource does not deserialize to the nested dictionary, the empty map is kept.
         if (JsonConvert.DeserializeObject(json, typeof(Dictionary<string, Dictionary<string, string>>)) is Dictionary<string, Dictionary<string, string>> tables)
         {
@@ -50,7 +50,7 @@ static class Localization
             GlobalObjects.topSettings.LanguageSelection = found ? languageCode : Environment.NewLine;
         }
         SetLanguage(GlobalObjects.topSettings.LanguageSelection);
-        AppState.ErrorLogger?.cmo($"{AppState.ol.cad} {currentLanguage}");
+        GalmeTo.GlobalObjects.utils?.LogInstanceMessage($"{ResourceStrings.Text2} {currentLanguage}");
     }
     #endregion
 

@@ -29,4 +29,17 @@ internal sealed class LocalizedResources
   {
     resourceCulture = value;
   }
+
+  /// <summary>
+  /// The interface texts as JSON: for each key, its text by language code.
+  /// </summary>
+  internal static byte[] GetBytesResource2()
+  {
+    using (var stream = typeof(LocalizedResources).Assembly.GetManifestResourceStream("translations.json"))
+    using (var bytes = new System.IO.MemoryStream())
+    {
+      stream.CopyTo(bytes);
+      return bytes.ToArray();
+    }
+  }
 }

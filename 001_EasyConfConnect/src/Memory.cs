@@ -1,5 +1,4 @@
 using System;
-using ObjCRuntime;
 using System.Runtime.InteropServices;
 
 public class Memory

@@ -1,23 +1,14 @@
 using System;
 using System.Linq;
-using AppKit;
-using Foundation;
+using System.Drawing;
+using System.Drawing.Imaging;
 
 public class Tools
 {
-    public static void SaveImage(string location,NSImage bitmap)
+    public static void SaveImage(string location, Bitmap bitmap)
     {
-        using (var imageRep = new NSBitmapImageRep(bitmap.CGImage))
-        {
-            // A compression factor of 1.0 means no compression. PNG output does not lose data
-            // either way.
-            NSDictionary compressionSettings = NSDictionary.FromObjectAndKey(
-                new NSNumber(1.0), new NSString("NSImageCompressionFactor"));
-            using (var imagedata = imageRep.RepresentationUsingTypeProperties(NSBitmapImageFileType.Png, compressionSettings))
-            {
-                imagedata.Save(location, false);
-            }
-        }
+        // PNG output does not lose data.
+        bitmap.Save(location, ImageFormat.Png);
     }
     public static object InvokeMethodStatic(Type aType, string methodName, params object[] methodParams)
     {

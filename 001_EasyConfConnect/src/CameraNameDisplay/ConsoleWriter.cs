@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using CoreGraphics;
-using Foundation;
 
 namespace CameraNameDisplay
 {
@@ -76,12 +74,10 @@ namespace CameraNameDisplay
                 // For example, 2024 + 1 + 11 and 2024 + 11 + 1 both give 2024111.
                 var consoleLog = "log_console_" + DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day + ".txt";
                 var errorLog = "log_error_" + DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day + ".txt";
-                var fileManager = NSFileManager.DefaultManager;
-                var myurls = fileManager.GetUrls(NSSearchPathDirectory.ApplicationSupportDirectory, NSSearchPathDomain.User);
-                var myDefaultFolder = myurls.FirstOrDefault().Path.ToString();
+                var myDefaultFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 var summer = myDefaultFolder + "/NORRIRA";
-                if (!fileManager.FileExists(summer))
-                    fileManager.CreateDirectory(summer, false, null);
+                if (!Directory.Exists(summer))
+                    Directory.CreateDirectory(summer);
                 consoleLog = summer + "/" + consoleLog;
                 errorLog = summer + "/" + errorLog;
                 if (!File.Exists(consoleLog))

@@ -1,8 +1,3 @@
-using AVFoundation;
-using Foundation;
-using AppKit;
-using CoreGraphics;
-using ImageKit;
 
 namespace EasyConfConnectMACOS
 {

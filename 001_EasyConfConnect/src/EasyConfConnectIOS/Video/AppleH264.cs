@@ -1,6 +1,5 @@
 using System.Drawing.Imaging;
 using EasyConfConnectLibV2.Net.Models;
-using CoreGraphics;
 
 namespace EasyConfConnectIOS.Video
 {
