@@ -24,7 +24,7 @@ using LibGlobalObjects = EasyConfConnectLibV2.Net.Models.GlobalObjects;
 
 namespace EasyConfConnect
 {
-    public class FormEasyConfConnect : IDisposable
+    public partial class FormEasyConfConnect : IDisposable
     {
         internal object form = new object();
         public const string DataRootName = "NORRIRA AudioVisual";
