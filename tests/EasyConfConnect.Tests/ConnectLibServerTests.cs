@@ -137,7 +137,7 @@ namespace EasyConfConnect.Tests
 
             lib.Connect(Account("Ada"));
 
-            WaitFor(() => approvals == 1 && lib.RejectedReason == RejectedReason.Accepted, "approval");
+            WaitFor(() => approvals == 1 && lib.RejectedReason == RejectedReason.Accepted && lib.CurrentParticipant != null, "approval");
             Assert.Equal(Server.Data.Subject, lib.MeetingInfo.MeetingSubject);
             Assert.Equal(Server.Data.HostName, lib.MeetingInfo.HostName);
             Assert.Equal(Server.Data.Participants.Select(p => p.FirstName + " " + p.LastName), lib.Participants.Select(p => p.Name));
@@ -177,7 +177,7 @@ namespace EasyConfConnect.Tests
 
             lib.Connect(hash);
 
-            WaitFor(() => lib.MeetingInfo.Approved, "approval");
+            WaitFor(() => lib.MeetingInfo.Approved && lib.CurrentParticipant != null, "approval");
             Assert.Equal(account.RemoteAuthenticationID, lib.MeetingInfo.RemoteAuthenticationID);
             Assert.Equal("Ada Lovelace", lib.CurrentParticipant.Name);
         }
