@@ -155,6 +155,21 @@ namespace EasyConfConnect
             oneOnOnePosition = position;
         }
 
+        /// <summary>
+        /// A received frame of video channel ID goes to the camera slot that shows that channel.
+        /// The tree holds no H.264 decoder, so the slot counts the frames it receives.
+        /// </summary>
+        public void AddH264Frame(byte[] buffer, int ID = 1)
+        {
+            foreach (NameSpaceMeetingPresenter.CamerasHome camera in GalmeTo.GlobalObjects.StreamCameras)
+            {
+                if (camera != null && camera.VideoChannelDecodeNumber == ID)
+                {
+                    camera.CurrentAmountOfFrames++;
+                }
+            }
+        }
+
         public void Repos()
         {
             SetWebcamVideoWindowsPosition(webcamVideoWindowPosition);

@@ -907,7 +907,7 @@ namespace EasyConfConnect
         /// </summary>
         internal void ChangeToLandingPage()
         {
-            WebViewHost.UnsetInForm(FormEasyConfConnect.main.renderForm, true);
+            WebViewHost.UnsetInForm(FormEasyConfConnect.main.mainDisplayView, true);
             if (_landingPage!=null)
             {
                 // The portrait landing page is used only in portrait orientation and only if one

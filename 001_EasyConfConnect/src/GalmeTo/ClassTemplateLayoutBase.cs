@@ -26,6 +26,9 @@ namespace GalmeTo
         public int BackgroundColor = Color.Black.ToArgb();
         public GenericColorSettings genericColorSettings;
 
+        public byte[] IconImage;
+        public byte[] IconImageHash;
+
         public void Dispose()
         {
         }

@@ -11,6 +11,12 @@ namespace GlobalSharedDataLib.GalmeTo.Models
     [Serializable]
     public class Activity
     {
+        /// <summary>
+        /// The system this client runs as, named in the activities it sends.
+        /// </summary>
+        public static Guid GlobalActivitySystemGuid;
+        public static string GlobalActivitySystemName = "";
+
         public EnumActivityType Type;
     }
 

@@ -20,6 +20,19 @@ namespace GlobalSharedDataLib.GalmeTo.Models
         public int VersionUpper;
         public int VersionLower;
         public int VersionBuild;
+        /// <summary>
+        /// This client system's identity; a new one is made once and then stored.
+        /// </summary>
+        public Guid SystemGuid = Guid.NewGuid();
+        public string SystemName = Environment.MachineName;
+        /// <summary>
+        /// Opens the control window by itself for a participant with manage rights.
+        /// </summary>
+        public bool AutoOpenControlWindow;
+        /// <summary>
+        /// The interface language's code; empty until chosen.
+        /// </summary>
+        public string LanguageSelection = "";
 
         /// <summary>
         /// Never null: assigning null keeps an empty proxy setting.
