@@ -9,12 +9,13 @@ using GalmeTo;
 using NameSpaceMeetingPresenter;
 using NameSpaceSynopticEditor;
 using GlobalSharedDataLib.GalmeTo.Models.Enums;
+using GlobalObjects = EasyConfConnectLibV2.Net.Models.GlobalObjects;
 
 /// <summary>
 /// Paints template icons from live conference state and records the screen areas used for video and
 /// panels.
 /// </summary>
-internal sealed class MeetingIconRenderer : IIconRenderer
+internal sealed class MeetingIconRenderer : IClassIconObjectPainter
 {
     private ClassTemplateLayout CurrentTemplate;
 
@@ -22,7 +23,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
     /// <summary>
     /// Stores the template used for all sizes, colours and default images in later drawing.
     /// </summary>
-    public void SetTemplateLayout(ClassTemplateLayout t)
+    public void SetCurrentTemplate(ClassTemplateLayout t)
     {
         if (t == null)
             Console.WriteLine("H");
@@ -31,8 +32,8 @@ internal sealed class MeetingIconRenderer : IIconRenderer
     }
 
     /// <summary>
-    /// Normalised (0..1) areas are collected during PaintIcon and handed to the form by
-    /// ApplyLayoutBounds. An area whose icon is not painted stays Empty.
+    /// Normalised (0..1) areas are collected during DrawIconObject and handed to the form by
+    /// EndDrawing. An area whose icon is not painted stays Empty.
     /// </summary>
     private RectangleF touchpadrectangel = RectangleF.Empty;
     private RectangleF touchpadrectangel2 = RectangleF.Empty;
@@ -41,10 +42,10 @@ internal sealed class MeetingIconRenderer : IIconRenderer
 
 
     /// <summary>
-    /// Clears all four areas. An area is only non-empty again after a PaintIcon call reaches its
+    /// Clears all four areas. An area is only non-empty again after a DrawIconObject call reaches its
     /// icon type.
     /// </summary>
-    public void ResetBounds()
+    public void StartDrawing()
     {
         this.touchpadrectangel = RectangleF.Empty;
         this.TouchPadEditRectangle = RectangleF.Empty;
@@ -55,14 +56,14 @@ internal sealed class MeetingIconRenderer : IIconRenderer
 
     /// <summary>
     /// Sends the video, content, participant and edit areas to the form as they stand. Any area not
-    /// filled since ResetBounds is sent as Empty.
+    /// filled since StartDrawing is sent as Empty.
     /// </summary>
-    public void ApplyLayoutBounds()
+    public void EndDrawing()
     {
-        EasyConfConnect.FormEasyConfConnect.Instance.SetVideoRect(this.touchpadrectangel);
-        EasyConfConnect.FormEasyConfConnect.Instance.SetContentRect(this.touchpadrectangel2);
-        EasyConfConnect.FormEasyConfConnect.Instance.SetParticipantRect(this.touchpadrectangel3);
-        EasyConfConnect.FormEasyConfConnect.Instance.SetVideoBounds(this.TouchPadEditRectangle);
+        EasyConfConnect.FormEasyConfConnect.main.SetMainVideoWindowsPosition(this.touchpadrectangel);
+        EasyConfConnect.FormEasyConfConnect.main.SetWebcamVideoWindowsPosition(this.touchpadrectangel2);
+        EasyConfConnect.FormEasyConfConnect.main.SetOneOnOnePosition(this.touchpadrectangel3);
+        EasyConfConnect.FormEasyConfConnect.main.SetVideoBounds(this.TouchPadEditRectangle);
     }
 
 
@@ -70,23 +71,23 @@ internal sealed class MeetingIconRenderer : IIconRenderer
 
 
 
-    public void PaintIcon(Graphics g, ClassIconObjectPair so)
+    public void DrawIconObject(Graphics g, ClassIconObjectPair so)
     {
         // Without a stream channel nothing is drawn and no layout area is recorded for this icon.
-        if (EasyConfConnect.FormEasyConfConnect.conferenceLib.StreamChannel == null)
+        if (EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel == null)
             return;
 
         // activity is null when the identity has no initial meeting conditions. Every voting case
         // checks for that before reading results.
-        VotingActivity activity = EasyConfConnect.FormEasyConfConnect.conferenceLib.StreamChannel.controlState.myIdentity.initialMeetingConditions?.votingActivity;
+        GlobalSharedDataLib.GalmeTo.Models.VotingActivity activity = EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.myIdentity.initialMeetingConditions?.votingActivity;
 
-        Size screensize = AppContext2.GetInstance().GetPanelSize();
+        Size screensize = TemplateHandler.Instance.RenderSize;
 
 
 
 
         // Icons tagged "vote" are hidden entirely unless manage buttons are shown.
-        if (so.iconobject.TagVisibility.Contains("vote") && !EasyConfConnect.FormEasyConfConnect.conferenceLib.StreamChannel.ShowManageButtons)
+        if (so.iconobject.TagVisibility.Contains("vote") && !EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.ShowManageButtons)
             return;
         // Icons that render themselves bypass the type switch completely.
         IconObjectBase iconObjectBase = so as IconObjectBase;
@@ -179,9 +180,9 @@ internal sealed class MeetingIconRenderer : IIconRenderer
                     // The text starts with the type name and a newline. The whole string,
                     // including that prefix, is passed through TranslateKey.
                     String text = string.Format("{0}", so.iconobject.type.ToString() + "\n");
-                    if (EasyConfConnect.FormEasyConfConnect.conferenceLib.MeetingInfo.Approved == true)
+                    if (EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.MeetingInfo.Approved == true)
                     {
-                        if (EasyConfConnect.FormEasyConfConnect.conferenceLib.StreamChannel.controlState.myIdentity.reason == RejectedReason.hostWaiting)
+                        if (EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.myIdentity.reason == RejectedReason.hostWaiting)
                             text = Localization.TranslateKey(text + "Access given - wait for host" + "\n");
                         else
                             text = Localization.TranslateKey(text + "Access allowed" + "\n");
@@ -191,16 +192,16 @@ internal sealed class MeetingIconRenderer : IIconRenderer
 
                         // Four or more failed connections replace the rejection reason with the
                         // connection message.
-                        if (EasyConfConnect.FormEasyConfConnect.conferenceLib.StreamChannel.ConnectionFailCount > 3)
+                        if (EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.ConnectionFailCount > 3)
                             text = Localization.TranslateKey(text + "Problem with connection");
                         else
-                            text = Localization.TranslateKey(text + "" + EasyConfConnect.FormEasyConfConnect.conferenceLib.RejectedReason + "");
+                            text = Localization.TranslateKey(text + "" + EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.RejectedReason + "");
                     }
 
                     // The host name placeholder is substituted after translation, so translated
                     // texts must keep the literal {HostName} token.
                     if (text.Contains("{HostName}"))
-                        text = text.Replace("{HostName}", EasyConfConnect.FormEasyConfConnect.conferenceLib.MeetingInfo.HostName);
+                        text = text.Replace("{HostName}", EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.MeetingInfo.HostName);
 
                     DrawText(g, text, so, CurrentTemplate);
                 }
@@ -312,7 +313,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
                         // below.
                         if (so.iconobject.Value <= activity.Voting.Answers.AnswerContainer.Count)
                         {
-                            if (EasyConfConnect.FormEasyConfConnect.conferenceLib.VotingInfo.HasVotingRight == true)
+                            if (EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.VotingInfo.HasVotingRight == true)
                                 so.EnabledState = EnumControlButtonEnabledState.Enabled;
                             else
                                 so.EnabledState = EnumControlButtonEnabledState.Disabled;
@@ -325,7 +326,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
 
                             // Shown active when the answer index currently being sent matches this
                             // button's answer number.
-                            so.ActiveButtonState = AppContext2.GetInstance().GetActiveSendIndex() == so.iconobject.Value ? EnumControlButtonActiveState.Active : EnumControlButtonActiveState.Inactive;
+                            so.ActiveButtonState = TemplateHandler.Instance.CastedVoteIndex == so.iconobject.Value ? EnumControlButtonActiveState.Active : EnumControlButtonActiveState.Inactive;
                             Image xImage = ReturnCurrentVotingImage(so.iconobject.Value);
                             if (xImage != null)
                                 GraphicsHelper.DrawTransparentImage(g, xImage, so.iconobject.GetRectangle(CurrentTemplate.Width, CurrentTemplate.Height, screensize), 1);
@@ -354,7 +355,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
                 break;
             case EnumDragDropType.EnumDragDropMultiVoteStopIcon:
                 {
-                    Int32 RaiseHandState = AppState.VotingState;
+                    Int32 RaiseHandState = GalmeTo.GlobalObjects.ChatNotificationCount;
                     // A VotingState of 0 shows the icon inactive. Any positive value also draws
                     // that value as text.
                     so.ActiveButtonState = RaiseHandState == 0 ? EnumControlButtonActiveState.Inactive : EnumControlButtonActiveState.Active;
@@ -410,7 +411,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
                 break;
             case EnumDragDropType.EnumDragDropMeetingSubject:
                 {
-                    string holdtext = EasyConfConnect.FormEasyConfConnect.conferenceLib.MeetingInfo.MeetingSubject;
+                    string holdtext = EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.MeetingInfo.MeetingSubject;
                     DrawLabel(g, holdtext, so, CurrentTemplate);
                 }
                 break;
@@ -418,7 +419,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
                 {
                     // A missing agenda title draws an empty label, but the label rectangle is
                     // still painted.
-                    string holdtext = EasyConfConnect.FormEasyConfConnect.conferenceLib.AgendaInfo.Title ?? string.Empty;
+                    string holdtext = EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.AgendaInfo.Title ?? string.Empty;
                     DrawLabel(g, holdtext, so, CurrentTemplate);
                 }
                 break;
@@ -426,7 +427,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
 
             case EnumDragDropType.EnumDragDropPresenterLabel:
                 {
-                    string holdtext = EasyConfConnect.FormEasyConfConnect.conferenceLib.MeetingInfo.HostName ?? string.Empty;
+                    string holdtext = EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.MeetingInfo.HostName ?? string.Empty;
                     DrawText(g, holdtext, so, CurrentTemplate);
                 }
 
@@ -447,7 +448,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
 
 
 
-                    String holdtext = EasyConfConnect.FormEasyConfConnect.conferenceLib.CurrentParticipant.Name;
+                    String holdtext = EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.Name;
                     DrawText(g, holdtext, so, CurrentTemplate);
                 }
 
@@ -462,7 +463,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
                         {
                             // Push-to-talk is enabled only when the meeting is approved and the
                             // user is not waiting before joining.
-                            if (EasyConfConnect.FormEasyConfConnect.conferenceLib.MeetingInfo.Approved == true && !AppState.Settings.WaitingBeforeJoining)
+                            if (EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.MeetingInfo.Approved == true && !GalmeTo.GlobalObjects.Settings.WaitingBeforeJoining)
                                 so.EnabledState = EnumControlButtonEnabledState.Enabled;
                             else
                                 so.EnabledState = EnumControlButtonEnabledState.Disabled;
@@ -477,7 +478,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
                             String text;
                             // While waiting before joining, the fixed waiting text replaces the
                             // translated icon name.
-                            if (AppState.Settings.WaitingBeforeJoining)
+                            if (GalmeTo.GlobalObjects.Settings.WaitingBeforeJoining)
                                 text = "Waiting before joining";
                             else
                                 text = Localization.TranslateIconName(so.iconobject);
@@ -494,7 +495,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
                             // With the null-conditional chain, a missing library or participant
                             // yields null, and null is not equal to RequestStatus.none, so that
                             // case also takes the active branch.
-                            if (EasyConfConnect.FormEasyConfConnect.conferenceLib?.CurrentParticipant?.ScreenShareStatus != RequestStatus.none)
+                            if (EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream?.CurrentParticipant?.ScreenShareStatus != RequestStatus.none)
                             {
                                 so.FontIsActive = true;
                                 BackgroundColor = GraphicsHelper.GetColor(CurrentTemplate.genericColorSettings.AciveMicColor, -1);
@@ -530,7 +531,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
                         {
                             Image xImage = null;
                             Color BackgroundColor;
-                            if (EasyConfConnect.FormEasyConfConnect.Instance.IsHostActive())
+                            if (EasyConfConnect.FormEasyConfConnect.main.MuteWebcam)
                             {
                                 so.FontIsActive = true;
                                 BackgroundColor = GraphicsHelper.GetColor(CurrentTemplate.genericColorSettings.AciveMicColor, -1);
@@ -563,7 +564,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
                         {
                             Image xImage = null;
                             Color BackgroundColor;
-                            if (EasyConfConnect.FormEasyConfConnect.Instance.IsDisplayAvailable())
+                            if (!AudioInputControl.IsMicEnabled())
                             {
                                 so.FontIsActive = true;
                                 BackgroundColor = GraphicsHelper.GetColor(CurrentTemplate.genericColorSettings.AciveMicColor, -1);
@@ -595,7 +596,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
                         {
                             Image xImage = null;
                             Color BackgroundColor;
-                            if (EasyConfConnect.FormEasyConfConnect.conferenceLib.CurrentParticipant.RaiseHandStatus == true)
+                            if (EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.RaiseHandStatus == true)
                             {
                                 so.FontIsActive = true;
                                 BackgroundColor = GraphicsHelper.GetColor(Color.DimGray);
@@ -630,7 +631,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
                             // The enabled state is reset on every paint and only the on-call
                             // branch below disables it again.
                             so.EnabledState = EnumControlButtonEnabledState.Enabled;
-                            if (EasyConfConnect.FormEasyConfConnect.conferenceLib.oneToOneCall.SourceMicActive == true)
+                            if (EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.oneToOneCall.SourceMicActive == true)
                             {
                                 so.FontIsActive = true;
                                 BackgroundColor = GraphicsHelper.GetColor(Color.DimGray);
@@ -645,7 +646,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
                                 xImage = TextRenderer.LoadImage(so.iconobject.IconImageHash);
                                 // A non-technician in an active one-to-one call whose own mic is
                                 // not active sees the button disabled and drawn at 25% opacity.
-                                if (EasyConfConnect.FormEasyConfConnect.conferenceLib.CurrentParticipant.IsTechnician == false && EasyConfConnect.FormEasyConfConnect.conferenceLib.oneToOneCall.state == ConnectionState.OnCall)
+                                if (EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.Istechnician == false && EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.oneToOneCall.state == GlobalSharedDataLib.GalmeTo.Models.Enums.ConnectionState.OnCall)
                                 {
                                     BackgroundColor = GraphicsHelper.GetColor(Color.FromArgb(128, 128, 128, 128));
                                     alfa = .25f;
@@ -679,7 +680,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
                             // State priority is: last active speaker, then requested microphone,
                             // then off. Each state picks both a custom image and a fallback
                             // colour.
-                            if (EasyConfConnect.FormEasyConfConnect.conferenceLib.StreamChannel.LastActive == true)
+                            if (EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.LastActive == true)
                             {
                                 if (tc != null)
                                     customimage = TextRenderer.LoadImage(tc.IconMicrophoneOnHash);
@@ -687,7 +688,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
                                 BackgroundColor = GraphicsHelper.GetColor(CurrentTemplate.genericColorSettings.AciveMicColor, -1);
                             }
                             else
-                                if (EasyConfConnect.FormEasyConfConnect.conferenceLib.CurrentParticipant.MicrophoneStatus == RequestStatus.requested)
+                                if (EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.MicrophoneStatus == RequestStatus.requested)
                             {
                                 if (tc != null)
                                     customimage = TextRenderer.LoadImage(tc.IconMicrophoneInRequestHash);
@@ -754,7 +755,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
             so.ActiveButtonState = EnumControlButtonActiveState.Active;
             so.FontIsActive = true;
 
-            AppContext2.GetInstance().ResetToggleButtons();
+            TemplateHandler.Instance.UpdateScreen();
         }
         else
         {
@@ -765,7 +766,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
 
     private Image ReturnCurrentVotingImage(Int32 AnswerIndex)
     {
-        var Answer = EasyConfConnect.FormEasyConfConnect.conferenceLib.VotingInfo;
+        var Answer = EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.VotingInfo;
 
         // position is the list index of the answer whose ID equals AnswerIndex. The ID and the
         // list order are not assumed to match.
@@ -828,7 +829,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
     /// </summary>
     internal static void DrawLabel(Graphics g, string text, ClassIconObjectPair ctc, ClassTemplateLayout CurrentTemplate)
     {
-        var rectangel = ctc.iconobject.GetRectangle(CurrentTemplate.Width, CurrentTemplate.Height, AppContext2.GetInstance().GetPanelSize());
+        var rectangel = ctc.iconobject.GetRectangle(CurrentTemplate.Width, CurrentTemplate.Height, TemplateHandler.Instance.RenderSize);
 
         GraphicsHelper.DrawRectangle(g, rectangel);
 
@@ -848,7 +849,7 @@ internal sealed class MeetingIconRenderer : IIconRenderer
         if (text.Trim() == string.Empty || ctc.ActiveButtonState == EnumControlButtonActiveState.Hidden)
             return;
 
-        Size screensize = AppContext2.GetInstance().GetPanelSize();
+        Size screensize = TemplateHandler.Instance.RenderSize;
 
         try
         {
@@ -939,15 +940,15 @@ internal sealed class MeetingIconRenderer : IIconRenderer
                     // right-only anchor shifts x by the panel's extra width. For example, a 1280
                     // px template on a 1920 px panel moves LabelX 1000 to 1640.
                     x = ctc.iconobject.LabelX;
-                    if ((ctc.iconobject.Anchors & HvAnchorEnum.RightAnchore) > 0)
-                        if ((ctc.iconobject.Anchors & HvAnchorEnum.LeftAnchore) <= 0)
+                    if (((GalmeTo.EnumAnchor)ctc.iconobject.Anchors & GalmeTo.EnumAnchor.Horizontal) > 0)
+                        if (((GalmeTo.EnumAnchor)ctc.iconobject.Anchors & GalmeTo.EnumAnchor.Left) <= 0)
                             x = x + (screensize.Width - CurrentTemplate.Width);
 
                     y = ctc.iconobject.LabelY;
                     // A bottom-only anchor shifts y in the same way. Icons anchored on both sides
                     // keep their template coordinates.
-                    if ((ctc.iconobject.Anchors & HvAnchorEnum.BottomAnchore) > 0)
-                        if ((ctc.iconobject.Anchors & HvAnchorEnum.TopAnchore) <= 0)
+                    if (((GalmeTo.EnumAnchor)ctc.iconobject.Anchors & GalmeTo.EnumAnchor.Vertical) > 0)
+                        if (((GalmeTo.EnumAnchor)ctc.iconobject.Anchors & GalmeTo.EnumAnchor.Top) <= 0)
                             y = y + (screensize.Height - CurrentTemplate.Height);
                     break;
 

@@ -3,7 +3,7 @@ using NameSpaceSynopticEditor;
 namespace EasyConfConnect{
     interface IClassIconObjectPainter
     {
-        void DrawIconObject(CoreGraphics.CGContext g, ClassIconObjectPair iconObject);
+        void DrawIconObject(Graphics g, ClassIconObjectPair iconObject);
 
         void SetCurrentTemplate(ClassTemplateLayout template);
 
