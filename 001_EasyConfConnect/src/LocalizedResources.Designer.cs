@@ -29,4 +29,19 @@ internal sealed class LocalizedResources
   {
     resourceCulture = value;
   }
+
+  private static Bitmap bitmapResource7;
+
+  /// <summary>
+  /// The raised-hand mark of the participant list. The image is not in the tree: a blank
+  /// placeholder, made once.
+  /// </summary>
+  internal static Bitmap GetBitmapResource7()
+  {
+    if (bitmapResource7 == null)
+    {
+      bitmapResource7 = new Bitmap(32, 32);
+    }
+    return bitmapResource7;
+  }
 }

@@ -61,7 +61,7 @@ internal sealed class ParticipantListView : IconObjectBase
     override internal void Render(Bitmap bmp, System.Runtime.InteropServices.GCHandle objectBitmap, RenderContext context, 
         System.Drawing.Graphics g = null, ClassTemplateLayout parentLayout = null)
     {
-        Size synopticSize = AppContext2.Instance.GetSynopticSize();
+        Size synopticSize = TemplateHandler.Instance.RenderSize;
         mParentLayout = parentLayout;
         // parentLayout defaults to null, but it is dereferenced here, so callers must always pass
         // it. Storing it first lets ScrollLines and the selection colour use it later, so Render
@@ -76,7 +76,7 @@ internal sealed class ParticipantListView : IconObjectBase
         // columns gives 200-pixel columns.
         int columnWidth = position.Width / columns;
         Color borderColor = GraphicsHelper.GetColorWithAlpha(iconobject.LabelColor, -1);
-        var ParticipantList = FormEasyConfConnect.conferenceLib.Participants;
+        var ParticipantList = FormEasyConfConnect.MainLiveAudioVideoStream.Participants;
 
         if (ParticipantList != null)
         {
@@ -140,7 +140,7 @@ internal sealed class ParticipantListView : IconObjectBase
                          // of 30 gives a 24x24 icon.
                          rect.Inflate(-3, -3);
                          GraphicsHelper.DrawImage(
-                             g, LocalizedResources2.GetBitmapResource7(), rect, 1.0f);
+                             g, LocalizedResources.GetBitmapResource7(), rect, 1.0f);
                      }
 
                      // Add to lines list
@@ -169,7 +169,7 @@ internal sealed class ParticipantListView : IconObjectBase
 
             // Non-technicians see speakers, then requests, raised hands, other online attendees
             // and finally offline ones. Technicians see the waiting room first.
-            if (!FormEasyConfConnect.conferenceLib.CurrentParticipant.IsTechnician)
+            if (!FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.Istechnician)
             {
                 // show all online participants by microphone and hand status, then the offline ones
                 var onlineList = ParticipantList.Where(p => p.IsOnline).ToList();
@@ -299,11 +299,11 @@ internal sealed class ParticipantListView : IconObjectBase
                 // The event fires for every user, but only technicians change the highlighted
                 // selection.
                 OnSelectedParticipant?.Invoke(line.Participant);
-                if (FormEasyConfConnect.conferenceLib.CurrentParticipant.IsTechnician)
+                if (FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.Istechnician)
                 {
                     mSelectedLine = line.Participant;
                     SynopticCanvas.OnParticipantSelected(mSelectedLine);
-                    AppContext2.Instance.PerformRedraw();
+                    TemplateHandler.Instance.UpdateScreen();
                 }
                 break;
             }
@@ -338,7 +338,7 @@ internal sealed class ParticipantListView : IconObjectBase
         Rectangle rect = iconobject.GetRectangle(
         mParentLayout.Width,
         mParentLayout.Height,
-        AppContext2.Instance.GetSynopticSize());
+        TemplateHandler.Instance.RenderSize);
 
         // When everything fits, the offset is left untouched and no redraw is triggered.
         if (TotalLines <= rect.Height) return;
@@ -359,7 +359,7 @@ internal sealed class ParticipantListView : IconObjectBase
         if (newYOffset != Yoffset)
         {
             Yoffset = newYOffset;
-            AppContext2.Instance.PerformRedraw();
+            TemplateHandler.Instance.UpdateScreen();
         }
 
     }
