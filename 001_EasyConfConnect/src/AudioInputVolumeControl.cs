@@ -9,6 +9,9 @@ using GlobalSharedDataLib.GalmeTo.Models.Enums;
 using GalmeTo;
 using NameSpaceSynopticEditor;
 using NAudio.CoreAudioApi;
+using EasyConfConnect;
+using GlobalObjects = EasyConfConnectLibV2.Net.Models.GlobalObjects;
+using VolumeAction = GalmeTo.ConnectVolumeControlClickType;
 
 /// <summary>
 /// Microphone button that, when expanded, grows a panel upward holding an input volume gauge and a
@@ -101,13 +104,13 @@ internal sealed class AudioInputVolumeControl : IconObjectBase
         g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
         g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 
-        Color bodyColor = GraphicsHelper.qt(AppContext2.yo().ys().dyu().DropdownBodyColor, -1);
-        Color activeColor = GraphicsHelper.qt(AppContext2.yo().ys().dyu().DropdownActiveItemColor, -1);
+        Color bodyColor = GraphicsHelper.qt(TemplateHandler.Instance.ActiveTemplate.GetColorSettings().DropdownBodyColor, -1);
+        Color activeColor = GraphicsHelper.qt(TemplateHandler.Instance.ActiveTemplate.GetColorSettings().DropdownActiveItemColor, -1);
 
-        Rectangle rectangle = iconobject.GetRectangle(layout.Width, layout.Height, AppContext2.yo().za());
+        Rectangle rectangle = iconobject.GetRectangle(layout.Width, layout.Height, TemplateHandler.Instance.RenderSize);
 
         // The button shows the awaited state while the microphone is live.
-        this.ActiveButtonState = (inputEnabled ? EnumControlButtonActiveState.eAwaited : EnumControlButtonActiveState.eNone);
+        this.ActiveButtonState = (inputEnabled ? EnumControlButtonActiveState.Active : EnumControlButtonActiveState.Inactive);
         if (collapsed)
         {
             GraphicsHelper.qp(g, bodyColor, rectangle);
@@ -142,7 +145,7 @@ internal sealed class AudioInputVolumeControl : IconObjectBase
             }
             float inputLevel = -1f;
             // The input level is clamped at 3276 and scaled to 0..1, so 1638 draws half the meter.
-            inputLevel = Math.Min((short)3276, (short)AppState.pg.aci.agl()) / 3276f;
+            inputLevel = Math.Min((short)3276, (short)GalmeTo.GlobalObjects._AudioInput.Meter.GetAverage()) / 3276f;
             // Fraction of the slider range: 60 in 0..100 gives 0.6. minLevel and maxLevel must
             // differ, or the fraction is not finite.
             float amount = (GetLevel() - GetMinLevel()) / (GetMaxLevel() - GetMinLevel());
@@ -374,7 +377,7 @@ internal sealed class AudioInputVolumeControl : IconObjectBase
     // Cette méthode met a jour le controle visuellement.
     private void RefreshDisplay()
     {
-        AppContext2.yo().aap();
+        TemplateHandler.Instance.UpdateScreen();
     }
 
     internal void Expand()

@@ -7,6 +7,8 @@ using GlobalSharedDataLib;
 using GlobalSharedDataLib.GalmeTo.Models.Enums;
 using NAudio.CoreAudioApi;
 using NameSpaceSynopticEditor;
+using EasyConfConnect;
+using VolumeAction = GalmeTo.ConnectVolumeControlClickType;
 
 /// <summary>
 /// A tile that expands into a vertical volume panel above itself, with a level gauge and a mute
@@ -91,14 +93,14 @@ internal sealed class VolumeSliderIcon : IconObjectBase {
             graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
             graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 
-            var bodyColor = GraphicsHelper.qt(AppContext2.yo().ys().dyu().DropdownBodyColor, -1);
-            var activeColor = GraphicsHelper.qt(AppContext2.yo().ys().dyu().DropdownActiveItemColor, -1);
+            var bodyColor = GraphicsHelper.qt(TemplateHandler.Instance.ActiveTemplate.GetColorSettings().DropdownBodyColor, -1);
+            var activeColor = GraphicsHelper.qt(TemplateHandler.Instance.ActiveTemplate.GetColorSettings().DropdownActiveItemColor, -1);
 
-            Rectangle rectangle = iconobject.GetRectangle(layout.Width, layout.Height, AppContext2.yo().za());
+            Rectangle rectangle = iconobject.GetRectangle(layout.Width, layout.Height, TemplateHandler.Instance.RenderSize);
 
             // The tile shows active only when output is not muted and the volume, rounded to two
             // decimals, is non-zero.
-            ActiveButtonState = outputEnabled && Math.Round(GetVolume(), 2) != 0 ? GalmeTo.EnumControlButtonActiveState.Active : GalmeTo.EnumControlButtonActiveState.InActive;
+            ActiveButtonState = outputEnabled && Math.Round(GetVolume(), 2) != 0 ? GalmeTo.EnumControlButtonActiveState.Active : GalmeTo.EnumControlButtonActiveState.Inactive;
 
             if (collapsed) {
                 GraphicsHelper.qp(graphics, bodyColor, rectangle);
@@ -251,7 +253,7 @@ internal sealed class VolumeSliderIcon : IconObjectBase {
     }
 
     private MMDevice GetDevice() {
-        var res = AppState.pe.dar;
+        var res = GalmeTo.GlobalObjects._NORRIRAAudio.EndpointDevice;
         return res;
     }
 
@@ -296,7 +298,7 @@ internal sealed class VolumeSliderIcon : IconObjectBase {
     }
 
     private void RequestRedraw() {
-        AppContext2.yo().aap();
+        TemplateHandler.Instance.UpdateScreen();
     }
 
     internal void CollapseSlider() {
