@@ -9,6 +9,7 @@ using GlobalSharedDataLib.GalmeTo.Models;
 using GlobalSharedDataLib.GalmeTo.Models.Enums;
 using NameSpaceSynopticEditor;
 using NAudio.CoreAudioApi;
+using VolumeAction = GalmeTo.ConnectVolumeControlClickType;
 
 internal sealed class AudioInputControl : IconObjectBase
 {
@@ -89,7 +90,7 @@ internal sealed class AudioInputControl : IconObjectBase
 
 	private string[] GetTranslationChannels()
 	{
-		return AppState.pu;
+		return GalmeTo.GlobalObjects.ChannelNames;
 	}
 
 	public float GetInputVolume()
@@ -204,7 +205,7 @@ internal sealed class AudioInputControl : IconObjectBase
 						{
 							int channel = (int)obj;
 							GlobalObjects.topSettings.applicationSettings.ChannelNumber = (byte)channel;
-							FormEasyConfConnect.conferenceLib.ChangeAudioChannel(channel);
+							FormEasyConfConnect.MainLiveAudioVideoStream.ChangeAudioChannel(channel);
 						}
 						break;
 					}
@@ -233,21 +234,21 @@ internal sealed class AudioInputControl : IconObjectBase
 
 	private void SubscribeOutputState()
 	{
-		if (AppState.pe != null)
+		if (GalmeTo.GlobalObjects._NORRIRAAudio != null)
 		{
 			// Removing the handler before adding it keeps repeated expands from stacking handlers.
 			// The direct call then syncs the current state at once.
-			AppState.pe.RemoveStateHandler(OnOutputStateChanged);
-			AppState.pe.AddStateHandler(OnOutputStateChanged);
-			OnOutputStateChanged(AppState.pe);
+			GalmeTo.GlobalObjects._NORRIRAAudio.RemoveStateHandler(OnOutputStateChanged);
+			GalmeTo.GlobalObjects._NORRIRAAudio.AddStateHandler(OnOutputStateChanged);
+			OnOutputStateChanged(GalmeTo.GlobalObjects._NORRIRAAudio);
 		}
 	}
 
 	private void SubscribeInputVolume()
 	{
 		// Remove-then-add keeps exactly one handler attached across repeated expands.
-		FormEasyConfConnect.conferenceLib.OnMicrophoneVolumeChange -= OnMicrophoneVolumeChanged;
-		FormEasyConfConnect.conferenceLib.OnMicrophoneVolumeChange += OnMicrophoneVolumeChanged;
+		FormEasyConfConnect.MainLiveAudioVideoStream.OnMicrophoneVolumeChange -= OnMicrophoneVolumeChanged;
+		FormEasyConfConnect.MainLiveAudioVideoStream.OnMicrophoneVolumeChange += OnMicrophoneVolumeChanged;
 		// The cached device is swapped whenever the first configured input changes. audioInputs
 		// must hold at least one entry.
 		if (inputDevice == null || inputDevice.ID != GlobalObjects.topSettings.applicationSettings.audioInputs[0].ID)
@@ -293,11 +294,11 @@ internal sealed class AudioInputControl : IconObjectBase
 		{
 			// The level is scaled against short.MaxValue and boosted four times, then capped. For
 			// example, 4096 gives 0.5 and anything from 8192 up gives 1.0.
-			result = (float)Math.Min(4.0 * (double)AppState.pe.GetVolumeLevel() / 32767.0, 1.0);
+			result = (float)Math.Min(4.0 * (double)GalmeTo.GlobalObjects._NORRIRAAudio.GetVolumeLevel() / 32767.0, 1.0);
 		}
 		else
 		{
-			result = (float)Math.Min(4.0 * (double)AppState.pf.GetVolumeLevel() / 32767.0, 1.0);
+			result = (float)Math.Min(4.0 * (double)GalmeTo.GlobalObjects._NORRIRAAudioInt.GetVolumeLevel() / 32767.0, 1.0);
 		}
 		return result;
 	}
@@ -305,7 +306,7 @@ internal sealed class AudioInputControl : IconObjectBase
 	private float GetOutputPeakLevel()
 	{
 		// Readings are capped at 3276 and then normalised, so 1638 gives 0.5.
-		return (float)Math.Min((short)3276, (short)AppState.pg.aci.agl()) / 3276f;
+		return (float)Math.Min((short)3276, (short)GalmeTo.GlobalObjects._AudioInput.Meter.GetAverage()) / 3276f;
 	}
 
 	internal static void ToggleMicMute()
@@ -342,7 +343,7 @@ internal sealed class AudioInputControl : IconObjectBase
 		// Endpoint changes are forwarded on the same 85 scale, but only while the participant's
 		// microphone request is accepted.
 		float num = Data.MasterVolume * 85f;
-		Participant currentParticipant = FormEasyConfConnect.conferenceLib.CurrentParticipant;
+		Participant currentParticipant = FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant;
 		bool flag;
 		if (currentParticipant == null)
 		{
@@ -355,7 +356,7 @@ internal sealed class AudioInputControl : IconObjectBase
 		bool flag2 = flag;
 		if (flag2)
 		{
-			FormEasyConfConnect.conferenceLib.UpdateMicVolume((int)num);
+			FormEasyConfConnect.MainLiveAudioVideoStream.UpdateMicVolume((int)num);
 		}
 	}
 
@@ -393,7 +394,7 @@ internal sealed class AudioInputControl : IconObjectBase
 
 	private MMDevice GetOutputDevice()
 	{
-		return AppState.pe.EndpointDevice;
+		return GalmeTo.GlobalObjects._NORRIRAAudio.EndpointDevice;
 	}
 
 	private void ApplyInputVolume()
@@ -422,7 +423,7 @@ internal sealed class AudioInputControl : IconObjectBase
 			}
 			inputDevice.AudioEndpointVolume.MasterVolumeLevelScalar = num;
 			GlobalObjects.topSettings.applicationSettings.audioInputs[0].CurrentPreferred.preferredVolume = (int)GetInputVolume();
-			Participant currentParticipant = FormEasyConfConnect.conferenceLib.CurrentParticipant;
+			Participant currentParticipant = FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant;
 			bool flag5;
 			if (currentParticipant == null)
 			{
@@ -435,7 +436,7 @@ internal sealed class AudioInputControl : IconObjectBase
 			bool flag6 = flag5;
 			if (flag6)
 			{
-				FormEasyConfConnect.conferenceLib.UpdateMicVolume((int)GetInputVolume());
+				FormEasyConfConnect.MainLiveAudioVideoStream.UpdateMicVolume((int)GetInputVolume());
 			}
 		}
 	}
@@ -454,7 +455,7 @@ internal sealed class AudioInputControl : IconObjectBase
 			}
 			catch (Exception ex)
 			{
-				AppState.ErrorLogger.cmo(string.Format(StringTable.ctw(-1219229056), ex.Message, ex.InnerException, ex.StackTrace));
+				GalmeTo.GlobalObjects.utils.LogInstanceMessage(string.Format(StringTable.ctw(-1219229056), ex.Message, ex.InnerException, ex.StackTrace));
 			}
 		}
 	}
@@ -528,7 +529,7 @@ internal sealed class AudioInputControl : IconObjectBase
 
 	private void Redraw()
 	{
-		AppContext2.yo().aap();
+		TemplateHandler.Instance.UpdateScreen();
 	}
 
 	internal void ResetSelection()
