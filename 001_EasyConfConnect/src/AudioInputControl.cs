@@ -150,6 +150,115 @@ internal sealed class AudioInputControl : IconObjectBase
 		}
 	}
 
+	/// <summary>
+	/// Collapsed, only the button shows. Expanded, a panel opens above the button, from its left
+	/// edge: a button-wide column for the microphone and one for the speakers, each a volume slider
+	/// over a mute indicator, then the translation channels when there are several. The clickable
+	/// regions are rebuilt on every render, so clicks go to what was drawn last.
+	/// </summary>
+	internal override void Render(Bitmap bitmap, System.Runtime.InteropServices.GCHandle handle, RenderContext context, Graphics graphics, ClassTemplateLayout layout)
+	{
+		controlButtons.Clear();
+		graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
+		graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+		GenericColorSettings colorSettings = TemplateHandler.Instance.ActiveTemplate.GetColorSettings();
+		Color bodyColor = GraphicsHelper.qt(colorSettings.DropdownBodyColor, -1);
+		Color activeColor = GraphicsHelper.qt(colorSettings.DropdownActiveItemColor, -1);
+		Rectangle rectangle = iconobject.GetRectangle(layout.Width, layout.Height, TemplateHandler.Instance.RenderSize);
+		ActiveButtonState = (IsMicEnabled() ? GalmeTo.EnumControlButtonActiveState.Active : GalmeTo.EnumControlButtonActiveState.Inactive);
+		GraphicsHelper.qp(graphics, bodyColor, rectangle);
+		if (!isCollapsed)
+		{
+			// A slider region is the track (HeightSliders) with SliderTopMargin above and below it,
+			// the same measure SetLocation and VolumeFromPosition read a level from.
+			int sliderHeight = GetSettings().HeightSliders + 2 * SliderTopMargin;
+			int columnWidth = rectangle.Width;
+			int columns = (showInputSection ? 1 : 0) + (showOutputSection ? 1 : 0);
+			string[] channels = HasMultipleTranslationChannels() ? GetTranslationChannels() : new string[0];
+			int channelsWidth = ((channels.Length > 0) ? Math.Max(GetSettings().translationChannelsWidth, columnWidth) : 0);
+			int rowHeight = ChannelLabelHeight;
+			using (Image labelImage = TextRenderer.RenderLabelImage("text size", this))
+			{
+				rowHeight = Math.Max(rowHeight, GraphicsHelper.GetImageHeight(labelImage));
+			}
+			int channelRows = channels.Count((string t) => !string.IsNullOrEmpty(t));
+			popupWidth = columns * columnWidth + channelsWidth;
+			popupHeight = Math.Max(sliderHeight + columnWidth, channelRows * rowHeight);
+			popupLeft = rectangle.Left;
+			popupTop = rectangle.Top - popupHeight;
+			GraphicsHelper.qp(graphics, activeColor, new Rectangle(popupLeft, popupTop, popupWidth, popupHeight));
+			int left = popupLeft;
+			if (showInputSection)
+			{
+				RenderSection(graphics, left, sliderHeight, columnWidth, IsMicEnabled(), GetInputVolume(), IsMicEnabled() ? GetInputPeakLevel() : -1f, VolumeAction.SetInputLevel, VolumeAction.EnableInputDevice);
+				left += columnWidth;
+			}
+			if (showOutputSection)
+			{
+				RenderSection(graphics, left, sliderHeight, columnWidth, isOutputEnabled, GetOutputVolume(), isOutputEnabled ? GetOutputPeakLevel() : -1f, VolumeAction.SetOutputLevel, VolumeAction.EnableOutputDevice);
+				left += columnWidth;
+			}
+			controlButtons.Add(new RegionInfo(rectangle, null, VolumeAction.Collapse));
+			int top = popupTop;
+			for (int i = 0; i < channels.Length; i++)
+			{
+				// Empty names are unused slots; a row's tag is its index, the channel number.
+				if (string.IsNullOrEmpty(channels[i]))
+				{
+					continue;
+				}
+				Rectangle row = new Rectangle(left, top, channelsWidth, rowHeight);
+				if (i == GlobalObjects.topSettings.applicationSettings.ChannelNumber)
+				{
+					GraphicsHelper.qp(graphics, bodyColor, row);
+				}
+				TextRenderer.DrawMultilineText(graphics, channels[i], row.Left, row.Top, row.Width, 0, GraphicsHelper.qt(iconobject.LabelColor, -1), iconobject.LabelFontName, (int)iconobject.LabelFontSize, iconobject.LabelFontStyle, GalmeTo.EnumAllignment.left, 0);
+				controlButtons.Add(new RegionInfo(row, i, VolumeAction.SetChannel));
+				top += rowHeight;
+			}
+			// Redrawn again while open, so the peak bars follow the sound.
+			Redraw();
+		}
+		Image image = MeetingIconRenderer.GetIconImage(this, layout);
+		if (image != null)
+		{
+			Rectangle imageRectangle = rectangle;
+			imageRectangle.Inflate(-6, -6);
+			GraphicsHelper.qn(graphics, image, imageRectangle, 1f);
+		}
+	}
+
+	/// <summary>
+	/// One column of the open panel: the slider at the panel top, a button-wide indicator under it.
+	/// A muted device draws grey with no peak bar, and its slider takes no clicks.
+	/// </summary>
+	private void RenderSection(Graphics graphics, int left, int sliderHeight, int columnWidth, bool enabled, float volume, float peakLevel, VolumeAction levelAction, VolumeAction muteAction)
+	{
+		Rectangle slider = new Rectangle(left, popupTop, columnWidth, sliderHeight);
+		Color color;
+		Color colorSelected;
+		if (!enabled)
+		{
+			color = GraphicsHelper.qt(Color.Gray);
+			colorSelected = color;
+		}
+		else
+		{
+			color = GraphicsHelper.qt(iconobject.LabelColor, -1);
+			colorSelected = GraphicsHelper.qu(color);
+		}
+		float level = (volume - (float)minVolume) / (float)(maxVolume - minVolume);
+		DrawVolumeSlider(graphics, color, colorSelected, slider, SliderTopMargin, SliderTopMargin / 2, level, peakLevel);
+		if (enabled)
+		{
+			controlButtons.Add(new RegionInfo(slider, null, levelAction));
+		}
+		Rectangle indicator = new Rectangle(left, slider.Bottom, columnWidth, columnWidth);
+		indicator.Inflate(-6, 0);
+		indicator = IndicatorPainter.DrawIndicator(enabled ? IndicatorState.Enabled : IndicatorState.Disabled, graphics, indicator, true, true, false);
+		controlButtons.Add(new RegionInfo(indicator, null, muteAction));
+	}
+
 	private RegionInfo FindControlAt(int x, int y)
 	{
 		return controlButtons.FirstOrDefault((RegionInfo c) => c.GetBounds().Contains(x, y));
