@@ -40,7 +40,7 @@ static class TextRenderer
             {
                 if (!File.Exists(filePath) || Path.GetFileName(filePath) == "ENCODER_INPUT.png" || Path.GetFileName(filePath) == "ALARM.png")
                 {
-                    AppState.ErrorLogger?.SendMessage($"Could not find {filePath} for widescreen graphics");
+                    GlobalObjects.utils?.LogInstanceMessage($"Could not find {filePath} for widescreen graphics");
                     Console.WriteLine($"Could not find {filePath} in {GetImageFolder()}");
                     iconImage = null; return null;
                 }
@@ -55,7 +55,7 @@ static class TextRenderer
             catch (Exception e)
             {
                 Console.WriteLine(e.StackTrace);
-                AppState.ErrorLogger?.SendMessage($"Could not load Icon: {filePath}");
+                GlobalObjects.utils?.LogInstanceMessage($"Could not load Icon: {filePath}");
                 iconImage = null; return null;
             }
         }
