@@ -66,6 +66,54 @@ internal static partial class AvatarRenderer
         return bitmap;
     }
 
+    /// <summary>
+    /// The outline through the points with each corner rounded: the curve starts and ends radius
+    /// away from the corner along its two sides, but at most half-way along either side, so the
+    /// curves of neighbouring corners never cross. Repeated points are dropped first. With loop
+    /// the outline is closed. The caller disposes the path.
+    /// </summary>
+    private static GraphicsPath cjo(List<PointF> points, float radius, bool loop)
+    {
+        List<PointF> corners = RemoveConsecutiveDuplicates(points);
+        GraphicsPath path = new GraphicsPath();
+        int count = corners.Count;
+        for (int i = 0; i < count; i++)
+        {
+            PointF corner = corners[i];
+            PointF previous = corners[(i + count - 1) % count];
+            PointF next = corners[(i + 1) % count];
+            float toPrevious = corner.DistanceTo(previous);
+            float toNext = corner.DistanceTo(next);
+            float r = Math.Min(radius, Math.Min(toPrevious, toNext) / 2f);
+            PointF start = new PointF(corner.X + (previous.X - corner.X) * r / toPrevious, corner.Y + (previous.Y - corner.Y) * r / toPrevious);
+            PointF end = new PointF(corner.X + (next.X - corner.X) * r / toNext, corner.Y + (next.Y - corner.Y) * r / toNext);
+            // A quadratic curve with the corner as its control point, as a cubic Bezier; the
+            // path joins it to the previous curve with a straight side.
+            PointF control1 = new PointF(start.X + (corner.X - start.X) * 2f / 3f, start.Y + (corner.Y - start.Y) * 2f / 3f);
+            PointF control2 = new PointF(end.X + (corner.X - end.X) * 2f / 3f, end.Y + (corner.Y - end.Y) * 2f / 3f);
+            path.AddBezier(start, control1, control2, end);
+        }
+        if (loop)
+        {
+            path.CloseFigure();
+        }
+        return path;
+    }
+
+    /// <summary>
+    /// The first letters of the first and last name, in capitals: "Ada Lovelace" gives "AL". A
+    /// missing name adds nothing.
+    /// </summary>
+    internal static string GetInitials(this GlobalSharedDataLib.GalmeTo.Models.ParticipantData participant)
+    {
+        string initials = string.Empty;
+        if (!string.IsNullOrEmpty(participant.FirstName))
+            initials += participant.FirstName.Substring(0, 1);
+        if (!string.IsNullOrEmpty(participant.LastName))
+            initials += participant.LastName.Substring(0, 1);
+        return initials.ToUpperInvariant();
+    }
+
     private static List<T> RemoveConsecutiveDuplicates<T>(List<T> items)
     {
         List<T> list = new List<T>();

@@ -122,7 +122,8 @@ namespace GalmeTo
         center = Middle,
         left = Left,
         right = Right,
-        STRETCH = Left
+        STRETCH = Left,
+        Center = Middle
     }
 
     /// <summary>
