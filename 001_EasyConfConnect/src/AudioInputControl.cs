@@ -9,6 +9,7 @@ using GlobalSharedDataLib.GalmeTo.Models;
 using GlobalSharedDataLib.GalmeTo.Models.Enums;
 using NameSpaceSynopticEditor;
 using NAudio.CoreAudioApi;
+using VolumeAction = GalmeTo.ConnectVolumeControlClickType;
 
 internal sealed class AudioInputControl : IconObjectBase
 {
@@ -89,7 +90,7 @@ internal sealed class AudioInputControl : IconObjectBase
 
 	private string[] GetTranslationChannels()
 	{
-		return AppState.pu;
+		return GalmeTo.GlobalObjects.ChannelNames;
 	}
 
 	public float GetInputVolume()
@@ -149,6 +150,115 @@ internal sealed class AudioInputControl : IconObjectBase
 		}
 	}
 
+	/// <summary>
+	/// Collapsed, only the button shows. Expanded, a panel opens above the button, from its left
+	/// edge: a button-wide column for the microphone and one for the speakers, each a volume slider
+	/// over a mute indicator, then the translation channels when there are several. The clickable
+	/// regions are rebuilt on every render, so clicks go to what was drawn last.
+	/// </summary>
+	internal override void Render(Bitmap bitmap, System.Runtime.InteropServices.GCHandle handle, RenderContext context, Graphics graphics, ClassTemplateLayout layout)
+	{
+		controlButtons.Clear();
+		graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
+		graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+		GenericColorSettings colorSettings = TemplateHandler.Instance.ActiveTemplate.GetColorSettings();
+		Color bodyColor = GraphicsHelper.qt(colorSettings.DropdownBodyColor, -1);
+		Color activeColor = GraphicsHelper.qt(colorSettings.DropdownActiveItemColor, -1);
+		Rectangle rectangle = iconobject.GetRectangle(layout.Width, layout.Height, TemplateHandler.Instance.RenderSize);
+		ActiveButtonState = (IsMicEnabled() ? GalmeTo.EnumControlButtonActiveState.Active : GalmeTo.EnumControlButtonActiveState.Inactive);
+		GraphicsHelper.qp(graphics, bodyColor, rectangle);
+		if (!isCollapsed)
+		{
+			// A slider region is the track (HeightSliders) with SliderTopMargin above and below it,
+			// the same measure SetLocation and VolumeFromPosition read a level from.
+			int sliderHeight = GetSettings().HeightSliders + 2 * SliderTopMargin;
+			int columnWidth = rectangle.Width;
+			int columns = (showInputSection ? 1 : 0) + (showOutputSection ? 1 : 0);
+			string[] channels = HasMultipleTranslationChannels() ? GetTranslationChannels() : new string[0];
+			int channelsWidth = ((channels.Length > 0) ? Math.Max(GetSettings().translationChannelsWidth, columnWidth) : 0);
+			int rowHeight = ChannelLabelHeight;
+			using (Image labelImage = TextRenderer.RenderLabelImage("text size", this))
+			{
+				rowHeight = Math.Max(rowHeight, GraphicsHelper.GetImageHeight(labelImage));
+			}
+			int channelRows = channels.Count((string t) => !string.IsNullOrEmpty(t));
+			popupWidth = columns * columnWidth + channelsWidth;
+			popupHeight = Math.Max(sliderHeight + columnWidth, channelRows * rowHeight);
+			popupLeft = rectangle.Left;
+			popupTop = rectangle.Top - popupHeight;
+			GraphicsHelper.qp(graphics, activeColor, new Rectangle(popupLeft, popupTop, popupWidth, popupHeight));
+			int left = popupLeft;
+			if (showInputSection)
+			{
+				RenderSection(graphics, left, sliderHeight, columnWidth, IsMicEnabled(), GetInputVolume(), IsMicEnabled() ? GetInputPeakLevel() : -1f, VolumeAction.SetInputLevel, VolumeAction.EnableInputDevice);
+				left += columnWidth;
+			}
+			if (showOutputSection)
+			{
+				RenderSection(graphics, left, sliderHeight, columnWidth, isOutputEnabled, GetOutputVolume(), isOutputEnabled ? GetOutputPeakLevel() : -1f, VolumeAction.SetOutputLevel, VolumeAction.EnableOutputDevice);
+				left += columnWidth;
+			}
+			controlButtons.Add(new RegionInfo(rectangle, null, VolumeAction.Collapse));
+			int top = popupTop;
+			for (int i = 0; i < channels.Length; i++)
+			{
+				// Empty names are unused slots; a row's tag is its index, the channel number.
+				if (string.IsNullOrEmpty(channels[i]))
+				{
+					continue;
+				}
+				Rectangle row = new Rectangle(left, top, channelsWidth, rowHeight);
+				if (i == GlobalObjects.topSettings.applicationSettings.ChannelNumber)
+				{
+					GraphicsHelper.qp(graphics, bodyColor, row);
+				}
+				TextRenderer.DrawMultilineText(graphics, channels[i], row.Left, row.Top, row.Width, 0, GraphicsHelper.qt(iconobject.LabelColor, -1), iconobject.LabelFontName, (int)iconobject.LabelFontSize, iconobject.LabelFontStyle, GalmeTo.EnumAllignment.left, 0);
+				controlButtons.Add(new RegionInfo(row, i, VolumeAction.SetChannel));
+				top += rowHeight;
+			}
+			// Redrawn again while open, so the peak bars follow the sound.
+			Redraw();
+		}
+		Image image = MeetingIconRenderer.GetIconImage(this, layout);
+		if (image != null)
+		{
+			Rectangle imageRectangle = rectangle;
+			imageRectangle.Inflate(-6, -6);
+			GraphicsHelper.qn(graphics, image, imageRectangle, 1f);
+		}
+	}
+
+	/// <summary>
+	/// One column of the open panel: the slider at the panel top, a button-wide indicator under it.
+	/// A muted device draws grey with no peak bar, and its slider takes no clicks.
+	/// </summary>
+	private void RenderSection(Graphics graphics, int left, int sliderHeight, int columnWidth, bool enabled, float volume, float peakLevel, VolumeAction levelAction, VolumeAction muteAction)
+	{
+		Rectangle slider = new Rectangle(left, popupTop, columnWidth, sliderHeight);
+		Color color;
+		Color colorSelected;
+		if (!enabled)
+		{
+			color = GraphicsHelper.qt(Color.Gray);
+			colorSelected = color;
+		}
+		else
+		{
+			color = GraphicsHelper.qt(iconobject.LabelColor, -1);
+			colorSelected = GraphicsHelper.qu(color);
+		}
+		float level = (volume - (float)minVolume) / (float)(maxVolume - minVolume);
+		DrawVolumeSlider(graphics, color, colorSelected, slider, SliderTopMargin, SliderTopMargin / 2, level, peakLevel);
+		if (enabled)
+		{
+			controlButtons.Add(new RegionInfo(slider, null, levelAction));
+		}
+		Rectangle indicator = new Rectangle(left, slider.Bottom, columnWidth, columnWidth);
+		indicator.Inflate(-6, 0);
+		indicator = IndicatorPainter.DrawIndicator(enabled ? IndicatorState.Enabled : IndicatorState.Disabled, graphics, indicator, true, true, false);
+		controlButtons.Add(new RegionInfo(indicator, null, muteAction));
+	}
+
 	private RegionInfo FindControlAt(int x, int y)
 	{
 		return controlButtons.FirstOrDefault((RegionInfo c) => c.GetBounds().Contains(x, y));
@@ -204,7 +314,7 @@ internal sealed class AudioInputControl : IconObjectBase
 						{
 							int channel = (int)obj;
 							GlobalObjects.topSettings.applicationSettings.ChannelNumber = (byte)channel;
-							FormEasyConfConnect.conferenceLib.ChangeAudioChannel(channel);
+							FormEasyConfConnect.MainLiveAudioVideoStream.ChangeAudioChannel(channel);
 						}
 						break;
 					}
@@ -233,21 +343,21 @@ internal sealed class AudioInputControl : IconObjectBase
 
 	private void SubscribeOutputState()
 	{
-		if (AppState.pe != null)
+		if (GalmeTo.GlobalObjects._NORRIRAAudio != null)
 		{
 			// Removing the handler before adding it keeps repeated expands from stacking handlers.
 			// The direct call then syncs the current state at once.
-			AppState.pe.RemoveStateHandler(OnOutputStateChanged);
-			AppState.pe.AddStateHandler(OnOutputStateChanged);
-			OnOutputStateChanged(AppState.pe);
+			GalmeTo.GlobalObjects._NORRIRAAudio.RemoveStateHandler(OnOutputStateChanged);
+			GalmeTo.GlobalObjects._NORRIRAAudio.AddStateHandler(OnOutputStateChanged);
+			OnOutputStateChanged(GalmeTo.GlobalObjects._NORRIRAAudio);
 		}
 	}
 
 	private void SubscribeInputVolume()
 	{
 		// Remove-then-add keeps exactly one handler attached across repeated expands.
-		FormEasyConfConnect.conferenceLib.OnMicrophoneVolumeChange -= OnMicrophoneVolumeChanged;
-		FormEasyConfConnect.conferenceLib.OnMicrophoneVolumeChange += OnMicrophoneVolumeChanged;
+		FormEasyConfConnect.MainLiveAudioVideoStream.OnMicrophoneVolumeChange -= OnMicrophoneVolumeChanged;
+		FormEasyConfConnect.MainLiveAudioVideoStream.OnMicrophoneVolumeChange += OnMicrophoneVolumeChanged;
 		// The cached device is swapped whenever the first configured input changes. audioInputs
 		// must hold at least one entry.
 		if (inputDevice == null || inputDevice.ID != GlobalObjects.topSettings.applicationSettings.audioInputs[0].ID)
@@ -293,11 +403,11 @@ internal sealed class AudioInputControl : IconObjectBase
 		{
 			// The level is scaled against short.MaxValue and boosted four times, then capped. For
 			// example, 4096 gives 0.5 and anything from 8192 up gives 1.0.
-			result = (float)Math.Min(4.0 * (double)AppState.pe.GetVolumeLevel() / 32767.0, 1.0);
+			result = (float)Math.Min(4.0 * (double)GalmeTo.GlobalObjects._NORRIRAAudio.GetVolumeLevel() / 32767.0, 1.0);
 		}
 		else
 		{
-			result = (float)Math.Min(4.0 * (double)AppState.pf.GetVolumeLevel() / 32767.0, 1.0);
+			result = (float)Math.Min(4.0 * (double)GalmeTo.GlobalObjects._NORRIRAAudioInt.GetVolumeLevel() / 32767.0, 1.0);
 		}
 		return result;
 	}
@@ -305,7 +415,7 @@ internal sealed class AudioInputControl : IconObjectBase
 	private float GetOutputPeakLevel()
 	{
 		// Readings are capped at 3276 and then normalised, so 1638 gives 0.5.
-		return (float)Math.Min((short)3276, (short)AppState.pg.aci.agl()) / 3276f;
+		return (float)Math.Min((short)3276, (short)GalmeTo.GlobalObjects._AudioInput.Meter.GetAverage()) / 3276f;
 	}
 
 	internal static void ToggleMicMute()
@@ -342,7 +452,7 @@ internal sealed class AudioInputControl : IconObjectBase
 		// Endpoint changes are forwarded on the same 85 scale, but only while the participant's
 		// microphone request is accepted.
 		float num = Data.MasterVolume * 85f;
-		Participant currentParticipant = FormEasyConfConnect.conferenceLib.CurrentParticipant;
+		Participant currentParticipant = FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant;
 		bool flag;
 		if (currentParticipant == null)
 		{
@@ -355,7 +465,7 @@ internal sealed class AudioInputControl : IconObjectBase
 		bool flag2 = flag;
 		if (flag2)
 		{
-			FormEasyConfConnect.conferenceLib.UpdateMicVolume((int)num);
+			FormEasyConfConnect.MainLiveAudioVideoStream.UpdateMicVolume((int)num);
 		}
 	}
 
@@ -393,7 +503,7 @@ internal sealed class AudioInputControl : IconObjectBase
 
 	private MMDevice GetOutputDevice()
 	{
-		return AppState.pe.EndpointDevice;
+		return GalmeTo.GlobalObjects._NORRIRAAudio.EndpointDevice;
 	}
 
 	private void ApplyInputVolume()
@@ -422,7 +532,7 @@ internal sealed class AudioInputControl : IconObjectBase
 			}
 			inputDevice.AudioEndpointVolume.MasterVolumeLevelScalar = num;
 			GlobalObjects.topSettings.applicationSettings.audioInputs[0].CurrentPreferred.preferredVolume = (int)GetInputVolume();
-			Participant currentParticipant = FormEasyConfConnect.conferenceLib.CurrentParticipant;
+			Participant currentParticipant = FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant;
 			bool flag5;
 			if (currentParticipant == null)
 			{
@@ -435,7 +545,7 @@ internal sealed class AudioInputControl : IconObjectBase
 			bool flag6 = flag5;
 			if (flag6)
 			{
-				FormEasyConfConnect.conferenceLib.UpdateMicVolume((int)GetInputVolume());
+				FormEasyConfConnect.MainLiveAudioVideoStream.UpdateMicVolume((int)GetInputVolume());
 			}
 		}
 	}
@@ -454,7 +564,7 @@ internal sealed class AudioInputControl : IconObjectBase
 			}
 			catch (Exception ex)
 			{
-				AppState.ErrorLogger.cmo(string.Format(StringTable.ctw(-1219229056), ex.Message, ex.InnerException, ex.StackTrace));
+				GalmeTo.GlobalObjects.utils.LogInstanceMessage(string.Format(StringTable.ctw(-1219229056), ex.Message, ex.InnerException, ex.StackTrace));
 			}
 		}
 	}
@@ -528,7 +638,7 @@ internal sealed class AudioInputControl : IconObjectBase
 
 	private void Redraw()
 	{
-		AppContext2.yo().aap();
+		TemplateHandler.Instance.UpdateScreen();
 	}
 
 	internal void ResetSelection()
