@@ -18,6 +18,24 @@ namespace EasyConfConnectLibV2.Net.Models
         /// </summary>
         public static string StartUpHash = "";
         public static StreamSettings streamSettingsHome = new StreamSettings();
+        /// <summary>
+        /// Set on a machine too slow for echo suppression and the microphone meter.
+        /// </summary>
+        public static bool IsSlowMachine;
+        public static ClientIdentify identify = new ClientIdentify();
+    }
+
+    /// <summary>
+    /// What the meeting tells this client about the stream it sends.
+    /// </summary>
+    public class ClientIdentify
+    {
+        public HomeStreamInfo homeStreamInfo = new HomeStreamInfo();
+    }
+
+    public class HomeStreamInfo
+    {
+        public GlobalSharedDataLib.GalmeTo.Models.Enums.EasyConfConnectSupportedResolutions clientResolution;
     }
 
     /// <summary>

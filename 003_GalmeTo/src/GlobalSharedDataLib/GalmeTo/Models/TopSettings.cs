@@ -20,6 +20,10 @@ namespace GlobalSharedDataLib.GalmeTo.Models
         public int VersionUpper;
         public int VersionLower;
         public int VersionBuild;
+        /// <summary>
+        /// The name of the camera to capture; empty for the first one found.
+        /// </summary>
+        public string MainCameraInputName = "";
 
         /// <summary>
         /// Never null: assigning null keeps an empty proxy setting.
