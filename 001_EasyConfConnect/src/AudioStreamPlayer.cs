@@ -232,7 +232,7 @@ public sealed partial class AudioStreamPlayer
             presentationChannel.DecodePacket(
                 new PacketAndStamp(
                     packet,
-                    (byte)244, enumMviStreamingUDP.MVIStreamingUDPMSG));
+                    0, (byte)244));
         }
     }
 
