@@ -1,5 +1,3 @@
-using MeetingPVCCodec;
-
 namespace NameSpaceMeetingPresenter
 {
     public enum EnumWebcamVideoFormat

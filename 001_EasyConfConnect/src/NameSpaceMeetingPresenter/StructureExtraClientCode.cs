@@ -10,7 +10,6 @@ using System.ComponentModel.Design;
 using SharpDX;
 using System.Diagnostics.Eventing.Reader;
 using NameSpaceSynopticEditor;
-using BlazorWebChat.Shared;
 using System.Drawing;
 using Image = System.Drawing.Image;
 using Texture2D = SharpDX.Toolkit.Graphics.Texture2D;
