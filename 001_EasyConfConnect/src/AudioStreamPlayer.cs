@@ -1,3 +1,4 @@
+using EasyConfConnectLibV2.Net.Models;
 using FragLabs.Audio.Codecs;
 using GlobalSharedDataLib.GalmeTo.Models;
 using GlobalSharedDataLib.GalmeTo.Models.Enums;
@@ -37,7 +38,7 @@ public sealed partial class AudioStreamPlayer
     public int MinBufferSamples;
 
     private GCHandle processingHandle;
-    private Form mainForm = AppState.UiContext.MainForm;
+    private Form mainForm = EasyConfConnect.FormEasyConfConnect.main.renderForm;
     public string StatusText = string.Empty;
 
     internal DateTime LastActivity = DateTime.MinValue;
@@ -199,7 +200,7 @@ public sealed partial class AudioStreamPlayer
                     }
                     catch (Exception ex)
                     {
-                        AppState.ErrorLogger.LogInstanceMessage("udp_client run asap - error " + "AudioPlaybackEngine - " + audioOutputs.Name + "\n" + ex.Message);
+                        GalmeTo.GlobalObjects.utils.LogInstanceMessage("udp_client run asap - error " + "AudioPlaybackEngine - " + audioOutputs.Name + "\n" + ex.Message);
                         // After an error the loop waits 10 s, plus the 1 s in finally, before
                         // starting over.
                         Thread.Sleep(10000);
@@ -828,7 +829,7 @@ public sealed partial class AudioStreamPlayer
                     else
                     {
                         if (!IsStarved)
-                            AppState.ErrorLogger?.LogInstanceMessage(string.Format(StringTable.Get(-1219218813)));
+                            GalmeTo.GlobalObjects.utils?.LogInstanceMessage(string.Format(StringTable.Get(-1219218813)));
 
                         IsStarved = true;
                         return null;
@@ -836,7 +837,7 @@ public sealed partial class AudioStreamPlayer
                 }
                 catch (Exception ex)
                 {
-                    AppState.ErrorLogger?.LogInstanceMessage(string.Format(StringTable.Get(-1219218780), ex.Message));
+                    GalmeTo.GlobalObjects.utils?.LogInstanceMessage(string.Format(StringTable.Get(-1219218780), ex.Message));
                     IsStarved = true;
                     chunks.Clear();
                     ClearSamples();

@@ -62,7 +62,7 @@ public sealed class MicrophoneCapture : IDisposable
     internal EventWaitHandle DataReady;
 
     /// <summary>
-    /// Starts the capture thread at once and subscribes to FormEasyConfConnect.conferenceLib, so
+    /// Starts the capture thread at once and subscribes to FormEasyConfConnect.MainLiveAudioVideoStream, so
     /// that object must exist before construction. A preview capture runs at 48000 Hz with no
     /// AudioProcessor.
     /// </summary>
@@ -79,8 +79,8 @@ public sealed class MicrophoneCapture : IDisposable
         captureAudioData_Thread.IsBackground = true;
         captureAudioData_Thread.Priority = ThreadPriority.AboveNormal;
         captureAudioData_Thread.Start();
-        FormEasyConfConnect.conferenceLib.OnMicrophoneVolumeChange += XEasyConfConnect_OnMicrophoneVolumeChange;
-        FormEasyConfConnect.conferenceLib.OnParticipantChange += Instance_OnParticipantChange;
+        FormEasyConfConnect.MainLiveAudioVideoStream.OnMicrophoneVolumeChange += XEasyConfConnect_OnMicrophoneVolumeChange;
+        FormEasyConfConnect.MainLiveAudioVideoStream.OnParticipantChange += Instance_OnParticipantChange;
     }
 
     internal static object StaticLock = new object();
@@ -89,9 +89,9 @@ public sealed class MicrophoneCapture : IDisposable
     {
         // Reference comparison: only the local participant's own change, and only while its
         // microphone is approved.
-        if (participant == FormEasyConfConnect.conferenceLib.CurrentParticipant && participant.MicrophoneStatus == RequestStatus.Approved)
+        if (participant == FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant && participant.MicrophoneStatus == RequestStatus.Approved)
         {
-            FormEasyConfConnect.conferenceLib.UpdateMicVolume(Input.CurrentPreferred.preferredVolume); //ensure microphone status not constantly changed by application
+            FormEasyConfConnect.MainLiveAudioVideoStream.UpdateMicVolume(Input.CurrentPreferred.preferredVolume); //ensure microphone status not constantly changed by application
         }
     }
 
@@ -103,7 +103,7 @@ public sealed class MicrophoneCapture : IDisposable
     {
         Input.CurrentPreferred.preferredVolume = obj;
         Input.ResetVolume = true;
-        FormEasyConfConnect.conferenceLib.UpdateMicVolume(Input.CurrentPreferred.preferredVolume);
+        FormEasyConfConnect.MainLiveAudioVideoStream.UpdateMicVolume(Input.CurrentPreferred.preferredVolume);
     }
 
     internal double GetLevel()
@@ -545,17 +545,17 @@ public sealed class MicrophoneCapture : IDisposable
                                                                             85f;
                                     }
 
-                                    if (FormEasyConfConnect.conferenceLib?.CurrentParticipant?.MicrophoneStatus ==
+                                    if (FormEasyConfConnect.MainLiveAudioVideoStream?.CurrentParticipant?.MicrophoneStatus ==
                                         RequestStatus.Approved)
-                                        FormEasyConfConnect.conferenceLib.UpdateMicVolume(
+                                        FormEasyConfConnect.MainLiveAudioVideoStream.UpdateMicVolume(
                                             Input.CurrentPreferred.preferredVolume);
                                     //do not remove, this ensures microphone status not constantly changed by application
 
                                     waitAfterRestart = true;
 
-                                    if (myIsRecording && !isPreviewCapture && AppState.pe != null)
+                                    if (myIsRecording && !isPreviewCapture && GalmeTo.GlobalObjects._NORRIRAAudio != null)
                                     {
-                                        AppState.pe.daz = true;
+                                        GalmeTo.GlobalObjects._NORRIRAAudio.IsRestartNeeded = true;
                                     }
                                 }
                             }
@@ -1430,8 +1430,8 @@ public sealed class MicrophoneCapture : IDisposable
 
         lock (_locker)
         {
-            FormEasyConfConnect.conferenceLib.OnMicrophoneVolumeChange -= XEasyConfConnect_OnMicrophoneVolumeChange;
-            FormEasyConfConnect.conferenceLib.OnParticipantChange -= Instance_OnParticipantChange;
+            FormEasyConfConnect.MainLiveAudioVideoStream.OnMicrophoneVolumeChange -= XEasyConfConnect_OnMicrophoneVolumeChange;
+            FormEasyConfConnect.MainLiveAudioVideoStream.OnParticipantChange -= Instance_OnParticipantChange;
             captureAudioData_ThreadRunning = false;
             if (captureAudioData_Thread != null)
             {
