@@ -168,9 +168,9 @@ public sealed class VideoGrabberController
         // Handlers are added on every start and removed in StopCapture. Starts must therefore pair
         // with stops, or the handlers are subscribed more than once.
         CameraHome.VideoGrabberWrap.OnFrameBitmap += CameraHome.VideoGrabber_OnFrameBitmap;
-        CameraHome.VideoGrabberWrap.OnError += AppState.Can.VideoGrabberWrap_OnError;
+        CameraHome.VideoGrabberWrap.OnError += EasyConfConnect.FormEasyConfConnect.main.VideoGrabberWrap_OnError;
 
-        AppState.Can.VideoGrabberWrapNoSource(true);
+        EasyConfConnect.FormEasyConfConnect.main.VideoGrabberWrapNoSource(true);
 
         MM_GrabberStarted = true;
     }
@@ -180,7 +180,7 @@ public sealed class VideoGrabberController
         if (CameraHome.VideoGrabberWrap != null)
         {
             CameraHome.VideoGrabberWrap.OnFrameBitmap -= CameraHome.VideoGrabber_OnFrameBitmap;
-            CameraHome.VideoGrabberWrap.OnError -= AppState.Can.VideoGrabberWrap_OnError;
+            CameraHome.VideoGrabberWrap.OnError -= EasyConfConnect.FormEasyConfConnect.main.VideoGrabberWrap_OnError;
 
             // The camera list is copied before Dispose. The reference is kept, so the next
             // StartCapture goes down the SetVideoFrameSize branch on this same object.
