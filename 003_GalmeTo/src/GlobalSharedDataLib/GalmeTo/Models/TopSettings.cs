@@ -33,6 +33,10 @@ namespace GlobalSharedDataLib.GalmeTo.Models
         /// The interface language's code; empty until chosen.
         /// </summary>
         public string LanguageSelection = "";
+        /// <summary>
+        /// The name of the camera to capture; empty for the first one found.
+        /// </summary>
+        public string MainCameraInputName = "";
 
         /// <summary>
         /// Never null: assigning null keeps an empty proxy setting.
