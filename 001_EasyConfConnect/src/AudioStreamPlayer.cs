@@ -38,7 +38,7 @@ public sealed partial class AudioStreamPlayer
     public int MinBufferSamples;
 
     private GCHandle processingHandle;
-    private Form mainForm = EasyConfConnect.FormEasyConfConnect.main.renderForm;
+    private Form mainForm = EasyConfConnect.FormEasyConfConnect.main.mainDisplayView;
     public string StatusText = string.Empty;
 
     internal DateTime LastActivity = DateTime.MinValue;

@@ -17,6 +17,7 @@ namespace EasyConfConnect
         private RectangleF mainVideoWindowPosition;
         private RectangleF webcamVideoWindowPosition;
         private RectangleF oneOnOnePosition;
+        private RectangleF videoBounds;
 
         public MainWindow()
         {
@@ -167,6 +168,22 @@ namespace EasyConfConnect
                 {
                     camera.CurrentAmountOfFrames++;
                 }
+            }
+        }
+
+        internal void SetVideoBounds(RectangleF position)
+        {
+            videoBounds = position;
+        }
+
+        /// <summary>
+        /// A key frame is asked for: the screen share's encoder makes its next frame one.
+        /// </summary>
+        internal void ForceKeyframe()
+        {
+            if (FormEasyConfConnect.main?.renderHook is DesktopCapture capture && capture.encoder != null)
+            {
+                capture.encoder.forceKeyFrame = true;
             }
         }
 

@@ -19,6 +19,10 @@ namespace EasyConfConnectLibV2.Net.Models.Api
         public bool RaiseHandStatus { get; set; }
         public int RaiseHandListSort { get; set; }
         public RequestStatus ScreenShareStatus { get; set; }
+        /// <summary>
+        /// True for a participant who attends from elsewhere than the meeting room.
+        /// </summary>
+        public bool IsRemoteDelegate { get; set; }
 
         /// <summary>
         /// The full name, the parts that are set joined by spaces.

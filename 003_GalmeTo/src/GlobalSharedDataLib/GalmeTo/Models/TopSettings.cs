@@ -59,6 +59,12 @@ namespace GlobalSharedDataLib.GalmeTo.Models
         /// Thumbprints of the server certificates the user trusts.
         /// </summary>
         public List<string> AudioSettings = new List<string>();
+        /// <summary>
+        /// The microphones and speakers to use; the program keeps eight of each, the first one
+        /// in use.
+        /// </summary>
+        public List<AudioInputs> audioInputs = new List<AudioInputs>();
+        public List<AudioOutputs> audioOutputs = new List<AudioOutputs>();
     }
 
     [Serializable]
