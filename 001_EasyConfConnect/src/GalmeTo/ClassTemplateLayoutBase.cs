@@ -1,5 +1,3 @@
-using NameSpaceSynopticEditor;
-
 namespace GalmeTo
 {
     /// <summary>
@@ -21,10 +19,7 @@ namespace GalmeTo
         public long ReferenceTemplateId;
         public int Width = 1920;
         public int Height = 1080;
-        public bool AllowGrow;
-        public bool BackGroundIsTransparent;
         public int BackgroundColor = Color.Black.ToArgb();
-        public GenericColorSettings genericColorSettings;
 
         public byte[] IconImage;
         public byte[] IconImageHash;
