@@ -37,6 +37,16 @@ namespace GlobalSharedDataLib.GalmeTo.Models
         public InitialMeetingConditions initialMeetingConditions = new InitialMeetingConditions();
         public ParticipantContainer participant = new ParticipantContainer();
         public List<string> ReceptionChannelNames = new List<string>();
+        public HomeStreamInfo homeStreamInfo = new HomeStreamInfo();
+    }
+
+    /// <summary>
+    /// How a home client sends its video: the server's limit on the bit rate, in kbit/s.
+    /// </summary>
+    [Serializable]
+    public class HomeStreamInfo
+    {
+        public int ClientMaxBitRate = 2000;
     }
 
     /// <summary>

@@ -19,6 +19,15 @@ namespace GlobalSharedDataLib.GalmeTo.Models
             this.stamp = stamp;
             this.ID = ID;
         }
+
+        /// <summary>
+        /// The stamp of a packet made now: the system tick count in milliseconds. The media header
+        /// carries its low 16 bits.
+        /// </summary>
+        public static uint CreateTimeStamp()
+        {
+            return (uint)Environment.TickCount;
+        }
     }
 
     [Serializable]

@@ -29,6 +29,12 @@ namespace GlobalSharedDataLib.GalmeTo.Models
             get { return proxySettings; }
             set { proxySettings = value ?? new ProxySettings(); }
         }
+
+        /// <summary>
+        /// This installation's own id towards the meeting's control tunnel; made once and stored
+        /// with the settings.
+        /// </summary>
+        public Guid ControlGuid = Guid.NewGuid();
     }
 
     [Serializable]

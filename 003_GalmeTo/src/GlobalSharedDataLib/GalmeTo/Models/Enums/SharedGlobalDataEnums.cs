@@ -318,7 +318,24 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         /// Broadcast is 0xFFFF, which is 65535, the largest value that fits in 16 bits. It sits far
         /// above the other commands so it cannot collide with them.
         /// </summary>
-        Broadcast = 0xFFFF
+        Broadcast = 0xFFFF,
+
+        // The Windows client's names for the commands of the control tunnel (StreamSession).
+        Acknowledge = ShowAck,
+        Ping = KeepAlive,
+        BusyState = ShowWaitCursor,
+        IconObjects = AllIconObjectCoordinates,
+        ExcelImport = OpenFileDialog,
+        TextInput = 141,
+        TextInputMultiline = 142,
+        ParticipantInfo = 143,
+        TouchEvent = 144,
+        SetArea = 145,
+        FileList = 146,
+        ImageData = 147,
+        FrameData = 148,
+        FrameUpdate = 149,
+        BrowserSettings = 150
     }
     /// <summary>
     /// Every member is numbered by position, starting with Seat = 0. Inserting, removing or
@@ -682,7 +699,11 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         wheelup,
         wheeldown,
         Down = down,
-        Up = up
+        Up = up,
+        enumTouchMethod_DOWN = down,
+        enumTouchMethod_UP = up,
+        enumTouchMethod_WHEELUP = wheelup,
+        enumTouchMethod_WHEELDOWN = wheeldown
     }
 
     /// <summary>
