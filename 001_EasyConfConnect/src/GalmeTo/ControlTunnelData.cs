@@ -1,0 +1,52 @@
+using GlobalSharedDataLib.GalmeTo.Models.Enums;
+
+namespace GalmeTo
+{
+    /// <summary>
+    /// A touch on the remote application's window, in the pixels of its frame.
+    /// </summary>
+    internal class TouchCoordinates
+    {
+        internal int X;
+        internal int Y;
+        internal enumTouchMethod touchMethod;
+
+        internal TouchCoordinates(int x, int y, enumTouchMethod touchMethod)
+        {
+            X = x;
+            Y = y;
+            this.touchMethod = touchMethod;
+        }
+    }
+
+    /// <summary>
+    /// The state of an ID card reader, queued for the control tunnel.
+    /// </summary>
+    public class IDcardStatus
+    {
+    }
+
+    /// <summary>
+    /// The contents of a file the user picked for the remote application (ExcelImport).
+    /// </summary>
+    [Serializable]
+    public class ExcelImportClass
+    {
+    }
+
+    /// <summary>
+    /// One icon of the remote application's layout, as the control tunnel lists them
+    /// (IconObjects).
+    /// </summary>
+    [Serializable]
+    public class ClassSimplifiedIconObjectBase
+    {
+    }
+
+    /// <summary>
+    /// A local stream of the remote application.
+    /// </summary>
+    public class LocalStreams
+    {
+    }
+}
