@@ -7,6 +7,8 @@ using SharpDX.Direct3D11;
 using EasyConfConnect;
 using EasyConfConnectLibV2;
 using NameSpaceMeetingPresenter;
+using Color = SharpDX.Color;
+using RectangleF = SharpDX.RectangleF;
 
 /// <summary>
 /// Draws one camera's loaded texture over the whole back buffer; nothing but black is shown unless
@@ -66,7 +68,7 @@ public sealed class CameraVideoWindow : GameWindowRenderer
         // skipped frame still ends the batch.
         spriteBatch.Begin(SpriteSortMode.Deferred, GraphicsDevice.BlendStates.NonPremultiplied);
 
-        if (FormEasyConfConnect.conferenceLib.StreamChannel.VideoIsValid)
+        if (FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.VideoIsValid)
         {
             if (cameraData != null)
             {

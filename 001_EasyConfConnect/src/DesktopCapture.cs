@@ -6,9 +6,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using EasyConfConnect;
-using EasyConfConnect.Modules;
 using EasyConfConnectLibV2.Net.Models;
-using EasyConfConnectLibV2.Net.Modules;
 using GlobalSharedDataLib;
 using GlobalSharedDataLib.GalmeTo.Models;
 using GlobalSharedDataLib.GalmeTo.Models.Enums;
@@ -105,7 +103,7 @@ internal sealed class DesktopCapture : CameraSource, IDisposable
 
     private Texture2D lastFrame = null;
 
-    private GraphicsDevice m_Device = AppState.MainForm.GraphicsDevice;
+    private GraphicsDevice m_Device = FormEasyConfConnect.main.GraphicsDevice;
 
     internal bool frameSent = false;
 
@@ -263,10 +261,10 @@ internal sealed class DesktopCapture : CameraSource, IDisposable
         frameBitmap = new Bitmap(hookWidthScreenshot, hookHeightScreenshot, hookWidthScreenshot * 4, PixelFormat.Format32bppArgb, scrnshotGCHandle.AddrOfPinnedObject());
         if (!useGdiCapture)
         {
-            argbEffect = new Effect(m_Device, Chart.Instance.Decompress(Chart.Instance.DeCrypt(AppState.MainForm.ReadResource(StringTable.GetString(-1219223041)), (byte)2, -1)));
+            argbEffect = new Effect(m_Device, Chart.Instance.Decompress(Chart.Instance.DeCrypt(FormEasyConfConnect.main.ReadResource(StringTable.GetString(-1219223041)), (byte)2, -1)));
             argbEffect.Parameters[StringTable.GetString(-1219220969)].SetValue(0);
-            yEffect = new Effect(m_Device, Chart.Instance.Decompress(Chart.Instance.DeCrypt(AppState.MainForm.ReadResource(StringTable.GetString(-1219223548)), (byte)2, -1)));
-            uEffect = new Effect(m_Device, Chart.Instance.Decompress(Chart.Instance.DeCrypt(AppState.MainForm.ReadResource(StringTable.GetString(-1219223337)), (byte)2, -1)));
+            yEffect = new Effect(m_Device, Chart.Instance.Decompress(Chart.Instance.DeCrypt(FormEasyConfConnect.main.ReadResource(StringTable.GetString(-1219223548)), (byte)2, -1)));
+            uEffect = new Effect(m_Device, Chart.Instance.Decompress(Chart.Instance.DeCrypt(FormEasyConfConnect.main.ReadResource(StringTable.GetString(-1219223337)), (byte)2, -1)));
             Texture2DDescription argbDescription = new Texture2DDescription
             {
                 CpuAccessFlags = CpuAccessFlags.None,
@@ -394,14 +392,14 @@ internal sealed class DesktopCapture : CameraSource, IDisposable
 
                     try
                     {
-                        bm = CaptureRegion(UserNativeMethods.GetDesktopWindow(), monitor.GetOutput().Description.DesktopBounds.X, monitor.GetOutput().Description.DesktopBounds.Y, monitor.GetOutput().Description.DesktopBounds.Width, monitor.GetOutput().Description.DesktopBounds.Height);
+                        bm = CaptureRegion(UserNativeMethods.GetDesktopWindow(), monitor.GetOutput().Description.DesktopBounds.Left, monitor.GetOutput().Description.DesktopBounds.Top, monitor.GetOutput().Description.DesktopBounds.Right - monitor.GetOutput().Description.DesktopBounds.Left, monitor.GetOutput().Description.DesktopBounds.Bottom - monitor.GetOutput().Description.DesktopBounds.Top);
 
                         // The first grabbed frame sets the buffer sizes.
                         if (tempBuffer == null)
                             CreateTextures(bm.Width, bm.Height);
 
                         Bitmap screen = bm as Bitmap;
-                        if (GetStreaming() && FormEasyConfConnect.conferenceLib.CurrentParticipant.ScreenShareStatus != ScreenShareStatusEnum.None)
+                        if (GetStreaming() && FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.ScreenShareStatus != RequestStatus.None)
                         {
                             // frameSent is false when the previous pass was not streaming, so the
                             // encoder is rebuilt before the first frame of a new share.
@@ -459,17 +457,17 @@ internal sealed class DesktopCapture : CameraSource, IDisposable
                     if (bm != null && GetStreaming())
                     {
                         // The bounds are inclusive on the right and bottom edges.
-                        bool isInside = Cursor.Position.X >= monitor.GetOutput().Description.DesktopBounds.X
-                            && Cursor.Position.X <= monitor.GetOutput().Description.DesktopBounds.X + monitor.GetOutput().Description.DesktopBounds.Width
-                            && Cursor.Position.Y >= monitor.GetOutput().Description.DesktopBounds.Y
-                            && Cursor.Position.Y <= monitor.GetOutput().Description.DesktopBounds.Y + monitor.GetOutput().Description.DesktopBounds.Height;
+                        bool isInside = Cursor.Position.X >= monitor.GetOutput().Description.DesktopBounds.Left
+                            && Cursor.Position.X <= monitor.GetOutput().Description.DesktopBounds.Right
+                            && Cursor.Position.Y >= monitor.GetOutput().Description.DesktopBounds.Top
+                            && Cursor.Position.Y <= monitor.GetOutput().Description.DesktopBounds.Bottom;
 
                         if (isInside)
                         {
                             // Maps the pointer into encoded-frame coordinates. For example, on a
                             // 2560-wide monitor, x = 1280 maps to 1280*1920/2560 = 960.
-                            int x = (Cursor.Position.X - monitor.GetOutput().Description.DesktopBounds.X) * wjpegWidth / monitor.GetOutput().Description.DesktopBounds.Width;
-                            int y = (Cursor.Position.Y - monitor.GetOutput().Description.DesktopBounds.Y) * wjpegHeight / monitor.GetOutput().Description.DesktopBounds.Height;
+                            int x = (Cursor.Position.X - monitor.GetOutput().Description.DesktopBounds.Left) * wjpegWidth / (monitor.GetOutput().Description.DesktopBounds.Right - monitor.GetOutput().Description.DesktopBounds.Left);
+                            int y = (Cursor.Position.Y - monitor.GetOutput().Description.DesktopBounds.Top) * wjpegHeight / (monitor.GetOutput().Description.DesktopBounds.Bottom - monitor.GetOutput().Description.DesktopBounds.Top);
                             SendCursorPosition(x, y);
                         }
                         else
@@ -495,7 +493,7 @@ internal sealed class DesktopCapture : CameraSource, IDisposable
     /// </summary>
     private void ReinitializeWndCapture()
     {
-        int clientMaxBitRate = GlobalObjects.identify.homeStreamInfo.ClientMaxBitRate;
+        int clientMaxBitRate = FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.myIdentity.homeStreamInfo.ClientMaxBitRate;
         // Shares syncLock with PushFrameData and receivedFrame, so no frame reaches an encoder
         // that is being disposed.
         lock (syncLock)
@@ -584,9 +582,9 @@ internal sealed class DesktopCapture : CameraSource, IDisposable
                     if (!frameSent)
                         ReinitializeWndCapture();
 
-                    if (FormEasyConfConnect.conferenceLib.CurrentParticipant != null)
+                    if (FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant != null)
                     {
-                        if (FormEasyConfConnect.conferenceLib.CurrentParticipant.ScreenShareStatus != ScreenShareStatusEnum.None)
+                        if (FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.ScreenShareStatus != RequestStatus.None)
                         {
                             lastScreenshotTime = DateTime.Now;
                             PushFrameData(yBuffer, uBuffer);
@@ -616,7 +614,7 @@ internal sealed class DesktopCapture : CameraSource, IDisposable
         data[1] = (byte)(x >> 8);
         data[2] = (byte)y;
         data[3] = (byte)(y >> 8);
-        FormEasyConfConnect.conferenceLib.StreamChannel.AddCommandForControl(data, enumMviStreamingTCP.EventRelease);
+        FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddCommandForControl(data, enumMviStreamingTCP.EventRelease);
     }
 
     public void InitializeWithHandle(Device d3dDevice, IntPtr handle, bool realTime)
@@ -896,7 +894,7 @@ internal sealed class DesktopCapture : CameraSource, IDisposable
     /// <summary>
     /// Copies a rectangle of the desktop through GDI into a new Image that the caller must dispose.
     /// </summary>
-    public Image CaptureRegion(IntPtr handleDeskTop, int x, int y, int xWidth, int yHeight)
+    public static Image CaptureRegion(IntPtr handleDeskTop, int x, int y, int xWidth, int yHeight)
     {
         IntPtr hdc_src = UserNativeMethods.GetWindowDC(handleDeskTop);
         UserNativeMethods.WindowRect nativerect = default(UserNativeMethods.WindowRect);

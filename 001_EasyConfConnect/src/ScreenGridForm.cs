@@ -177,19 +177,19 @@ public sealed class ScreenGridForm : Form
     /// </summary>
     internal static void ClearRenderForm()
     {
-        AppState.MainForm.renderForm.Invoke(new Action(() =>
+        FormEasyConfConnect.main.mainDisplayView.Invoke(new Action(() =>
         {
-            foreach (CameraSource cap in AppState.MainForm.renderHooks)
+            foreach (CameraSource cap in FormEasyConfConnect.main.renderHooks)
             {
                 cap.Dispose();
             }
-            AppState.MainForm.renderHooks.Clear();
+            FormEasyConfConnect.main.renderHooks.Clear();
 
-            foreach (CameraSource cap in AppState.MainForm.pendingHooks)
+            foreach (CameraSource cap in FormEasyConfConnect.main.pendingHooks)
             {
                 cap.Dispose();
             }
-            AppState.MainForm.pendingHooks.Clear();
+            FormEasyConfConnect.main.pendingHooks.Clear();
         }));
     }
 
@@ -211,11 +211,11 @@ public sealed class ScreenGridForm : Form
             List<MonitorInfo> windows = _captureEnumerator.GetKnownWindows();
 
             // STEP 1: Dispose captures of windows that no longer exist
-            for (int i = AppState.MainForm.renderHooks.Count - 1; i >= 0; i--)
+            for (int i = FormEasyConfConnect.main.renderHooks.Count - 1; i >= 0; i--)
             {
                 // renderHooks is expected to hold only window captures. Display captures live in
                 // pendingHooks.
-                WindowCapture windowCapture = AppState.MainForm.renderHooks[i] as WindowCapture;
+                WindowCapture windowCapture = FormEasyConfConnect.main.renderHooks[i] as WindowCapture;
                 bool keepCapture = false;
                 foreach (MonitorInfo window in windows)
                 {
@@ -226,7 +226,7 @@ public sealed class ScreenGridForm : Form
                 if (!keepCapture)
                 {
                     windowCapture.Dispose();
-                    AppState.MainForm.renderHooks.Remove(windowCapture);
+                    FormEasyConfConnect.main.renderHooks.Remove(windowCapture);
                 }
             }
 
@@ -234,7 +234,7 @@ public sealed class ScreenGridForm : Form
             foreach (MonitorInfo window in windows)
             {
                 bool exists = false;
-                foreach (WindowCapture existing in AppState.MainForm.renderHooks)
+                foreach (WindowCapture existing in FormEasyConfConnect.main.renderHooks)
                 {
                     if (window.GetMonitorHandle() == existing.WindowHandle)
                         exists = true;
@@ -249,7 +249,7 @@ public sealed class ScreenGridForm : Form
                         // Windows that fail to initialize or report inactive are skipped without a
                         // thumbnail.
                         if (newCapture.GetActive())
-                            AppState.MainForm.renderHooks.Add(newCapture);
+                            FormEasyConfConnect.main.renderHooks.Add(newCapture);
                     }
                     catch
                     {
@@ -282,7 +282,7 @@ public sealed class ScreenGridForm : Form
             int rowWidth = x;
             int bottom = y;
 
-            foreach (CameraSource source in AppState.MainForm.renderHooks)
+            foreach (CameraSource source in FormEasyConfConnect.main.renderHooks)
             {
                 try
                 {
@@ -290,7 +290,7 @@ public sealed class ScreenGridForm : Form
 
                     // Matching is by handle, not reference, so renderHook ends up pointing at the
                     // capture kept in renderHooks and its encoder is restarted.
-                    WindowCapture activeCapture = AppState.MainForm.renderHook as WindowCapture;
+                    WindowCapture activeCapture = FormEasyConfConnect.main.renderHook as WindowCapture;
                     if (activeCapture != null)
                     {
                         WindowCapture windowCapture = thumbnail.GetCameraSource() as WindowCapture;
@@ -299,9 +299,9 @@ public sealed class ScreenGridForm : Form
                             thumbnail.SimulateClick();
                             // The thumbnail is shown active only when the share request is
                             // approved. A null participant gives false.
-                            thumbnail.SetActive(FormEasyConfConnect.conferenceLib.CurrentParticipant?.ScreenShareStatus == RequestStatus.Approved);
-                            windowCapture.StartEncoder(true);
-                            AppState.MainForm.renderHook = windowCapture;
+                            thumbnail.SetActive(FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant?.ScreenShareStatus == RequestStatus.Approved);
+                            windowCapture.SetStreaming(true);
+                            FormEasyConfConnect.main.renderHook = windowCapture;
                         }
                     }
 
@@ -370,11 +370,11 @@ public sealed class ScreenGridForm : Form
         lock (_lockObject)
         {
             // STEP 1: Dispose the old display captures
-            foreach (CameraSource cap in AppState.MainForm.pendingHooks)
+            foreach (CameraSource cap in FormEasyConfConnect.main.pendingHooks)
             {
                 cap.Dispose();
             }
-            AppState.MainForm.pendingHooks.Clear();
+            FormEasyConfConnect.main.pendingHooks.Clear();
 
             // STEP 2: Create a capture per display
             List<MonitorInfo> monitors = _captureEnumerator.EnumerateDisplays();
@@ -387,7 +387,7 @@ public sealed class ScreenGridForm : Form
                     monitorCapture.offsetY = 70;
                     monitorCapture.InitializeWithOutput(monitor.GetDevice(), monitor, false);
                     if (monitorCapture.GetActive())
-                        AppState.MainForm.pendingHooks.Add(monitorCapture);
+                        FormEasyConfConnect.main.pendingHooks.Add(monitorCapture);
                 }
                 catch
                 {
@@ -413,14 +413,14 @@ public sealed class ScreenGridForm : Form
             _displaysRowCount = 0;
             int rowWidth = x;
 
-            foreach (CameraSource source in AppState.MainForm.pendingHooks)
+            foreach (CameraSource source in FormEasyConfConnect.main.pendingHooks)
             {
                 CameraThumbnail thumbnail = new CameraThumbnail(source, -1, -1);
                 // Display thumbnails are matched to the shared source by reference.
-                if (thumbnail.GetCameraSource() == AppState.MainForm.renderHook)
+                if (thumbnail.GetCameraSource() == FormEasyConfConnect.main.renderHook)
                 {
                     thumbnail.SimulateClick();
-                    thumbnail.SetActive(FormEasyConfConnect.conferenceLib.CurrentParticipant?.ScreenShareStatus == RequestStatus.Approved);
+                    thumbnail.SetActive(FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant?.ScreenShareStatus == RequestStatus.Approved);
                 }
 
                 thumbnail.Size = new Size(218, 127);
@@ -477,24 +477,24 @@ public sealed class ScreenGridForm : Form
     {
         lock (WindowCapture.SyncRoot)
         {
-            CameraSource currentSource = AppState.MainForm.renderHook;
+            CameraSource currentSource = FormEasyConfConnect.main.renderHook;
             if (currentSource != null)
             {
                 currentSource.StopEncoder();
-                AppState.MainForm.renderHook = null;
+                FormEasyConfConnect.main.renderHook = null;
 
                 // Clicking the shared source again stops sharing
                 if (currentSource == branchCapture)
                 {
                     // This path returns early, so the form is not minimized when sharing stops.
-                    FormEasyConfConnect.conferenceLib.SetScreenShareState(false);
+                    FormEasyConfConnect.MainLiveAudioVideoStream.SetScreenShareState(false);
                     thumbnail.SetActive(false);
                     return;
                 }
             }
 
-            branchCapture.StartEncoder(true);
-            AppState.MainForm.renderHook = branchCapture;
+            branchCapture.SetStreaming(true);
+            FormEasyConfConnect.main.renderHook = branchCapture;
 
             foreach (CameraThumbnail item in Controls.OfType<CameraThumbnail>().ToList())
             {
@@ -502,7 +502,7 @@ public sealed class ScreenGridForm : Form
                 {
                     // The selected thumbnail is marked active only if the share is approved. All
                     // others are reset.
-                    item.SetActive(FormEasyConfConnect.conferenceLib.CurrentParticipant?.ScreenShareStatus == RequestStatus.Approved);
+                    item.SetActive(FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant?.ScreenShareStatus == RequestStatus.Approved);
                 }
                 else
                 {
@@ -529,18 +529,18 @@ public sealed class ScreenGridForm : Form
 
         try
         {
-            foreach (CameraSource cap in AppState.MainForm.renderHooks)
+            foreach (CameraSource cap in FormEasyConfConnect.main.renderHooks)
             {
                 cap.Dispose();
             }
 
-            foreach (CameraSource cap in AppState.MainForm.pendingHooks)
+            foreach (CameraSource cap in FormEasyConfConnect.main.pendingHooks)
             {
                 cap.Dispose();
             }
 
-            AppState.MainForm.renderHooks.Clear();
-            AppState.MainForm.pendingHooks.Clear();
+            FormEasyConfConnect.main.renderHooks.Clear();
+            FormEasyConfConnect.main.pendingHooks.Clear();
             Close();
         }
         catch (Exception ex)
@@ -555,14 +555,14 @@ public sealed class ScreenGridForm : Form
     /// </summary>
     internal void SetScreenShareActive(bool set)
     {
-        if (AppState.MainForm.renderHook == null)
+        if (FormEasyConfConnect.main.renderHook == null)
             return;
 
         var thumbnails = this.Controls.OfType<CameraThumbnail>().ToList();
 
         foreach (var thumbnail in thumbnails)
         {
-            if (thumbnail.GetCameraSource() == AppState.MainForm.renderHook)
+            if (thumbnail.GetCameraSource() == FormEasyConfConnect.main.renderHook)
             {
                 thumbnail.SetActive(set);
             }
@@ -653,7 +653,7 @@ public sealed class ScreenGridForm : Form
             }
             _hotplugTimer.Dispose();
             ClearRenderForm();
-            FormEasyConfConnect.conferenceLib.UnrequestScreenShare();
+            FormEasyConfConnect.MainLiveAudioVideoStream.UnrequestScreenShare();
         };
         ResumeLayout(false);
         PerformLayout();

@@ -13,6 +13,7 @@ using GlobalSharedDataLib.GalmeTo.Models.Enums;
 using GlobalSharedDataLib.Net.Encryption;
 using GlobalSharedDataLib.Net.Utilities;
 using GalmeTo;
+using GlobalObjects = EasyConfConnectLibV2.Net.Models.GlobalObjects;
 
 internal sealed class StreamSession
 {
@@ -161,7 +162,7 @@ internal sealed class StreamSession
         Thread thread = new Thread(new ThreadStart(this.RunLoop));
         thread.IsBackground = true;
         thread.Start();
-        FormEasyConfConnect.conferenceLib.OnControlClientTunnelData += new Action<byte[]>(this.OnTunnelData);
+        FormEasyConfConnect.MainLiveAudioVideoStream.OnControlClientTunnelData += new Action<byte[]>(this.OnTunnelData);
     }
 
     internal static void QueueTouch(int x, int y, enumTouchMethod method)
@@ -218,7 +219,7 @@ internal sealed class StreamSession
     internal void Stop()
     {
         this.stopRequested = true;
-        FormEasyConfConnect.conferenceLib.OnControlClientTunnelData -= new Action<byte[]>(this.OnTunnelData);
+        FormEasyConfConnect.MainLiveAudioVideoStream.OnControlClientTunnelData -= new Action<byte[]>(this.OnTunnelData);
     }
 
     private void RunLoop()
@@ -233,7 +234,7 @@ internal sealed class StreamSession
                 {
                     try
                     {
-                        while (!FormEasyConfConnect.conferenceLib.StreamChannel.ShowManageButtons)
+                        while (!FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.ShowManageButtons)
                         {
                             Thread.Sleep(100);
                             if (GlobalObjects.ForceClosing | this.stopRequested)
@@ -255,13 +256,13 @@ internal sealed class StreamSession
                         }
 
                         DateTime lastReceived = DateTime.Now;
-                        FormEasyConfConnect.conferenceLib.StreamChannel.AddUIcontrolTunnelCommand(new byte[0], EnumTunnelCommands.Open);
+                        FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddUIcontrolTunnelCommand(new byte[0], EnumTunnelCommands.Open);
                         byte[] serialized = Serialization.SerializeObject<ClientInfo>(this.clientInfo);
                         byte[] packet = this.BuildPacket(EnumServerCommandType.ClientInfo, 0, Chart.Instance.EncryptCompress(serialized, (byte)0));
-                        FormEasyConfConnect.conferenceLib.StreamChannel.AddUIcontrolTunnelCommand(packet, EnumTunnelCommands.Data);
-                        byte[] participantBytes = Encoding.UTF8.GetBytes(string.Format(StringTable.ctw(-1219229127), FormEasyConfConnect.conferenceLib.StreamChannel.controlState.myIdentity.participant.ParticipantData));
+                        FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddUIcontrolTunnelCommand(packet, EnumTunnelCommands.Data);
+                        byte[] participantBytes = Encoding.UTF8.GetBytes(string.Format(StringTable.ctw(-1219229127), FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.myIdentity.participant.ParticipantData));
                         packet = this.BuildPacket(EnumServerCommandType.ParticipantInfo, 0, participantBytes);
-                        FormEasyConfConnect.conferenceLib.StreamChannel.AddUIcontrolTunnelCommand(packet, EnumTunnelCommands.Data);
+                        FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddUIcontrolTunnelCommand(packet, EnumTunnelCommands.Data);
                         isStreaming = true;
 
                         bool readingPayload = false;
@@ -292,7 +293,7 @@ internal sealed class StreamSession
                             {
                                 break;
                             }
-                            if (this.paused || !FormEasyConfConnect.conferenceLib.StreamChannel.ShowManageButtons)
+                            if (this.paused || !FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.ShowManageButtons)
                             {
                                 break;
                             }
@@ -301,7 +302,7 @@ internal sealed class StreamSession
                             {
                                 while (touchQueue.Count > 0)
                                 {
-                                    if (!AppState.pb && (DateTime.Now - AppState.pc).TotalMilliseconds > 500d)
+                                    if (!GalmeTo.GlobalObjects.DialogBusy && (DateTime.Now - GalmeTo.GlobalObjects.UIbusyNoMouseAlowedStamp).TotalMilliseconds > 500d)
                                     {
                                         this.clientInfo.Width = touchQueue[0].X;
                                         this.clientInfo.Height = touchQueue[0].Y;
@@ -310,7 +311,7 @@ internal sealed class StreamSession
                                         packet = this.BuildPacket(EnumServerCommandType.TouchEvent, 0, Chart.Instance.EncryptCompress(serialized, (byte)0));
                                         if (AppState.pa.elb == null)
                                         {
-                                            FormEasyConfConnect.conferenceLib.StreamChannel.AddUIcontrolTunnelCommand(packet, EnumTunnelCommands.Data);
+                                            FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddUIcontrolTunnelCommand(packet, EnumTunnelCommands.Data);
                                         }
                                     }
                                     touchQueue.RemoveAt(0);
@@ -322,25 +323,25 @@ internal sealed class StreamSession
                                 sendText = false;
                                 byte[] textBytes = Encoding.UTF8.GetBytes(pendingText);
                                 packet = this.BuildPacket(EnumServerCommandType.TextInput, pendingTextId, Chart.Instance.EncryptCompress(textBytes, (byte)0));
-                                FormEasyConfConnect.conferenceLib.StreamChannel.AddUIcontrolTunnelCommand(packet, EnumTunnelCommands.Data);
+                                FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddUIcontrolTunnelCommand(packet, EnumTunnelCommands.Data);
                             }
                             if (sendExcel)
                             {
                                 sendExcel = false;
                                 byte[] excelBytes = Chart.Instance.EncryptCompress(Serialization.SerializeObject<ExcelImportClass>(excelData), (byte)0);
                                 packet = this.BuildPacket(EnumServerCommandType.ExcelImport, excelSheetId, excelBytes);
-                                FormEasyConfConnect.conferenceLib.StreamChannel.AddUIcontrolTunnelCommand(packet, EnumTunnelCommands.Data);
+                                FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddUIcontrolTunnelCommand(packet, EnumTunnelCommands.Data);
                                 excelData = new ExcelImportClass();
                             }
                             if (sendAck)
                             {
                                 sendAck = false;
-                                FormEasyConfConnect.conferenceLib.StreamChannel.AddUIcontrolTunnelCommand(this.BuildHeader(EnumServerCommandType.Acknowledge, 0, 0), EnumTunnelCommands.Data);
+                                FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddUIcontrolTunnelCommand(this.BuildHeader(EnumServerCommandType.Acknowledge, 0, 0), EnumTunnelCommands.Data);
                             }
                             if (DateTime.Now.Second != lastSecond)
                             {
                                 lastSecond = DateTime.Now.Second;
-                                FormEasyConfConnect.conferenceLib.StreamChannel.AddUIcontrolTunnelCommand(this.BuildHeader(EnumServerCommandType.Ping, 0, 0), EnumTunnelCommands.Data);
+                                FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddUIcontrolTunnelCommand(this.BuildHeader(EnumServerCommandType.Ping, 0, 0), EnumTunnelCommands.Data);
                             }
 
                             lock (this.receiveBuffer)
@@ -372,19 +373,19 @@ internal sealed class StreamSession
                                         {
                                             case EnumServerCommandType.TextInput:
                                             case EnumServerCommandType.TextInputMultiline:
-                                                if (!AppState.pb && (DateTime.Now - AppState.pc).TotalMilliseconds > 1000d)
+                                                if (!GalmeTo.GlobalObjects.DialogBusy && (DateTime.Now - GalmeTo.GlobalObjects.UIbusyNoMouseAlowedStamp).TotalMilliseconds > 1000d)
                                                 {
                                                     bool multiline = command == EnumServerCommandType.TextInputMultiline;
                                                     string text = Encoding.UTF8.GetString(payload);
                                                     int id = argument;
-                                                    AppState.pb = true;
+                                                    GalmeTo.GlobalObjects.DialogBusy = true;
                                                     AppState.pa.ele(text, id, multiline);
                                                 }
                                                 break;
                                             case EnumServerCommandType.ExcelImport:
-                                                if (!AppState.pb && (DateTime.Now - AppState.pc).TotalMilliseconds > 1000d)
+                                                if (!GalmeTo.GlobalObjects.DialogBusy && (DateTime.Now - GalmeTo.GlobalObjects.UIbusyNoMouseAlowedStamp).TotalMilliseconds > 1000d)
                                                 {
-                                                    AppState.pb = true;
+                                                    GalmeTo.GlobalObjects.DialogBusy = true;
                                                     int sheetId = argument;
                                                     AppState.pa.elj(sheetId, string.Empty);
                                                 }
@@ -406,9 +407,9 @@ internal sealed class StreamSession
                                                     area.Width = BitConverter.ToInt16(payload, offset);
                                                     offset += 2;
                                                     area.Height = BitConverter.ToInt16(payload, offset);
-                                                    if (AppState.po.sharedWindow != null)
+                                                    if (FormEasyConfConnect.main.sharedWindow != null)
                                                     {
-                                                        AppState.po.sharedWindow.eaw = new SharpDX.Rectangle(area.X, area.Y, area.Width, area.Height);
+                                                        FormEasyConfConnect.main.sharedWindow.ContentRegion = new SharpDX.Rectangle(area.X, area.Y, area.Width, area.Height);
                                                     }
                                                     break;
                                                 }
@@ -443,22 +444,22 @@ internal sealed class StreamSession
                                                 }
                                                 break;
                                             case EnumServerCommandType.ImageData:
-                                                if (AppState.po.sharedWindow != null)
+                                                if (FormEasyConfConnect.main.sharedWindow != null)
                                                 {
-                                                    lock (AppState.po.sharedWindow.ebe)
+                                                    lock (FormEasyConfConnect.main.sharedWindow.CursorLock)
                                                     {
-                                                        AppState.po.sharedWindow.eaf = payload;
-                                                        AppState.po.sharedWindow.eag = true;
+                                                        FormEasyConfConnect.main.sharedWindow.CursorData = payload;
+                                                        FormEasyConfConnect.main.sharedWindow.CursorDirty = true;
                                                     }
                                                 }
                                                 break;
                                             case EnumServerCommandType.FrameData:
-                                                AppState.po.sharedWindow?.ebn(payload, false);
-                                                FormEasyConfConnect.conferenceLib.StreamChannel.AddUIcontrolTunnelCommand(this.BuildHeader(EnumServerCommandType.Acknowledge, 0, 0), EnumTunnelCommands.Data);
+                                                FormEasyConfConnect.main.sharedWindow?.LoadFrameBitmap(payload, false);
+                                                FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddUIcontrolTunnelCommand(this.BuildHeader(EnumServerCommandType.Acknowledge, 0, 0), EnumTunnelCommands.Data);
                                                 break;
                                             case EnumServerCommandType.FrameUpdate:
-                                                AppState.po?.sharedWindow?.ebo(payload);
-                                                FormEasyConfConnect.conferenceLib.StreamChannel.AddUIcontrolTunnelCommand(this.BuildHeader(EnumServerCommandType.Acknowledge, 0, 0), EnumTunnelCommands.Data);
+                                                FormEasyConfConnect.main?.sharedWindow?.ApplyPartialFrame(payload);
+                                                FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddUIcontrolTunnelCommand(this.BuildHeader(EnumServerCommandType.Acknowledge, 0, 0), EnumTunnelCommands.Data);
                                                 break;
                                         }
                                         payload = null;
@@ -492,9 +493,9 @@ internal sealed class StreamSession
                 }
                 finally
                 {
-                    FormEasyConfConnect.conferenceLib.StreamChannel.AddUIcontrolTunnelCommand(this.BuildHeader(EnumServerCommandType.Disconnect, 0, 0), EnumTunnelCommands.Data);
+                    FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddUIcontrolTunnelCommand(this.BuildHeader(EnumServerCommandType.Disconnect, 0, 0), EnumTunnelCommands.Data);
                     Thread.Sleep(100);
-                    FormEasyConfConnect.conferenceLib.StreamChannel.AddUIcontrolTunnelCommand(new byte[0], EnumTunnelCommands.Close);
+                    FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddUIcontrolTunnelCommand(new byte[0], EnumTunnelCommands.Close);
                     Thread.Sleep(100);
                     isStreaming = false;
                     Application.UseWaitCursor = false;

@@ -459,7 +459,7 @@ public sealed class VideoStreamRenderer : SharpDX.Toolkit.GameWindowRenderer
         _y = (int)(_y * ScaleY);
         _h = (int)(_h * ScaleY);
 
-        if (FormEasyConfConnect.conferenceLib.StreamChannel.VideoIsValid)
+        if (FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.VideoIsValid)
         {
             if (cas != null)
             {

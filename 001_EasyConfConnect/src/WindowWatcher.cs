@@ -52,7 +52,7 @@ using Device = SharpDX.Direct3D11.Device;
                                 var intxlwait = 1000;
 
                                 Thread.Sleep(intxlwait);
-                                var done = SellaNiaLibV2.Net.Models.GlobalObjects.ForceClosing;
+                                var done = EasyConfConnectLibV2.Net.Models.GlobalObjects.ForceClosing;
                                 if (done)
                                     break;
 
