@@ -20,14 +20,14 @@ namespace GalmeTo
     }
 
     /// <summary>
-    /// The state of an ID card reader, queued for the control tunnel.
+    /// An ID card status queued for the control tunnel (StreamSession.QueueIdCardStatus).
     /// </summary>
     public class IDcardStatus
     {
     }
 
     /// <summary>
-    /// The contents of a file the user picked for the remote application (ExcelImport).
+    /// The contents of a file picked for the remote application, sent back with ExcelImport.
     /// </summary>
     [Serializable]
     public class ExcelImportClass
@@ -44,7 +44,7 @@ namespace GalmeTo
     }
 
     /// <summary>
-    /// A local stream of the remote application.
+    /// An entry of the control tunnel's list of local streams (StreamSession.localStreams).
     /// </summary>
     public class LocalStreams
     {
