@@ -438,6 +438,8 @@ namespace EasyConfConnect
 
         public void Initialize()
         {
+            // The microphone capture subscribes to the library when it is made.
+            MainLiveAudioVideoStream = new EasyConfConnectLibV2.EasyConfConnectLib(ClientDeviceApp.Windows, LibGlobalObjects.topSettings, true);
             GlobalObjects._NORRIRAAudioInt = new AudioStreamPlayer(LibGlobalObjects.topSettings.applicationSettings.audioOutputs[0], null);
             GlobalObjects._AudioInput = new MicrophoneCapture(LibGlobalObjects.topSettings.applicationSettings.audioInputs[0], false);
             GlobalObjects._NORRIRAAudio = new AudioStreamPlayer(LibGlobalObjects.topSettings.applicationSettings.audioOutputs[0], GlobalObjects._AudioInput);
@@ -453,7 +455,6 @@ namespace EasyConfConnect
                 };
             }
 
-            MainLiveAudioVideoStream = new EasyConfConnectLibV2.EasyConfConnectLib(ClientDeviceApp.Windows, LibGlobalObjects.topSettings, true);
             MainLiveAudioVideoStream.OnDisconnect += MainLiveAudioVideoStream_OnDisconnect;
             MainLiveAudioVideoStream.OnRequestKeyframe += MainLiveAudioVideoStream_OnRequestKeyframe;
             MainLiveAudioVideoStream.OnOneToOneReceived += MainLiveAudioVideoStream_OnOneToOneReceived;
