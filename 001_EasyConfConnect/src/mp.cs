@@ -3,7 +3,7 @@ using System.Net.Sockets;
 
 public static class AddressMatching
 {
-    private sealed class FamilyMatcher
+    internal sealed class FamilyMatcher
     {
         public AddressFamily ExpectedFamily;
 

@@ -174,7 +174,7 @@ namespace HelperClasses
 
             // Returns the first address of the preferred family, or else the first of any family.
             // With no results it returns null.
-            return inetAddresses.FirstOrDefault(addr => addr.AddressFamily == favoredFamily) ?? inetAddresses.FirstOrDefault();
+            return inetAddresses.FirstOrDefault(new AddressMatching.FamilyMatcher { ExpectedFamily = favoredFamily }.MatchesFamily) ?? inetAddresses.FirstOrDefault();
         }
     }
 
