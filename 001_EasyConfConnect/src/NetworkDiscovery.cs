@@ -49,16 +49,16 @@ public sealed class NetworkDiscovery {
         // added again.
         EnqueueMessage("INSTANCE NAME: ");
         EnqueueMessage(instanceName);
-        EnqueueMessage("SYSTEM NAME: " + GalmeTo.Activity.GlobalActivitySystemName);
-        EnqueueMessage("SYSTEM GUID: " + GalmeTo.Activity.GlobalActivitySystemGuid);
+        EnqueueMessage("SYSTEM NAME: " + GlobalSharedDataLib.GalmeTo.Models.Activity.GlobalActivitySystemName);
+        EnqueueMessage("SYSTEM GUID: " + GlobalSharedDataLib.GalmeTo.Models.Activity.GlobalActivitySystemGuid);
         this.port = port;
         this.interval = interval;
     }
     public NetworkDiscovery(string instanceName, bool useDefaults) {
         EnqueueMessage("INSTANCE NAME: ");
         EnqueueMessage(instanceName);
-        EnqueueMessage("SYSTEM NAME: " + GalmeTo.Activity.GlobalActivitySystemName);
-        EnqueueMessage("SYSTEM GUID: " + GalmeTo.Activity.GlobalActivitySystemGuid);
+        EnqueueMessage("SYSTEM NAME: " + GlobalSharedDataLib.GalmeTo.Models.Activity.GlobalActivitySystemName);
+        EnqueueMessage("SYSTEM GUID: " + GlobalSharedDataLib.GalmeTo.Models.Activity.GlobalActivitySystemGuid);
         // The defaults are broadcast on port 20100, multicast on 20101, and one receive-and-send
         // pass every 250 ms.
         port = 20100;

@@ -12,6 +12,12 @@ namespace GlobalSharedDataLib.GalmeTo.Models
     public class Activity
     {
         public EnumActivityType Type;
+        /// <summary>
+        /// This system's name and guid, set once at start from the settings; the network
+        /// discovery announces them. Static, so they never travel with an activity.
+        /// </summary>
+        public static string GlobalActivitySystemName = "";
+        public static Guid GlobalActivitySystemGuid;
     }
 
     [Serializable]
