@@ -105,7 +105,7 @@ internal sealed class ServerConnection2 : ServerConnection<ServerConnection2>
     {
         // The controller name is appended with no separator; a controller named "Room1" gives a
         // payload ending in "ControllerRoom1".
-        var bft = System.Text.Encoding.UTF8.GetBytes("EverywhereConnectedPresenterUsingController" + AppState.CurrentController.Name);
+        var bft = System.Text.Encoding.UTF8.GetBytes("EverywhereConnectedPresenterUsingController" + GlobalObjects.CurrentController.Name);
         var buffer = BuildPayloadPacket(EnumServerCommandType.WELCOME, bft);
         return buffer;
     }
@@ -163,7 +163,7 @@ internal sealed class ServerConnection2 : ServerConnection<ServerConnection2>
     /// <summary>
     /// Only DISCONNECT returns false; every other command, including unlisted ones, returns true.
     /// </summary>
-    protected override bool HandleCommand(EnumServerCommandType command, byte[] data = null, int numRecievedBytes = 0)
+    protected override bool ReceivedData(EnumServerCommandType command, byte[] data = null, int numRecievedBytes = 0)
     {
         switch (command)
         {

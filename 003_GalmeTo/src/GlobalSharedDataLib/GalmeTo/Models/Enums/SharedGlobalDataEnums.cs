@@ -318,7 +318,24 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         /// Broadcast is 0xFFFF, which is 65535, the largest value that fits in 16 bits. It sits far
         /// above the other commands so it cannot collide with them.
         /// </summary>
-        Broadcast = 0xFFFF
+        Broadcast = 0xFFFF,
+
+        // The Windows client's names of the same commands (ServerConnection, ServerConnection2).
+        Heartbeat = KeepAlive,
+        DISCONNECT = Disconnect,
+        MUIP_CLIENT_INFO = ClientInfo,
+        CAMERA_CONTROLS = CameraClientControlCommands,
+
+        // The video server's commands (ServerConnection2), numbered apart from the others.
+        WELCOME = 200,
+        RECORDING_START = 201,
+        RECORDING_STOP = 202,
+        RECORDING_RESTART = 203,
+        RECORDING_UPDATE = 204,
+        VIDEO_CONNECTION_STOP = 205,
+        UPDATE_MVI_STATISTICS = 206,
+        CONFERENCE_UPDATE = 207,
+        PRESENTER_POINTER = 208
     }
     /// <summary>
     /// Every member is numbered by position, starting with Seat = 0. Inserting, removing or
