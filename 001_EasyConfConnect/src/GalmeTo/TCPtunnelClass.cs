@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using static GlobalSharedDataLib.GalmeTo.Models.Enums;
+using GlobalSharedDataLib.GalmeTo.Models.Enums;
 
 namespace GalmeTo
 {
@@ -64,7 +64,7 @@ namespace GalmeTo
                         try
                         {
                             TcpClient client = tcpListener.AcceptTcpClient();   // threaded when new client
-                            if (EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.DisconnectedReason != ReceiveStreamClass.enumDisconnectedReasons.NA)
+                            if (EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.DisconnectedReason != EasyConfConnectLibV2.Net.Models.EnumDisconnectedReason.NotSet)
                             {
                                 client.Dispose();
                                 continue;
@@ -178,7 +178,7 @@ namespace GalmeTo
                     {
                         try
                         {
-                            if (EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.DisconnectedReason != ReceiveStreamClass.enumDisconnectedReasons.NA || ForceClosing)
+                            if (EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.DisconnectedReason != EasyConfConnectLibV2.Net.Models.EnumDisconnectedReason.NotSet || ForceClosing)
                                 break;
                             if (tunnelClass.DoBreak || tcpClient.Connected == false || tcpClient.Client.Connected == false)
                                 break;
@@ -280,7 +280,7 @@ namespace GalmeTo
 
                                 if (tunnel.receivedDataList.Count > 1000)
                                 {
-                                    GlobalObjects.utils?.AddMessageStampedUdpAndFile("Tunnel buffer more than 1000. no one is listening, closing connection");
+                                    GlobalObjects.utils?.LogInstanceMessage("Tunnel buffer more than 1000. no one is listening, closing connection");
                                     tunnel.receivedDataList.Clear();
                                     tunnel.DoBreak = true;
                                 }

@@ -60,7 +60,7 @@ namespace NameSpaceSynopticEditor
                     // returns early above, so this branch reports an unexpected allocation
                     // failure.
                     if (!img.rawImageHandle.IsAllocated)
-                        GalmeTo.GlobalObjects.utils?.AddMessageStampedUdpAndFile("Error alloc image ImageMipmappingDraw");
+                        GalmeTo.GlobalObjects.utils?.LogInstanceMessage("Error alloc image ImageMipmappingDraw");
                     imageList.Add(img);
                     // Entries are removed from the front, which is the order they were added; a
                     // cache hit does not move an entry.

@@ -793,7 +793,10 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         disconnect,
         Data = data,
         Open = connect,
-        Close = disconnect
+        Close = disconnect,
+        TunnelData = data,
+        OpenTunnel = connect,
+        CloseTunnel = disconnect
     }
     /// <summary>
     /// NoServerActive is set to 1 and every later member counts on from it. For example,
