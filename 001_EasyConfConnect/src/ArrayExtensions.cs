@@ -61,7 +61,7 @@ public static class ArrayExtensions
                 }
                 else
                 {
-                    for (int w = offset; w < length; w++)
+                    for (int w = offset; w < offset + length; w++)
                     {
                         if (!first[w].Equals(second[w]))
                         {

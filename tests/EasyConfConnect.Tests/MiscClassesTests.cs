@@ -86,5 +86,12 @@ namespace EasyConfConnect.Tests
                 sizes.GetImage(size, size);
             Assert.NotSame(first, sizes.GetImage(1, 1));
         }
+
+        [Fact]
+        public void ARangeCompareLooksAtLengthItemsFromTheOffset()
+        {
+            Assert.False(new[] { 1, 2, 3, 4 }.ArraysEqualInRange(new[] { 1, 2, 9, 9 }, 2, 2));
+            Assert.True(new[] { 1, 2, 3, 4 }.ArraysEqualInRange(new[] { 9, 9, 3, 4 }, 2, 2));
+        }
     }
 }
