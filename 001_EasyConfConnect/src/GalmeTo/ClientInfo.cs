@@ -1,15 +1,15 @@
+
 namespace GalmeTo
 {
     /// <summary>
-    /// What a client tells the meeting's control tunnel about itself when the tunnel opens. With
-    /// each touch it goes again: Width and Height then carry the touch point, type its
-    /// enumTouchMethod.
+    /// Who a client is, sent to a server (serialized, then encrypted and compressed) when it
+    /// connects; touch clients send it again with the touched point in Width, Height and type.
     /// </summary>
     [Serializable]
     public class ClientInfo
     {
-        public int VersionUpper;
         public int VersionLower;
+        public int VersionUpper;
         public int VersionBuild;
         public string Platform = "";
         public Guid guid;
@@ -19,5 +19,14 @@ namespace GalmeTo
         public int Width;
         public int Height;
         public int type;
+        public ApiClientSlaveType SlaveType;
+    }
+
+    /// <summary>
+    /// The kind of client a ClientInfo announces.
+    /// </summary>
+    public enum ApiClientSlaveType
+    {
+        MUI_PRESENTER
     }
 }

@@ -11,13 +11,13 @@ namespace GlobalSharedDataLib.GalmeTo.Models
     [Serializable]
     public class Activity
     {
-        /// <summary>
-        /// The system this client runs as, named in the activities it sends.
-        /// </summary>
-        public static Guid GlobalActivitySystemGuid;
-        public static string GlobalActivitySystemName = "";
-
         public EnumActivityType Type;
+        /// <summary>
+        /// This system's name and guid, set once at start from the settings; the network
+        /// discovery announces them. Static, so they never travel with an activity.
+        /// </summary>
+        public static string GlobalActivitySystemName = "";
+        public static Guid GlobalActivitySystemGuid;
     }
 
     [Serializable]

@@ -335,7 +335,24 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         ImageData = 147,
         FrameData = 148,
         FrameUpdate = 149,
-        BrowserSettings = 150
+        BrowserSettings = 150,
+
+        // The Windows client's names of the same commands (ServerConnection, ServerConnection2).
+        Heartbeat = KeepAlive,
+        DISCONNECT = Disconnect,
+        MUIP_CLIENT_INFO = ClientInfo,
+        CAMERA_CONTROLS = CameraClientControlCommands,
+
+        // The video server's commands (ServerConnection2), numbered apart from the others.
+        WELCOME = 200,
+        RECORDING_START = 201,
+        RECORDING_STOP = 202,
+        RECORDING_RESTART = 203,
+        RECORDING_UPDATE = 204,
+        VIDEO_CONNECTION_STOP = 205,
+        UPDATE_MVI_STATISTICS = 206,
+        CONFERENCE_UPDATE = 207,
+        PRESENTER_POINTER = 208
     }
     /// <summary>
     /// Every member is numbered by position, starting with Seat = 0. Inserting, removing or
@@ -797,7 +814,10 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         disconnect,
         Data = data,
         Open = connect,
-        Close = disconnect
+        Close = disconnect,
+        TunnelData = data,
+        OpenTunnel = connect,
+        CloseTunnel = disconnect
     }
     /// <summary>
     /// NoServerActive is set to 1 and every later member counts on from it. For example,
