@@ -908,6 +908,8 @@ namespace EasyConfConnectLibV2.Net {
 								if (ConnectionFailCount >= 11) {
 									OnDisconnected?.Invoke();
 								}
+							} else {
+								ProxyAuthenticationRequired?.Invoke();
 							}
 						
 						}
@@ -1471,5 +1473,22 @@ namespace EasyConfConnectLibV2.Net {
 
 			AddCommandForControl(data, enumMviStreamingTCP.DeviceStatus);
 		}
+
+		// Set by the settings screen and the load test (MediaSettingsForm, StreamTestForm).
+		/// <summary>
+		/// The server details the user typed, for a test of the connection by hand.
+		/// </summary>
+		public static int DEBUGmanualPort;
+		public static string DEBUGmanualAddress = "";
+		/// <summary>
+		/// The load test's simulated disconnects: after how long a connection ends normally, and
+		/// after how long it drops.
+		/// </summary>
+		public static int DummyNormalDisconnectSeconds;
+		public static int DummySoftDisconnectSeconds;
+		/// <summary>
+		/// The proxy refused the connection for want of credentials (HTTP 407).
+		/// </summary>
+		public event Action ProxyAuthenticationRequired;
 	}
 }

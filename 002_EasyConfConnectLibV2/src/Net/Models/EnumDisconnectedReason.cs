@@ -18,6 +18,10 @@ namespace EasyConfConnectLibV2.Net.Models
         SendSocketError,
         InvalidSSLCertificate,
         RedirectRequired,
-        ServerForceDisconnect
+        ServerForceDisconnect,
+        /// <summary>
+        /// The user asked for a new connection, to other server details.
+        /// </summary>
+        ManualDisconnect
     }
 }

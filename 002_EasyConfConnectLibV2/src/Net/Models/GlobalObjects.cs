@@ -35,6 +35,10 @@ namespace EasyConfConnectLibV2.Net.Models
         /// </summary>
         public static bool IsSlowMachine;
         public static ClientIdentify identify = new ClientIdentify();
+        /// <summary>
+        /// The folder of the load test's account and video files (StreamTestForm); "" for none.
+        /// </summary>
+        public static string ManualTestPath = "";
     }
 
     /// <summary>

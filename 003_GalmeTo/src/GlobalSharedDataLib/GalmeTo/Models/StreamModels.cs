@@ -19,6 +19,15 @@ namespace GlobalSharedDataLib.GalmeTo.Models
             this.stamp = stamp;
             this.ID = ID;
         }
+
+        /// <summary>
+        /// The stamp of a packet made now: milliseconds of the clock, wrapping at 2^32 (about every
+        /// 49.7 days).
+        /// </summary>
+        public static uint CreateTimeStamp()
+        {
+            return (uint)(DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond);
+        }
     }
 
     [Serializable]

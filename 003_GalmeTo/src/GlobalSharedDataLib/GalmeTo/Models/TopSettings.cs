@@ -46,6 +46,15 @@ namespace GlobalSharedDataLib.GalmeTo.Models
             get { return proxySettings; }
             set { proxySettings = value ?? new ProxySettings(); }
         }
+
+        // The choices of the settings screen (MediaSettingsForm).
+        public bool MainWindowTopMost;
+        /// <summary>
+        /// Open at start the window of the local camera, of the first and of the second extra video.
+        /// </summary>
+        public bool ShowVideoWindowLocal;
+        public bool ShowVideoWindow_1;
+        public bool ShowVideoWindow_2;
     }
 
     [Serializable]
@@ -59,6 +68,11 @@ namespace GlobalSharedDataLib.GalmeTo.Models
         /// Thumbprints of the server certificates the user trusts.
         /// </summary>
         public List<string> AudioSettings = new List<string>();
+        /// <summary>
+        /// The microphone inputs and speaker outputs; the first of each is the one in use.
+        /// </summary>
+        public List<AudioInputs> audioInputs = new List<AudioInputs>();
+        public List<AudioOutputs> audioOutputs = new List<AudioOutputs>();
     }
 
     [Serializable]

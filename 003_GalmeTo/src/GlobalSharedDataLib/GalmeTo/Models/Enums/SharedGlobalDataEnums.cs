@@ -876,7 +876,8 @@ namespace GlobalSharedDataLib.GalmeTo.Models.Enums
         Pending = Requested,
         TALKING = Active,
         Granted = Active,
-        Accepted = Active
+        Accepted = Active,
+        NotWorking = None
     }
 
     /// <summary>
