@@ -57,4 +57,52 @@ internal sealed class LocalizedResources
     }
     return bitmapResource7;
   }
+
+  // The images of the screens (echo test, settings, splash) are not in the tree: blank
+  // placeholders, each made once.
+  private static Bitmap bitmapResource1;
+  private static Bitmap bitmapResource2;
+  private static Bitmap bitmapResource3;
+  private static Bitmap bitmapResource4;
+  private static Bitmap bitmapResource5;
+
+  /// <summary>
+  /// The tick of a passed echo test step.
+  /// </summary>
+  internal static Bitmap GetBitmapResource1()
+  {
+    return bitmapResource1 ?? (bitmapResource1 = new Bitmap(32, 32));
+  }
+
+  /// <summary>
+  /// The cross of an echo test step not passed.
+  /// </summary>
+  internal static Bitmap GetBitmapResource2()
+  {
+    return bitmapResource2 ?? (bitmapResource2 = new Bitmap(32, 32));
+  }
+
+  /// <summary>
+  /// The settings' reconnect video button.
+  /// </summary>
+  internal static Bitmap GetBitmapResource3()
+  {
+    return bitmapResource3 ?? (bitmapResource3 = new Bitmap(32, 32));
+  }
+
+  /// <summary>
+  /// The logo on the settings' logs page.
+  /// </summary>
+  internal static Bitmap GetBitmapResource4()
+  {
+    return bitmapResource4 ?? (bitmapResource4 = new Bitmap(32, 32));
+  }
+
+  /// <summary>
+  /// The loading screen.
+  /// </summary>
+  internal static Bitmap GetBitmapResource5()
+  {
+    return bitmapResource5 ?? (bitmapResource5 = new Bitmap(32, 32));
+  }
 }

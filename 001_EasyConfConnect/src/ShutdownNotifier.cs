@@ -18,7 +18,7 @@ internal static class ShutdownNotifier
 			{
 				MessageBox.Show(StringTable.ctw(-1219223692));
 			}
-			ProxySettingsForm.ShowSingleInstance(FormEasyConfConnect.Instance.renderForm);
+			ProxySettingsForm.ShowSingleInstance(FormEasyConfConnect.main.mainDisplayView);
 			isShowing = false;
 		}
 	}

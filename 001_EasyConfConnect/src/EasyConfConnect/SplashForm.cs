@@ -32,7 +32,7 @@ namespace EasyConfConnect
             AutoScaleDimensions = new SizeF(6f, 13f);
             AutoScaleMode = AutoScaleMode.Font;
 
-            BackgroundImage = LocalizedResources2.GetBitmapResource5();
+            BackgroundImage = LocalizedResources.GetBitmapResource5();
             BackgroundImageLayout = ImageLayout.Stretch;
             ClientSize = new Size(477, 184);
             ControlBox = false;
