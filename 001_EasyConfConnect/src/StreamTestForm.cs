@@ -280,7 +280,7 @@ public sealed class StreamTestForm : Form
             {
                 // Any status other than NotWorking counts as active and is unrequested; otherwise
                 // the microphone is requested.
-                bool playing = Sessions[idx].Connection.CurrentParticipant.MicrophoneStatus != GlobalSharedDataLib.GalmeTo.Models.Enums.ParticipantMicStatus.NotWorking;
+                bool playing = Sessions[idx].Connection.CurrentParticipant.MicrophoneStatus != GlobalSharedDataLib.GalmeTo.Models.Enums.RequestStatus.NotWorking;
                 if (playing)
                 {
                     Sessions[idx].Connection.UnrequestMicrophone();
@@ -296,7 +296,7 @@ public sealed class StreamTestForm : Form
     void disconnectButton_Click(object sender, EventArgs e)
     {
         int idx = random.Next(0, Sessions.Count);
-        Sessions[idx].Connection.StreamChannel.controlState.SingleDisconnectThisConnection = true;
+        Sessions[idx].Connection.StreamChannel.SingleDisconnectThisConnection = true;
     }
     void normalDisconnectInput_ValueChanged(object sender, EventArgs e)
     {
@@ -374,11 +374,11 @@ public sealed class StreamTestForm : Form
                     Thread.Sleep(50);
                     // Nothing is sent until this participant's identity exists and is marked
                     // present.
-                    if (Connection?.StreamChannel?.controlState.myIdentity?.participant?.ParticipantData == null)
+                    if (Connection?.StreamChannel?.myIdentity?.participant?.ParticipantData == null)
                     {
                         continue;
                     }
-                    if (!Connection.StreamChannel.controlState.myIdentity.participant.ParticipantData.Present)
+                    if (!Connection.StreamChannel.myIdentity.participant.ParticipantData.Present)
                     {
                         continue;
                     }
