@@ -4,8 +4,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
-using static EasyConfConnectLibV2.Net.Models.FormPrivateSettings;
-using static GlobalSharedDataLib.ClassUtils;
 using static GlobalSharedDataLib.StringConstants;
 using GlobalSharedDataLib.GalmeTo.Models.Enums;
 
@@ -83,7 +81,7 @@ public sealed class InputDialog : Form
             case WM_POINTERACTIVATE:
                 // Each pointer activation starts its own timer. The program starts 200 ms later
                 // unless the form has begun closing by then.
-                Timer myTimerAfterForm = new Timer();
+                System.Windows.Forms.Timer myTimerAfterForm = new System.Windows.Forms.Timer();
                 myTimerAfterForm.Tick += new System.EventHandler(__WhenCloseFormThenOpenHelpFile);
                 myTimerAfterForm.Interval = 200;
                 myTimerAfterForm.Start();
@@ -149,8 +147,8 @@ public sealed class InputDialog : Form
 
         // Centres the dialog on the menu box horizontally and at 2/5 of its height. E.g. a box at
         // (100, 50) sized 800x600 and a 505x172 dialog give (100+400-252, 50+240-86) = (248, 204).
-        _posX = AppState.UserInterface.ObjectPictureBoxMenu.Location.X + AppState.UserInterface.ObjectPictureBoxMenu.Size.Width / 2 - Size.Width / 2;
-        _posY = AppState.UserInterface.ObjectPictureBoxMenu.Location.Y + AppState.UserInterface.ObjectPictureBoxMenu.Size.Height * 2 / 5 - Size.Height / 2;
+        _posX = EasyConfConnect.FormEasyConfConnect.main.mainDisplayView.Location.X + EasyConfConnect.FormEasyConfConnect.main.mainDisplayView.Size.Width / 2 - Size.Width / 2;
+        _posY = EasyConfConnect.FormEasyConfConnect.main.mainDisplayView.Location.Y + EasyConfConnect.FormEasyConfConnect.main.mainDisplayView.Size.Height * 2 / 5 - Size.Height / 2;
 
         Location = new Point(_posX, _posY);
     }
@@ -176,7 +174,7 @@ public sealed class InputDialog : Form
 
         // Disposing the timer in its own tick makes it fire once, whether or not the program was
         // started.
-        Timer myTimer = (Timer)sender;
+        System.Windows.Forms.Timer myTimer = (System.Windows.Forms.Timer)sender;
 
         myTimer.Dispose();
     }
