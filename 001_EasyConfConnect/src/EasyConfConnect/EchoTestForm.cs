@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using GlobalSharedDataLib.GalmeTo.Models.Enums;
+using EasyConfConnectLibV2.Net.Models;
 using System.Timers;
 
 namespace EasyConfConnect
@@ -66,13 +67,13 @@ namespace EasyConfConnect
                 // If binding the icon or the meters throws, the form still shows.
                 try
                 {
-                    if (AppState.po.renderForm != null)
+                    if (FormEasyConfConnect.main.mainDisplayView != null)
                     {
-                        Icon = AppState.po.renderForm.Icon;
+                        Icon = FormEasyConfConnect.main.mainDisplayView.Icon;
                     }
-                    cxMeter.BindVolumeModel(AppState.pe);
+                    cxMeter.BindVolumeModel(GalmeTo.GlobalObjects._NORRIRAAudio);
 
-                    connMeter.BindVolumeSource(AppState.pg);
+                    connMeter.BindVolumeSource(GalmeTo.GlobalObjects._AudioInput);
                 }
                 catch (Exception)
                 {
@@ -96,11 +97,11 @@ namespace EasyConfConnect
         /// </summary>
         private void InitializeMessages()
         {
-            messages[0] = AppState.pt;
-            messages[1] = AppState.pu;
+            messages[0] = GalmeTo.GlobalObjects.pt;
+            messages[1] = GalmeTo.GlobalObjects.EchoTestRunningText;
             messages[2] = string.Empty;
-            messages[3] = AppState.pw;
-            messages[4] = AppState.px;
+            messages[3] = GalmeTo.GlobalObjects.pw;
+            messages[4] = GalmeTo.GlobalObjects.px;
         }
 
         private void ResetIndicators()
@@ -119,9 +120,9 @@ namespace EasyConfConnect
 
         private bool CheckConnection()
         {
-            EnumDisconnectedReason ReasonOfDisconnection = FormEasyConfConnect.conferenceLib.StreamChannel.controlState.DisconnectedReason;
-            // Any disconnect reason other than None counts as not connected.
-            if (ReasonOfDisconnection == EnumDisconnectedReason.None)
+            EnumDisconnectedReason ReasonOfDisconnection = FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.DisconnectedReason;
+            // Any disconnect reason other than NotSet counts as not connected.
+            if (ReasonOfDisconnection == EnumDisconnectedReason.NotSet)
             {
                 return true;
             }
@@ -145,9 +146,9 @@ namespace EasyConfConnect
             timer.Elapsed += new ElapsedEventHandler(OnCountdownElapsed);
             timer.Start();
 
-            FormEasyConfConnect.conferenceLib.StreamChannel.AddCommandForControl(new byte[] { }, enumMviStreamingTCP.Heart_BeatMessage);
-            FormEasyConfConnect.conferenceLib.StreamChannel.SendForECHO = true;
-            FormEasyConfConnect.conferenceLib.StreamChannel.ReceiveForECHO = false;
+            FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddCommandForControl(new byte[] { }, enumMviStreamingTCP.Heart_BeatMessage);
+            FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.SendForECHO = true;
+            FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.ReceiveForECHO = false;
             return true;
         }
 
@@ -193,7 +194,7 @@ namespace EasyConfConnect
                 if (countdown <= 0)
                 {
                     proceedButton.Enabled = true;
-                    FormEasyConfConnect.conferenceLib.StreamChannel.ReceiveForECHO = false;
+                    FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.ReceiveForECHO = false;
                     System.Timers.Timer timer = (System.Timers.Timer)sender;
                     timer.Elapsed -= new ElapsedEventHandler(OnCountdownElapsed);
                     timer.Dispose();
@@ -213,9 +214,9 @@ namespace EasyConfConnect
                     statusLabel.Text = db.qb;
                     Invalidate();
 
-                    FormEasyConfConnect.conferenceLib.StreamChannel.AddCommandForControl(new byte[] { }, enumMviStreamingTCP.Heart_BeatCompleteMessage);
-                    FormEasyConfConnect.conferenceLib.StreamChannel.SendForECHO = false;
-                    FormEasyConfConnect.conferenceLib.StreamChannel.ReceiveForECHO = true;
+                    FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddCommandForControl(new byte[] { }, enumMviStreamingTCP.Heart_BeatCompleteMessage);
+                    FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.SendForECHO = false;
+                    FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.ReceiveForECHO = true;
                 }
             }
         }
@@ -278,8 +279,8 @@ namespace EasyConfConnect
             statusLabel.Text = db.qg;
 
             completeCheckBox.Checked = false;
-            completeCheckBox.CheckedImage = LocalizedResources2.GetBitmapResource1();
-            completeCheckBox.CrossImage = LocalizedResources2.GetBitmapResource2();
+            completeCheckBox.CheckedImage = LocalizedResources.GetBitmapResource1();
+            completeCheckBox.CrossImage = LocalizedResources.GetBitmapResource2();
             completeCheckBox.Location = new Point(196, 214);
             completeCheckBox.Name = "lbl3";
             completeCheckBox.RenderingMode = System.Drawing.Text.TextRenderingHint.SystemDefault;
@@ -290,8 +291,8 @@ namespace EasyConfConnect
             completeCheckBox.Visible = false;
 
             heartBeatCheckBox.Checked = false;
-            heartBeatCheckBox.CheckedImage = LocalizedResources2.GetBitmapResource1();
-            heartBeatCheckBox.CrossImage = LocalizedResources2.GetBitmapResource2();
+            heartBeatCheckBox.CheckedImage = LocalizedResources.GetBitmapResource1();
+            heartBeatCheckBox.CrossImage = LocalizedResources.GetBitmapResource2();
             heartBeatCheckBox.Location = new Point(196, 130);
             heartBeatCheckBox.Name = "lbl1";
             heartBeatCheckBox.RenderingMode = System.Drawing.Text.TextRenderingHint.SystemDefault;
@@ -301,8 +302,8 @@ namespace EasyConfConnect
             heartBeatCheckBox.TransparentBackground = false;
 
             ackCheckBox.Checked = false;
-            ackCheckBox.CheckedImage = LocalizedResources2.GetBitmapResource1();
-            ackCheckBox.CrossImage = LocalizedResources2.GetBitmapResource2();
+            ackCheckBox.CheckedImage = LocalizedResources.GetBitmapResource1();
+            ackCheckBox.CrossImage = LocalizedResources.GetBitmapResource2();
             ackCheckBox.Location = new Point(196, 172);
             ackCheckBox.Name = "lbl2";
             ackCheckBox.RenderingMode = System.Drawing.Text.TextRenderingHint.SystemDefault;
