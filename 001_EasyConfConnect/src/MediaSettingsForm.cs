@@ -141,16 +141,16 @@ public sealed class MediaSettingsForm : Form
 
 		// An owned window stays above its owner and minimizes with it, so only the owner needs a
 		// taskbar button.
-		if (AppState.po != null && AppState.po.renderForm != null)
+		if (FormEasyConfConnect.main != null && FormEasyConfConnect.main.mainDisplayView != null)
 		{
-			Owner = AppState.po.renderForm;
+			Owner = FormEasyConfConnect.main.mainDisplayView;
 			ShowInTaskbar = false;
 		}
 		InitializeComponent();
 		if (VideoGrabberController.CameraHome.VideoGrabberWrap != null)
 		{
-			FillVideoCombo(cameraComboBox, VideoGrabberController.CameraHome.VideoGrabberWrap.rs, VideoGrabberController.CameraHome.VideoGrabberWrap.rp);
-			FillVideoCombo(resolutionComboBox, VideoGrabberController.CameraHome.VideoGrabberWrap.rq, VideoGrabberController.CameraHome.VideoGrabberWrap.ta());
+			FillVideoCombo(cameraComboBox, VideoGrabberController.CameraHome.VideoGrabberWrap.CameraNames, VideoGrabberController.CameraHome.VideoGrabberWrap.CameraIndex);
+			FillVideoCombo(resolutionComboBox, VideoGrabberController.CameraHome.VideoGrabberWrap.Resolutions, VideoGrabberController.CameraHome.VideoGrabberWrap.GetResolutionIndex());
 		}
 		else
 		{
@@ -183,11 +183,11 @@ public sealed class MediaSettingsForm : Form
 		agcCheckBox.Checked = GlobalObjects.topSettings.applicationSettings.audioInputs[0].UseAGC;
 		if (VideoGrabberController.CameraHome.VideoGrabberWrap != null)
 		{
-			VideoGrabberController.CameraHome.VideoGrabberWrap.tg(OnResolutionsChanged);
+			VideoGrabberController.CameraHome.VideoGrabberWrap.ResolutionsChanged += OnResolutionsChanged;
 		}
 		base.Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath);
 		autoShowControlCheckBox.Checked = GlobalObjects.topSettings.AutoOpenControlWindow;
-		bool flag = FormEasyConfConnect.conferenceLib.StreamChannel.ShowManageButtons;
+		bool flag = FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.ShowManageButtons;
 		SetAdvancedTabVisible(flag);
 		localVideoVisibleCheckBox.Checked = GlobalObjects.topSettings.ShowVideoWindowLocal;
 		remoteVideoVisibleCheckBox.Checked = GlobalObjects.topSettings.ShowVideoWindow_1;
@@ -430,26 +430,26 @@ public sealed class MediaSettingsForm : Form
 		}
 		else if (VideoGrabberController.CameraHome != null && VideoGrabberController.CameraHome.VideoGrabberWrap != null)
 		{
-			FillVideoCombo(cameraComboBox, VideoGrabberController.CameraHome.VideoGrabberWrap.rs, VideoGrabberController.CameraHome.VideoGrabberWrap.rp);
+			FillVideoCombo(cameraComboBox, VideoGrabberController.CameraHome.VideoGrabberWrap.CameraNames, VideoGrabberController.CameraHome.VideoGrabberWrap.CameraIndex);
 		}
 	}
 
 	private void OnResolutionsChanged(object sender, EventArgs e)
 	{
-		FillVideoCombo(resolutionComboBox, VideoGrabberController.CameraHome.VideoGrabberWrap.rq, VideoGrabberController.CameraHome.VideoGrabberWrap.ta());
+		FillVideoCombo(resolutionComboBox, VideoGrabberController.CameraHome.VideoGrabberWrap.Resolutions, VideoGrabberController.CameraHome.VideoGrabberWrap.GetResolutionIndex());
 	}
 
 	/// <summary>
-	/// Removes the handler added with tg in the constructor so no resolution callback reaches a
+	/// Removes the handler added in the constructor so no resolution callback reaches a
 	/// closed form.
 	/// </summary>
 	private void MediaSettingsForm_FormClosing(object sender, FormClosingEventArgs e)
 	{
 		if (VideoGrabberController.CameraHome.VideoGrabberWrap != null)
 		{
-			VideoGrabberController.CameraHome.VideoGrabberWrap.th(OnResolutionsChanged);
+			VideoGrabberController.CameraHome.VideoGrabberWrap.ResolutionsChanged -= OnResolutionsChanged;
 		}
-		AppState.qk(false);
+		GalmeTo.GlobalObjects.SaveSettings();
 	}
 
 	private void CameraComboBox_SelectedIndexChanged(object sender, EventArgs e)
@@ -457,7 +457,7 @@ public sealed class MediaSettingsForm : Form
 		if (initialized)
 		{
 			GlobalObjects.topSettings.MainCameraInputName = cameraComboBox.Text;
-			AppState.qk(false);
+			GalmeTo.GlobalObjects.SaveSettings();
 			VideoGrabberController.refreshSignal.Set();
 		}
 	}
@@ -485,14 +485,14 @@ public sealed class MediaSettingsForm : Form
 				audioOutputs.PreferredIDs.RemoveAt(10);
 			}
 			audioOutputs.DoRestartAudioDevice = true;
-			AppState.po.refreshPending = true;
-			AppState.qk(false);
+			FormEasyConfConnect.main.refreshPending = true;
+			GalmeTo.GlobalObjects.SaveSettings();
 		}
 	}
 	private void ReconnectAudioButton_Click(object sender, EventArgs e)
 	{
-		AppState.qk(false);
-		AppState.po.OpenSettingsFile();
+		GalmeTo.GlobalObjects.SaveSettings();
+		FormEasyConfConnect.main.OpenSettingsFile();
 	}
 
 	private void ResolutionComboBox_SelectedIndexChanged(object sender, EventArgs e)
@@ -512,13 +512,13 @@ public sealed class MediaSettingsForm : Form
 
 	private void UpdateResolutionButton_Click(object sender, EventArgs e)
 	{
-		VideoGrabberController.CameraHome.VideoGrabberWrap.ui();
+		VideoGrabberController.CameraHome.VideoGrabberWrap.FindPossibleResolutions(GlobalObjects.topSettings.MainCameraInputName);
 	}
 
 	private void TopMostCheckBox_CheckedChanged(object sender, EventArgs e)
 	{
 		GlobalObjects.topSettings.MainWindowTopMost = topMostCheckBox.Checked;
-		AppState.po.renderForm.TopMost = topMostCheckBox.Checked;
+		FormEasyConfConnect.main.mainDisplayView.TopMost = topMostCheckBox.Checked;
 	}
 
 	private void EchoSuppressorCheckBox_CheckedChanged(object sender, EventArgs e)
@@ -574,7 +574,7 @@ public sealed class MediaSettingsForm : Form
 
 	private void ShowControlWindowButton_Click(object sender, EventArgs e)
 	{
-		AppState.po.khb();
+		FormEasyConfConnect.main.OpenControlForm();
 	}
 
 	private void AutoShowControlCheckBox_CheckedChanged(object sender, EventArgs e)
@@ -594,12 +594,12 @@ public sealed class MediaSettingsForm : Form
 
 	private void LocalVideoButton_Click(object sender, EventArgs e)
 	{
-		AppState.po.kgs();
+		FormEasyConfConnect.main.kgs();
 	}
 
 	private void RemoteVideoButton_Click(object sender, EventArgs e)
 	{
-		AppState.po.kgv();
+		FormEasyConfConnect.main.kgv();
 	}
 
 	private void FaceVideoVisibleCheckBox_CheckedChanged(object sender, EventArgs e)
@@ -609,7 +609,7 @@ public sealed class MediaSettingsForm : Form
 
 	private void FaceWindowButton_Click(object sender, EventArgs e)
 	{
-		AppState.po.kgy();
+		FormEasyConfConnect.main.kgy();
 	}
 
 	private void HearWhenSpeakingCheckBox_CheckedChanged(object sender, EventArgs e)
@@ -619,11 +619,11 @@ public sealed class MediaSettingsForm : Form
 
 	private void ReconnectVideoButton_Click(object sender, EventArgs e)
 	{
-		AppState.po.StartAudio();
+		FormEasyConfConnect.main.StartAudio();
 		// Pumps pending messages before the device reload starts in the background.
 		Application.DoEvents();
 		Task.Run(ReloadAudioDevices);
-		VideoGrabberController.CameraHome.VideoGrabberWrap.to(forcedStartIllu: true);
+		VideoGrabberController.CameraHome.VideoGrabberWrap.EnumerateCameras();
 		VideoGrabberController.refreshSignal.Set();
 		RefreshCameraList();
 	}
@@ -632,19 +632,19 @@ public sealed class MediaSettingsForm : Form
 	{
 		if (MessageBox.Show("Total reset to defaults -\r\nThis will stop the application and remove all saved data which you can then choose your wanted settings from a fresh start", "Are you sure?", MessageBoxButtons.OKCancel) == DialogResult.OK)
 		{
-			FormEasyConfConnect.conferenceLib.StreamChannel.LastIgnoredThumPrint = string.Empty;
+			FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.LastIgnoredThumPrint = string.Empty;
 			GlobalObjects.topSettings.applicationSettings.AudioSettings.Clear();
 		}
 	}
 
 	private void ManualUpdateButton_Click(object sender, EventArgs e)
 	{
-		// One instance is kept in AppState.pm and reused on later clicks.
-		if (AppState.pm == null)
+		// One instance is kept in GalmeTo.GlobalObjects.EchoTest and reused on later clicks.
+		if (GalmeTo.GlobalObjects.EchoTest == null)
 		{
-			AppState.pm = new EchoTestForm(null);
+			GalmeTo.GlobalObjects.EchoTest = new EchoTestForm(null);
 		}
-		AppState.pm?.ShowFormSafely();
+		GalmeTo.GlobalObjects.EchoTest?.ShowFormSafely();
 	}
 
 	private void LanguageComboBox_SelectedIndexChanged(object sender, EventArgs e)
@@ -658,7 +658,7 @@ public sealed class MediaSettingsForm : Form
 			string text = selection2.Split(',').First();
 			GlobalObjects.topSettings.LanguageSelection = text;
 			Localization.SetLanguage(GlobalObjects.topSettings.LanguageSelection);
-			AppContext2.yo().aap();
+			TemplateHandler.Instance.UpdateScreen();
 		}
 	}
 
@@ -769,7 +769,7 @@ public sealed class MediaSettingsForm : Form
 			GlobalObjects.topSettings.homeUserAccountData.ServerAddress = serverAddressTextBox.Text;
 			GlobalObjects.topSettings.homeUserAccountData.ServerPort = (int)serverPortNumeric.Value;
 			GlobalObjects.topSettings.UseAlternativePort = false;
-			FormEasyConfConnect.conferenceLib.StreamChannel.controlState.DisconnectedReason = EnumDisconnectedReason.ManualDisconnect;
+			FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.DisconnectedReason = EnumDisconnectedReason.ManualDisconnect;
 		};
 		tryAutomaticButton.Location = new System.Drawing.Point(441, 17);
 		tryAutomaticButton.Margin = new System.Windows.Forms.Padding(5, 3, 5, 3);
@@ -783,7 +783,7 @@ public sealed class MediaSettingsForm : Form
 		{
 			ReceiveStreamClass.DEBUGmanualPort = (int)serverPortNumeric.Value;
 			ReceiveStreamClass.DEBUGmanualAddress = serverAddressTextBox.Text;
-			FormEasyConfConnect.conferenceLib.StreamChannel.controlState.DisconnectedReason = EnumDisconnectedReason.ManualDisconnect;
+			FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.DisconnectedReason = EnumDisconnectedReason.ManualDisconnect;
 		};
 		portLabel.AutoSize = true;
 		portLabel.Location = new System.Drawing.Point(295, 25);
@@ -879,7 +879,7 @@ public sealed class MediaSettingsForm : Form
 							audioInputs.PreferredInputs.RemoveAt(10);
 						}
 						audioInputs.RestartAudio();
-						AppState.qk(false);
+						GalmeTo.GlobalObjects.SaveSettings();
 					}
 				}
 			}
@@ -1120,7 +1120,7 @@ public sealed class MediaSettingsForm : Form
 		settingsTabPage.Size = new System.Drawing.Size(667, 238);
 		settingsTabPage.TabIndex = 0;
 		settingsTabPage.Text = "        Settings";
-		reconnectVideoButton.BackgroundImage = LocalizedResources2.GetBitmapResource3();
+		reconnectVideoButton.BackgroundImage = LocalizedResources.GetBitmapResource3();
 		reconnectVideoButton.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Zoom;
 		reconnectVideoButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 		reconnectVideoButton.ImageAlign = System.Drawing.ContentAlignment.TopCenter;
@@ -1295,7 +1295,7 @@ public sealed class MediaSettingsForm : Form
 		logsTabPage.TabIndex = 2;
 		logsTabPage.Text = "       Logs";
 		logoPictureBox.BackColor = System.Drawing.Color.White;
-		logoPictureBox.BackgroundImage = LocalizedResources2.GetBitmapResource4();
+		logoPictureBox.BackgroundImage = LocalizedResources.GetBitmapResource4();
 		logoPictureBox.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Zoom;
 		logoPictureBox.Location = new System.Drawing.Point(471, 13);
 		logoPictureBox.Margin = new System.Windows.Forms.Padding(2);
@@ -1304,7 +1304,8 @@ public sealed class MediaSettingsForm : Form
 		logoPictureBox.SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom;
 		logoPictureBox.TabIndex = 4;
 		logoPictureBox.TabStop = false;
-		tabImageList.ImageStream = (System.Windows.Forms.ImageListStreamer)componentResourceManager.GetObject("cb_remote_vid.ImageStream");
+		// The four tab images are not in the tree: blank placeholders.
+		tabImageList.Images.AddRange(new Image[] { new Bitmap(16, 16), new Bitmap(16, 16), new Bitmap(16, 16), new Bitmap(16, 16) });
 		tabImageList.TransparentColor = System.Drawing.Color.Transparent;
 		tabImageList.Images.SetKeyName(0, "");
 		tabImageList.Images.SetKeyName(1, "");
