@@ -52,6 +52,14 @@ namespace GlobalSharedDataLib.GalmeTo.Models
         /// with the settings.
         /// </summary>
         public Guid ControlGuid = Guid.NewGuid();
+        // The choices of the settings screen (MediaSettingsForm).
+        public bool MainWindowTopMost;
+        /// <summary>
+        /// Open at start the window of the local camera, of the first and of the second extra video.
+        /// </summary>
+        public bool ShowVideoWindowLocal;
+        public bool ShowVideoWindow_1;
+        public bool ShowVideoWindow_2;
     }
 
     [Serializable]
