@@ -1,14 +1,39 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
+using LibGlobalObjects = EasyConfConnectLibV2.Net.Models.GlobalObjects;
 
 namespace EasyConfConnect
 {
     internal static class Program
     {
+        /// <summary>
+        /// Starts the program. The one argument, if any, is an invitation: the path of an
+        /// invitation file, or an invitation hash.
+        /// </summary>
         [STAThread]
-        private static void Main()
+        private static void Main(string[] args)
         {
             Application.EnableVisualStyles();
+            string invitation = args.Length > 0 ? args[0] : "";
+            bool invitationFile = invitation != "" && File.Exists(invitation);
+            if (!invitationFile)
+            {
+                LibGlobalObjects.StartUpHash = invitation;
+            }
+
+            var window = new MainWindow();
+            var app = new FormEasyConfConnect(window);
+            app.Setup();
+            app.Initialize();
+            app.InitializeTemplateHandler();
+            if (invitationFile)
+            {
+                app.LoadNewConfig(invitation);
+            }
+            app.TryConnect();
+            window.FormClosed += (sender, e) => app.Dispose();
+            Application.Run(window);
         }
     }
 }

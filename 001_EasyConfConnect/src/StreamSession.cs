@@ -309,7 +309,7 @@ internal sealed class StreamSession
                                         this.clientInfo.type = (int)touchQueue[0].touchMethod;
                                         serialized = Serialization.SerializeObject<ClientInfo>(this.clientInfo);
                                         packet = this.BuildPacket(EnumServerCommandType.TouchEvent, 0, Chart.Instance.EncryptCompress(serialized, (byte)0));
-                                        if (AppState.pa.elb == null)
+                                        if (GalmeTo.GlobalObjects.ServerDialogs.elb == null)
                                         {
                                             FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddUIcontrolTunnelCommand(packet, EnumTunnelCommands.Data);
                                         }
@@ -379,7 +379,7 @@ internal sealed class StreamSession
                                                     string text = Encoding.UTF8.GetString(payload);
                                                     int id = argument;
                                                     GalmeTo.GlobalObjects.DialogBusy = true;
-                                                    AppState.pa.ele(text, id, multiline);
+                                                    GalmeTo.GlobalObjects.ServerDialogs.ele(text, id, multiline);
                                                 }
                                                 break;
                                             case EnumServerCommandType.ExcelImport:
@@ -387,7 +387,7 @@ internal sealed class StreamSession
                                                 {
                                                     GalmeTo.GlobalObjects.DialogBusy = true;
                                                     int sheetId = argument;
-                                                    AppState.pa.elj(sheetId, string.Empty);
+                                                    GalmeTo.GlobalObjects.ServerDialogs.elj(sheetId, string.Empty);
                                                 }
                                                 break;
                                             case EnumServerCommandType.BusyState:

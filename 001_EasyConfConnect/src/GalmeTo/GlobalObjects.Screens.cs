@@ -53,5 +53,33 @@ namespace GalmeTo
                 dialog.Show(view);
             });
         }
+
+        /// <summary>
+        /// Asks for the spreadsheet of an import the server started (sheet sheetId); the choice
+        /// goes back to the server through StreamSession. DialogBusy is cleared when the dialog
+        /// closes, whatever the answer.
+        /// </summary>
+        internal void elj(int sheetId, string fileName)
+        {
+            MainWindow view = FormEasyConfConnect.main?.mainDisplayView;
+            if (view == null || !view.IsHandleCreated)
+            {
+                GlobalObjects.DialogBusy = false;
+                return;
+            }
+            view.BeginInvokeOnMainThread(() =>
+            {
+                using (var dialog = new System.Windows.Forms.OpenFileDialog { FileName = fileName })
+                {
+                    if (dialog.ShowDialog(view) == System.Windows.Forms.DialogResult.OK)
+                    {
+                        StreamSession.excelSheetId = sheetId;
+                        StreamSession.sendExcel = true;
+                    }
+                }
+                GlobalObjects.UIbusyNoMouseAlowedStamp = DateTime.Now;
+                GlobalObjects.DialogBusy = false;
+            });
+        }
     }
 }
