@@ -230,6 +230,7 @@ internal sealed class IconDropHandler : IMouseEventListener
                             if (FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.ScreenShareStatus == GlobalSharedDataLib.GalmeTo.Models.Enums.RequestStatus.RequestStatus_None)
                             {
                                 FormEasyConfConnect.MainLiveAudioVideoStream.RequestScreenShare();
+                                FormEasyConfConnect.main.ShowScreenGrid();
                             }
                             else
                             {

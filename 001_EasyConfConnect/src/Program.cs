@@ -22,6 +22,10 @@ namespace EasyConfConnect
                 LibGlobalObjects.StartUpHash = invitation;
             }
 
+            var splash = new SplashForm();
+            splash.Show();
+            Application.DoEvents();
+
             var window = new MainWindow();
             var app = new FormEasyConfConnect(window);
             app.Setup();
@@ -32,6 +36,7 @@ namespace EasyConfConnect
                 app.LoadNewConfig(invitation);
             }
             app.TryConnect();
+            window.Shown += (sender, e) => splash.Close();
             window.FormClosed += (sender, e) => app.Dispose();
             Application.Run(window);
         }

@@ -487,6 +487,14 @@ namespace ConferenceServer
                 return;
             }
 
+            // A system that connects again replaces its earlier connection, which it has given up
+            // even if its socket is not closed yet.
+            foreach (StandInClient earlier in clients.Where(c => c != client && c.SystemGuid == client.SystemGuid).ToList())
+            {
+                clients.Remove(earlier);
+                Leave(earlier);
+                earlier.Tcp.Close();
+            }
             Console.WriteLine($"Approved {participant.ParticipantData.FirstName} {participant.ParticipantData.LastName} on {client.SystemGuid}");
             client.Participant = participant;
             SendIdentity(client);

@@ -28,6 +28,22 @@ namespace EasyConfConnect
         private GraphicsDevice graphicsDevice;
 
         /// <summary>
+        /// The share picker, open while a screen share is requested; closing it withdraws the
+        /// request.
+        /// </summary>
+        private ScreenGridForm screenGrid;
+
+        internal void ShowScreenGrid()
+        {
+            if (screenGrid == null || screenGrid.IsDisposed)
+            {
+                screenGrid = new ScreenGridForm();
+                screenGrid.StartWatcher();
+            }
+            screenGrid.Show(mainDisplayView);
+        }
+
+        /// <summary>
         /// The Direct3D 11 device the display captures draw with, opened on the default adapter
         /// when first asked for. Where Direct3D 11 is missing (as on Linux) opening it throws.
         /// </summary>

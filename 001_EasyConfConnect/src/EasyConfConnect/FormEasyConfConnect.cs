@@ -231,6 +231,8 @@ namespace EasyConfConnect
                             {
                                 MainLiveAudioVideoStream.StreamChannel.CertificateError -= StreamChannel_CertificateError;
                                 MainLiveAudioVideoStream.StreamChannel.CertificateError += StreamChannel_CertificateError;
+                                MainLiveAudioVideoStream.StreamChannel.ProxyAuthenticationRequired -= StreamChannel_ProxyAuthenticationRequired;
+                                MainLiveAudioVideoStream.StreamChannel.ProxyAuthenticationRequired += StreamChannel_ProxyAuthenticationRequired;
                             }
                             CurrentHash = hash;
                             SaveHash(hash);
@@ -258,6 +260,8 @@ namespace EasyConfConnect
                 {
                     MainLiveAudioVideoStream.StreamChannel.CertificateError -= StreamChannel_CertificateError;
                     MainLiveAudioVideoStream.StreamChannel.CertificateError += StreamChannel_CertificateError;
+                    MainLiveAudioVideoStream.StreamChannel.ProxyAuthenticationRequired -= StreamChannel_ProxyAuthenticationRequired;
+                    MainLiveAudioVideoStream.StreamChannel.ProxyAuthenticationRequired += StreamChannel_ProxyAuthenticationRequired;
                 }
             }
             catch (Exception ex)
@@ -498,6 +502,8 @@ namespace EasyConfConnect
             {
                 MainLiveAudioVideoStream.StreamChannel.CertificateError -= StreamChannel_CertificateError;
                 MainLiveAudioVideoStream.StreamChannel.CertificateError += StreamChannel_CertificateError;
+                MainLiveAudioVideoStream.StreamChannel.ProxyAuthenticationRequired -= StreamChannel_ProxyAuthenticationRequired;
+                MainLiveAudioVideoStream.StreamChannel.ProxyAuthenticationRequired += StreamChannel_ProxyAuthenticationRequired;
             }
 
             if (_EncodedAvDataHandler == null)
