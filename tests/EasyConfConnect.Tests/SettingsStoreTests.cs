@@ -2,12 +2,12 @@ using GlobalSharedDataLib.GalmeTo.Models;
 using Microsoft.Win32;
 using Xunit;
 
+// The stores keep their value name in one shared static, which the program's settings store sets
+// too; tests running side by side would write under each other's names.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace EasyConfConnect.Tests
 {
-    /// <summary>
-    /// Both stores keep their value name in the shared static Registryname, so their tests share one class
-    /// and run one after the other.
-    /// </summary>
     public class SettingsStoreTests
     {
         [Fact]
