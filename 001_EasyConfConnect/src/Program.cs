@@ -38,7 +38,21 @@ namespace EasyConfConnect
             app.TryConnect();
             window.Shown += (sender, e) => splash.Close();
             window.FormClosed += (sender, e) => app.Dispose();
-            Application.Run(window);
+            // On Windows an exception thrown by an event of a window is reported and the program goes
+            // on; under Mono one thrown by a timer's tick ends the message loop, so it is reported
+            // here and the loop entered again.
+            while (!window.IsDisposed)
+            {
+                try
+                {
+                    Application.Run(window);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex);
+                    window.ShowAlert(ex.Message);
+                }
+            }
         }
     }
 }

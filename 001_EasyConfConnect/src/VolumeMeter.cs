@@ -8,7 +8,8 @@ using System.Windows.Forms;
 
 public sealed class VolumeMeter : Control
 {
-    private String text;
+    // Not null: Mono makes the window with the text as its caption, and a null caption throws.
+    private String text = String.Empty;
 
     private TextRenderingHint textRenderingHint = TextRenderingHint.SystemDefault;
 
