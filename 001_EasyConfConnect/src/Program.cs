@@ -39,8 +39,9 @@ namespace EasyConfConnect
             window.Shown += (sender, e) => splash.Close();
             window.FormClosed += (sender, e) => app.Dispose();
             // On Windows an exception thrown by an event of a window is reported and the program goes
-            // on; under Mono one thrown by a timer's tick ends the message loop, so it is reported
-            // here and the loop entered again.
+            // on. Mono hands one thrown while a window handles a message to ThreadException, and lets
+            // one thrown by a timer's tick end the message loop, which is then entered again.
+            Application.ThreadException += (sender, e) => Report(window, e.Exception);
             while (!window.IsDisposed)
             {
                 try
@@ -49,10 +50,15 @@ namespace EasyConfConnect
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex);
-                    window.ShowAlert(ex.Message);
+                    Report(window, ex);
                 }
             }
+        }
+
+        private static void Report(MainWindow window, Exception ex)
+        {
+            Console.WriteLine(ex);
+            window.ShowAlert(ex.Message);
         }
     }
 }

@@ -3,7 +3,8 @@
 // data file meeting.xml beside it, so that the client can be run and tested on this machine.
 //
 // Usage: ConferenceServer.exe PORT [DATAFOLDER]
-// Console lines: "vote start" starts the meeting's vote, "vote end" ends it.
+// Console lines: "vote start" starts the meeting's vote, "vote end" ends it, "ask TEXT" asks the
+// clients whose control window is open to type a text.
 using System;
 using System.Threading;
 
@@ -11,7 +12,7 @@ namespace ConferenceServer
 {
     public static class Program
     {
-        private const string Help = "Type \"vote start\" or \"vote end\".";
+        private const string Help = "Type \"vote start\", \"vote end\" or \"ask TEXT\".";
 
         public static int Main(string[] args)
         {
@@ -30,6 +31,11 @@ namespace ConferenceServer
             string line;
             while ((line = Console.ReadLine()) != null)
             {
+                if (line.StartsWith("ask ", StringComparison.OrdinalIgnoreCase))
+                {
+                    server.AskText(line.Substring(4));
+                    continue;
+                }
                 switch (line.Trim().ToLowerInvariant())
                 {
                     case "vote start":

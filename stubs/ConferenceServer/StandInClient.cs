@@ -33,6 +33,10 @@ namespace ConferenceServer
         /// The six video slots of the client's last channel request.
         /// </summary>
         public byte[] ChannelRequest;
+        /// <summary>
+        /// What came through the client's UI-control tunnel and is not read yet; null while it is closed.
+        /// </summary>
+        public MemoryStream ControlTunnel;
 
         internal StandInClient(TcpClient tcp)
         {

@@ -23,7 +23,7 @@ namespace ConferenceServer
     /// upgrade, and answers each request of an approved client with the activity that results.
     /// All meeting state is guarded by one lock; a client's writes by its own.
     /// </summary>
-    public class StandInServer : IDisposable
+    public partial class StandInServer : IDisposable
     {
         private const int KeepAliveMilliseconds = 250;
         private const int MaxFrameLength = 100000000;
@@ -470,6 +470,9 @@ namespace ConferenceServer
                     break;
                 case enumMviStreamingTCP.VideoChannelCountDecrease:
                     Send(client, Frame(topic, data));
+                    break;
+                case enumMviStreamingTCP.RestTunnelUI:
+                    ControlTunnel(client, data);
                     break;
             }
         }

@@ -287,6 +287,7 @@ namespace EasyConfConnect
             MainLiveAudioVideoStream.OnApproved += () =>
             {
                 MainLiveAudioVideoStream.UpdateUIDetails(TemplateHandler.Instance.GetUIDetails());
+                CheckAutoOpenControlForm();
             };
             MainLiveAudioVideoStream.OnMeetingInfoChange += meeting =>
             {
