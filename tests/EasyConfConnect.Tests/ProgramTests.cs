@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using ConferenceServer;
+using EasyConfConnectLibV2;
 using EasyConfConnectLibV2.Net.Models.Api;
 using GlobalSharedDataLib.GalmeTo.Models;
 using GlobalSharedDataLib.GalmeTo.Models.Enums;
@@ -26,13 +30,14 @@ namespace EasyConfConnect.Tests
         public readonly FormEasyConfConnect App;
         public int Approvals;
         public int UIDetails;
+        private readonly int port;
 
         public ProgramFixture()
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             Server = new StandInServer(port);
             Server.Start();
@@ -64,6 +69,25 @@ namespace EasyConfConnect.Tests
             App.TryConnect();
         }
 
+        /// <summary>
+        /// Another delegate of the meeting, in the meeting, on the library alone.
+        /// </summary>
+        public EasyConfConnectLib Delegate(string firstName)
+        {
+            var lib = new EasyConfConnectLib(ClientDeviceApp.Windows, new TopSettings());
+            lib.Connect(new HomeUserAccountData
+            {
+                ServerAddress = "127.0.0.1",
+                ServerPort = port,
+                HostRoomGuid = Server.Data.HostRoomGuid,
+                RemoteAuthenticationID = Server.Data.Participants.Find(p => p.FirstName == firstName).RemoteAuthenticationID
+            });
+            ProgramTests.WaitFor(() => lib.MeetingInfo.Approved && lib.CurrentParticipant != null, firstName + " approved");
+            lib.JoinMeeting();
+            ProgramTests.WaitFor(() => lib.viewState == ViewState.MeetingDelegate, firstName + " in the meeting");
+            return lib;
+        }
+
         public void Dispose()
         {
             FormEasyConfConnect.MainLiveAudioVideoStream.Disconnect();
@@ -88,6 +112,10 @@ namespace EasyConfConnect.Tests
         private static string Shown()
         {
             var canvas = TemplateHandler.Instance.ActiveTemplate;
+            if (canvas == null)
+            {
+                return null;
+            }
             var layout = (NameSpaceSynopticEditor.ClassTemplateLayout)typeof(SynopticCanvas)
                 .GetField("currentLayout", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(canvas);
             return layout?.TemplateProperties;
@@ -101,7 +129,7 @@ namespace EasyConfConnect.Tests
             program.App.MouseClick(x, y, 1280, 720);
         }
 
-        private static void WaitFor(Func<bool> condition, string what, int seconds = 15)
+        internal static void WaitFor(Func<bool> condition, string what, int seconds = 15)
         {
             DateTime end = DateTime.UtcNow.AddSeconds(seconds);
             while (true)
@@ -116,7 +144,11 @@ namespace EasyConfConnect.Tests
                 catch (Exception)
                 {
                 }
-                Assert.True(DateTime.UtcNow < end, "Timed out waiting for: " + what + " (shown: " + Shown() + ")");
+                if (DateTime.UtcNow > end)
+                {
+                    Assert.Fail("Timed out waiting for: " + what + " (shown: " + Shown() + ")");
+                }
+                Application.DoEvents();
                 Thread.Sleep(20);
             }
         }
@@ -211,6 +243,101 @@ namespace EasyConfConnect.Tests
             Leave();
             Assert.NotEqual(ViewState.MeetingDelegate, Lib.viewState);
             Assert.False(program.Server.Clients.Exists(c => c.Participant != null && c.Participant.ParticipantData.Present));
+        }
+        [Fact]
+        public void TheSettingsButtonOpensTheSettingsWhichSaveAndShowAChangedValue()
+        {
+            Joined();
+            Click(920, 655);
+            MediaSettingsForm settings = null;
+            WaitFor(() => (settings = Application.OpenForms.OfType<MediaSettingsForm>().FirstOrDefault()) != null, "the settings");
+            var topMost = (CheckBox)settings.Controls.Find("chk_MAIN_TOP", true)[0];
+            bool before = topMost.Checked;
+            topMost.Checked = !before;
+            settings.Close();
+
+            Assert.Equal(!before, program.App.mainDisplayView.TopMost);
+            Assert.Equal(!before, new LoadStoreSettings(GlobalSharedDataLib.Net.LoadStoreSettings.Registryname, "").LoadSettingsFromRegistry<TopSettings>().MainWindowTopMost);
+            Click(920, 655);
+            WaitFor(() => (settings = Application.OpenForms.OfType<MediaSettingsForm>().FirstOrDefault()) != null, "the settings again");
+            Assert.Equal(!before, ((CheckBox)settings.Controls.Find("chk_MAIN_TOP", true)[0]).Checked);
+            settings.Close();
+        }
+
+        [Fact]
+        public void TheEchoTestOpensFromTheSettingsAndIsKeptForTheNextClick()
+        {
+            Joined();
+            program.App.OpenSettings();
+            MediaSettingsForm settings = Application.OpenForms.OfType<MediaSettingsForm>().Last();
+            var echoButton = (Button)settings.Controls.Find("btn_MANUAL_UPDATE", true)[0];
+            Control page = echoButton;
+            while (!(page is TabPage))
+            {
+                page = page.Parent;
+            }
+            ((TabControl)page.Parent).SelectedTab = (TabPage)page;
+            echoButton.PerformClick();
+            EchoTestForm echo = GalmeTo.GlobalObjects.EchoTest;
+            Assert.NotNull(echo);
+            echoButton.PerformClick();
+            Assert.Same(echo, GalmeTo.GlobalObjects.EchoTest);
+            settings.Close();
+        }
+
+        [Fact]
+        public void TheShareButtonRequestsTheScreenAndOpensThePicker()
+        {
+            Joined();
+            using (var alan = program.Delegate("Alan"))
+            {
+                Click(510, 655);
+                WaitFor(() => Lib.CurrentParticipant.ScreenShareStatus != RequestStatus.RequestStatus_None
+                    && alan.Participants.Single(p => p.FirstName == "Ada").ScreenShareStatus == Lib.CurrentParticipant.ScreenShareStatus, "the request at the server and at Alan");
+                Assert.Contains(Application.OpenForms.Cast<Form>(), f => f is ScreenGridForm && f.Visible);
+
+                Click(510, 655);
+                WaitFor(() => Lib.CurrentParticipant.ScreenShareStatus == RequestStatus.RequestStatus_None, "the request withdrawn");
+                Application.OpenForms.OfType<ScreenGridForm>().Single().Close();
+            }
+        }
+
+        [Fact]
+        public void AudioOfAnotherDelegateIsDecodedIntoAPlayerChannel()
+        {
+            Joined();
+            var channels = (List<AudioStreamPlayer.AudioChannel2>)typeof(FormEasyConfConnect)
+                .GetField("audioBuffers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(program.App);
+            using (var alan = program.Delegate("Alan"))
+            using (var encoder = FragLabs.Audio.Codecs.OpusEncoder.Create(48000, 1, FragLabs.Audio.Codecs.Opus.Application.Audio))
+            {
+                // 20 ms of a 440 Hz tone, as MicrophoneCapture encodes it.
+                byte[] pcm = new byte[1920];
+                for (int i = 0; i < 960; i++)
+                {
+                    short sample = (short)(8000 * Math.Sin(2 * Math.PI * 440 * i / 48000));
+                    pcm[2 * i] = (byte)sample;
+                    pcm[2 * i + 1] = (byte)(sample >> 8);
+                }
+                byte[] encoded = encoder.Encode(pcm, pcm.Length, out int length);
+                alan.SendAudioPacket(20, encoded.Take(length).ToArray());
+
+                WaitFor(() => channels.Count >= alan.CurrentParticipant.VideoChannel
+                    && channels[alan.CurrentParticipant.VideoChannel - 1].GetQueuedSampleCount() > 0, "Alan's audio decoded");
+            }
+        }
+
+        [Fact]
+        public void VideoOfAnotherDelegateReachesItsCameraSlot()
+        {
+            Joined();
+            using (var alan = program.Delegate("Alan"))
+            {
+                var slot = GalmeTo.GlobalObjects.StreamCameras.Single(c => c.VideoChannelDecodeNumber == alan.CurrentParticipant.VideoChannel && c.CameraNumber > 0);
+                int frames = slot.CurrentAmountOfFrames;
+                alan.SendVideoPacket(40, new byte[] { 0, 0, 0, 1, 0x65, 0x88 });
+                WaitFor(() => slot.CurrentAmountOfFrames > frames, "Alan's frame in its slot");
+            }
         }
     }
 }

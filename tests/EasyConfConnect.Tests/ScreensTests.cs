@@ -1,6 +1,14 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Windows.Forms;
+using ConferenceServer;
+using EasyConfConnectLibV2;
 using EasyConfConnectLibV2.Net.Models;
 using GlobalSharedDataLib.GalmeTo.Models;
+using GlobalSharedDataLib.GalmeTo.Models.Enums;
 using Xunit;
 
 namespace EasyConfConnect.Tests
@@ -39,6 +47,56 @@ namespace EasyConfConnect.Tests
             finally
             {
                 GlobalObjects.topSettings.ProxySettings = before;
+            }
+        }
+        /// <summary>
+        /// A technician's StreamSession opens the UI-control tunnel; a text the server asks for opens
+        /// the InputDialog over the main window, and its OK sends the typed text back.
+        /// </summary>
+        [Fact]
+        public void ATextTheServerAsksForIsTypedInTheInputDialogAndGoesBack()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            FormEasyConfConnect previousMain = FormEasyConfConnect.main;
+            EasyConfConnectLib previousLib = FormEasyConfConnect.MainLiveAudioVideoStream;
+            using (var server = new StandInServer(port))
+            using (var tim = new EasyConfConnectLib(ClientDeviceApp.Windows, new TopSettings()))
+            using (var window = new MainWindow())
+            {
+                server.Start();
+                GlobalObjects.topSettings.applicationSettings.AudioSettings.Add(server.Certificate.Thumbprint);
+                tim.Connect(new HomeUserAccountData
+                {
+                    ServerAddress = "127.0.0.1",
+                    ServerPort = port,
+                    HostRoomGuid = server.Data.HostRoomGuid,
+                    RemoteAuthenticationID = server.Data.Participants.Find(p => p.FirstName == "Tim").RemoteAuthenticationID
+                });
+                window.Show();
+                new FormEasyConfConnect(window);
+                FormEasyConfConnect.MainLiveAudioVideoStream = tim;
+                var session = new StreamSession();
+                try
+                {
+                    ProgramTests.WaitFor(() => server.Clients.Any(c => c.ControlTunnel != null), "the control tunnel");
+                    int id = server.AskText("Your seat?");
+                    InputDialog dialog = null;
+                    ProgramTests.WaitFor(() => (dialog = GalmeTo.GlobalObjects.ServerDialogs.elb) != null, "the input dialog");
+                    var text = (TextBox)typeof(InputDialog).GetField("textBoxCode", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+                    Assert.Equal("Your seat?", text.Text);
+                    text.Text = "Seat 7";
+                    ((Button)typeof(InputDialog).GetField("buttonOk", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).PerformClick();
+                    ProgramTests.WaitFor(() => server.TextInputs.Contains(new KeyValuePair<int, string>(id, "Seat 7")), "the text at the server");
+                }
+                finally
+                {
+                    session.Stop();
+                    FormEasyConfConnect.main = previousMain;
+                    FormEasyConfConnect.MainLiveAudioVideoStream = previousLib;
+                }
             }
         }
     }

@@ -512,7 +512,8 @@ namespace EasyConfConnect
                 _EncodedAvDataHandler = new EncodedAvDataHandler();
                 EncodedAvDataHandler.AudioEncodingEvent += (data) =>
                 {
-                    bool ScreenShareAudio = data.ID == MainLiveAudioVideoStream.StreamChannel.ScreenShareAudioChannelID;
+                    // The channel is 0 while nobody shares: then no packet is screen-share audio.
+                    bool ScreenShareAudio = MainLiveAudioVideoStream.StreamChannel.ScreenShareAudioChannelID != 0 && data.ID == MainLiveAudioVideoStream.StreamChannel.ScreenShareAudioChannelID;
                     MainLiveAudioVideoStream.SendAudioPacket(data.stamp, data.packet, ScreenShareAudio);
                 };
 
