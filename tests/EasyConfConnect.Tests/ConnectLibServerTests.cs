@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
-using System.Threading;
 using ConferenceServer;
 using EasyConfConnectLibV2;
 using EasyConfConnectLibV2.Net.Models;
@@ -15,6 +12,7 @@ using GlobalSharedDataLib.GalmeTo.Models.Enums;
 using GlobalSharedDataLib.Net.Encryption;
 using GlobalSharedDataLib.Net.Utilities;
 using Xunit;
+using static EasyConfConnect.Tests.StandIn;
 
 namespace EasyConfConnect.Tests
 {
@@ -32,18 +30,7 @@ namespace EasyConfConnect.Tests
 
         private StandInServer StartServer(string dataFolder = null)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            server = new StandInServer(port, dataFolder);
-            server.Start();
-            // Trusted as 001 does once the user accepts the certificate.
-            List<string> trusted = GlobalObjects.topSettings.applicationSettings.AudioSettings;
-            if (!trusted.Contains(server.Certificate.Thumbprint))
-            {
-                trusted.Add(server.Certificate.Thumbprint);
-            }
+            server = StandIn.Start(out port, dataFolder);
             return server;
         }
 
@@ -59,14 +46,7 @@ namespace EasyConfConnect.Tests
 
         private HomeUserAccountData Account(string firstName)
         {
-            MeetingFile data = Server.Data;
-            return new HomeUserAccountData
-            {
-                ServerAddress = "127.0.0.1",
-                ServerPort = port,
-                HostRoomGuid = data.HostRoomGuid,
-                RemoteAuthenticationID = data.Participants.Single(p => p.FirstName == firstName).RemoteAuthenticationID
-            };
+            return StandIn.Account(Server, port, firstName);
         }
 
         private EasyConfConnectLib NewLib()
@@ -100,30 +80,6 @@ namespace EasyConfConnect.Tests
         private StandInClient SeenByServer(EasyConfConnectLib lib)
         {
             return server.Clients.Last(c => c.SystemGuid == lib.SystemID);
-        }
-
-        /// <summary>
-        /// Polls until the condition holds. The client's threads change what it reads meanwhile, so a
-        /// read that fails is tried again.
-        /// </summary>
-        private static void WaitFor(Func<bool> condition, string what, int seconds = 10)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-            while (true)
-            {
-                try
-                {
-                    if (condition())
-                    {
-                        return;
-                    }
-                }
-                catch (Exception)
-                {
-                }
-                Assert.True(DateTime.UtcNow < end, "Timed out waiting for: " + what);
-                Thread.Sleep(20);
-            }
         }
 
         [Fact]

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -35,20 +33,9 @@ namespace EasyConfConnect.Tests
         public ProgramFixture()
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Server = new StandInServer(port);
-            Server.Start();
+            Server = StandIn.Start(out port);
 
-            var account = new HomeUserAccountData
-            {
-                ServerAddress = "127.0.0.1",
-                ServerPort = port,
-                HostRoomGuid = Server.Data.HostRoomGuid,
-                RemoteAuthenticationID = Server.Data.Participants.Find(p => p.FirstName == "Ada").RemoteAuthenticationID
-            };
+            HomeUserAccountData account = StandIn.Account(Server, port, "Ada");
             string invitation = Path.GetTempFileName();
             File.WriteAllBytes(invitation, Chart.Instance.EncryptCompress(Serialization.SerializeObject(account), 2));
 
@@ -75,13 +62,7 @@ namespace EasyConfConnect.Tests
         public EasyConfConnectLib Delegate(string firstName)
         {
             var lib = new EasyConfConnectLib(ClientDeviceApp.Windows, new TopSettings());
-            lib.Connect(new HomeUserAccountData
-            {
-                ServerAddress = "127.0.0.1",
-                ServerPort = port,
-                HostRoomGuid = Server.Data.HostRoomGuid,
-                RemoteAuthenticationID = Server.Data.Participants.Find(p => p.FirstName == firstName).RemoteAuthenticationID
-            });
+            lib.Connect(StandIn.Account(Server, port, firstName));
             ProgramTests.WaitFor(() => lib.MeetingInfo.Approved && lib.CurrentParticipant != null, firstName + " approved");
             lib.JoinMeeting();
             ProgramTests.WaitFor(() => lib.viewState == ViewState.MeetingDelegate, firstName + " in the meeting");
@@ -129,28 +110,9 @@ namespace EasyConfConnect.Tests
             program.App.MouseClick(x, y, 1280, 720);
         }
 
-        internal static void WaitFor(Func<bool> condition, string what, int seconds = 15)
+        internal static void WaitFor(Func<bool> condition, string what)
         {
-            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-            while (true)
-            {
-                try
-                {
-                    if (condition())
-                    {
-                        return;
-                    }
-                }
-                catch (Exception)
-                {
-                }
-                if (DateTime.UtcNow > end)
-                {
-                    Assert.Fail("Timed out waiting for: " + what + " (shown: " + Shown() + ")");
-                }
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
+            StandIn.WaitFor(condition, what, 15);
         }
 
         /// <summary>

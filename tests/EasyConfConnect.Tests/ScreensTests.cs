@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using ConferenceServer;
@@ -56,25 +54,13 @@ namespace EasyConfConnect.Tests
         [Fact]
         public void ATextTheServerAsksForIsTypedInTheInputDialogAndGoesBack()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
             FormEasyConfConnect previousMain = FormEasyConfConnect.main;
             EasyConfConnectLib previousLib = FormEasyConfConnect.MainLiveAudioVideoStream;
-            using (var server = new StandInServer(port))
+            using (var server = StandIn.Start(out int port))
             using (var tim = new EasyConfConnectLib(ClientDeviceApp.Windows, new TopSettings()))
             using (var window = new MainWindow())
             {
-                server.Start();
-                GlobalObjects.topSettings.applicationSettings.AudioSettings.Add(server.Certificate.Thumbprint);
-                tim.Connect(new HomeUserAccountData
-                {
-                    ServerAddress = "127.0.0.1",
-                    ServerPort = port,
-                    HostRoomGuid = server.Data.HostRoomGuid,
-                    RemoteAuthenticationID = server.Data.Participants.Find(p => p.FirstName == "Tim").RemoteAuthenticationID
-                });
+                tim.Connect(StandIn.Account(server, port, "Tim"));
                 window.Show();
                 new FormEasyConfConnect(window);
                 FormEasyConfConnect.MainLiveAudioVideoStream = tim;
