@@ -46,8 +46,8 @@ namespace EasyConfConnect.Tests
 
             App = new FormEasyConfConnect(new MainWindow());
             App.Setup();
-            // Trusted beforehand, as a Yes to the certificate prompt does.
-            LibGlobalObjects.topSettings.applicationSettings.AudioSettings.Add(Server.Certificate.Thumbprint);
+            // Trusted beforehand, as a Yes to the certificate prompt does, in the settings Setup loaded.
+            StandIn.Trust(Server);
             App.Initialize();
             App.InitializeTemplateHandler();
             FormEasyConfConnect.MainLiveAudioVideoStream.OnApproved += () => Interlocked.Increment(ref Approvals);
@@ -88,7 +88,8 @@ namespace EasyConfConnect.Tests
         private static EasyConfConnectLibV2.EasyConfConnectLib Lib => FormEasyConfConnect.MainLiveAudioVideoStream;
 
         /// <summary>
-        /// The TemplateProperties of the layout on screen.
+        /// The TemplateProperties of the layout on screen, read under the canvas's lock: the render
+        /// sets the layout before it builds and draws the icons that a click hits.
         /// </summary>
         private static string Shown()
         {
@@ -97,9 +98,12 @@ namespace EasyConfConnect.Tests
             {
                 return null;
             }
-            var layout = (NameSpaceSynopticEditor.ClassTemplateLayout)typeof(SynopticCanvas)
-                .GetField("currentLayout", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(canvas);
-            return layout?.TemplateProperties;
+            lock (typeof(SynopticCanvas).GetField("syncRoot", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
+            {
+                var layout = (NameSpaceSynopticEditor.ClassTemplateLayout)typeof(SynopticCanvas)
+                    .GetField("currentLayout", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(canvas);
+                return layout?.TemplateProperties;
+            }
         }
 
         /// <summary>

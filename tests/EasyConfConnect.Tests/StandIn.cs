@@ -30,12 +30,21 @@ namespace EasyConfConnect.Tests
             probe.Stop();
             var server = new StandInServer(port, dataFolder);
             server.Start();
+            Trust(server);
+            return server;
+        }
+
+        /// <summary>
+        /// Trusts the stand-in's certificate once in the settings of this moment, as 001 does once
+        /// the user accepts it: a test that takes it out again then meets the prompt.
+        /// </summary>
+        internal static void Trust(StandInServer server)
+        {
             List<string> trusted = GlobalObjects.topSettings.applicationSettings.AudioSettings;
             if (!trusted.Contains(server.Certificate.Thumbprint))
             {
                 trusted.Add(server.Certificate.Thumbprint);
             }
-            return server;
         }
 
         /// <summary>
