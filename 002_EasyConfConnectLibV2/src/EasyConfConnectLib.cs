@@ -255,7 +255,7 @@ namespace EasyConfConnectLibV2
         {
             RejectedReason = obj;
 
-            // Only these two reasons switch the view. Any other reason updates RejectedReason and
+            // Only these four reasons switch the view. Any other reason updates RejectedReason and
             // leaves viewState unchanged.
             if(RejectedReason == RejectedReason.LocationNotPrivilaged)
             {
@@ -264,6 +264,14 @@ namespace EasyConfConnectLibV2
             if (RejectedReason == RejectedReason.SystemNotPrivilaged)
             {
                 viewState = ViewState.NotAllowedPopup;
+            }
+            if (RejectedReason == RejectedReason.ApprovedAsTechnician)
+            {
+                viewState = ViewState.Technician;
+            }
+            if (RejectedReason == RejectedReason.ClientInWaitingQueue)
+            {
+                viewState = ViewState.WaitingRoom;
             }
         }
 

@@ -449,6 +449,8 @@ namespace ConferenceServer
                     client.ChannelRequest = data;
                     break;
                 case enumMviStreamingTCP.OneToOneCallState:
+                    var call = Serialization.DeserializeObject<OneToOneCallClass>(data);
+                    Console.WriteLine($"One-to-one call of {participant.ParticipantData.FirstName}: {call.state} with {call.DestinationPersonID}, microphone {(call.SourceMicActive ? "on" : "off")}");
                     Send(client, Frame(enumMviStreamingTCP.mvi_oneToOneCallUpdate, data));
                     break;
                 case enumMviStreamingTCP.QueryApproveDelegate:

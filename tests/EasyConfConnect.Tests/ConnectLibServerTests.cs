@@ -275,6 +275,7 @@ namespace EasyConfConnect.Tests
         {
             var tim = Connect("Tim");
             var grace = Connect("Grace");
+            WaitFor(() => tim.viewState == ViewState.Technician && grace.viewState == ViewState.WaitingRoom, "the technician's and the waiting room's views");
             Assert.Equal(RejectedReason.ClientInWaitingQueue, grace.RejectedReason);
             Assert.True(grace.CurrentParticipant.InWaitingList);
             Guid graceId = Find(tim, "Grace").ID;
@@ -285,7 +286,7 @@ namespace EasyConfConnect.Tests
             WaitFor(() => grace.viewState == ViewState.MeetingDelegate, "Grace in the meeting");
 
             tim.SendDelegateToWaitingRoom(graceId);
-            WaitFor(() => grace.RejectedReason == RejectedReason.ClientInWaitingQueue && grace.viewState == ViewState.NotConnected && Find(tim, "Grace").InWaitingList, "Grace back in the waiting room");
+            WaitFor(() => grace.RejectedReason == RejectedReason.ClientInWaitingQueue && grace.viewState == ViewState.WaitingRoom && Find(tim, "Grace").InWaitingList, "Grace back in the waiting room");
         }
 
         [Fact]

@@ -320,11 +320,10 @@ namespace EasyConfConnect
             };
 
 
-            MainLiveAudioVideoStream.OnUIDetails += UIDetails =>
-                TemplateHandler.Instance.Initialize(UIDetails);
             MainLiveAudioVideoStream.OnRejectedReasonChange += reason =>
                 TemplateHandler.Instance.UpdateScreen();
-            MainLiveAudioVideoStream.OnViewStateChange += state =>
+            // The state may come before the layouts it shows, so it is shown again once they arrive.
+            Action<ViewState> showViewState = state =>
             {
                 Console.WriteLine("State = " + state);
                 switch (state)
@@ -351,6 +350,12 @@ namespace EasyConfConnect
                         TemplateHandler.Instance.ChangeToLandingPage();
                         break;
                 }
+            };
+            MainLiveAudioVideoStream.OnViewStateChange += showViewState;
+            MainLiveAudioVideoStream.OnUIDetails += UIDetails =>
+            {
+                TemplateHandler.Instance.Initialize(UIDetails);
+                showViewState(MainLiveAudioVideoStream.viewState);
             };
             MainLiveAudioVideoStream.OnVotingInfoChange += (VotingInfo info) =>
             {
