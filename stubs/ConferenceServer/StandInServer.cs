@@ -147,7 +147,10 @@ namespace ConferenceServer
             var pkcs12 = new PKCS12 { Password = name };
             pkcs12.AddCertificate(new Mono.Security.X509.X509Certificate(builder.Sign(key)));
             pkcs12.AddPkcs8ShroudedKeyBag(key);
-            return new X509Certificate2(pkcs12.GetBytes(), name);
+            var made = new X509Certificate2(pkcs12.GetBytes(), name);
+            // Mono drops about one key in a hundred on the way (one with a key number that starts
+            // with a zero byte), and every handshake then fails: such a key is made again.
+            return made.HasPrivateKey ? made : CreateCertificate();
         }
 
         private void AcceptThreader()
