@@ -1095,7 +1095,7 @@ public sealed class AppUtilities
 		{
 			try
 			{
-				using MemoryStream stream = new MemoryStream(array);
+				MemoryStream stream = new MemoryStream(array);
 				return System.Drawing.Image.FromStream(stream);
 			}
 			catch
@@ -1594,7 +1594,7 @@ public sealed class AppUtilities
 	/// <summary>
 	/// Lookup order is LocalMachine, then CurrentUser, then defaultValue. A non-empty default is
 	/// written back to LocalMachine only. That write usually needs elevation, and its failure is
-	/// ignored. CreateSubKey also creates an empty key on a plain read.
+	/// ignored.
 	/// </summary>
 	internal static string ResolveMachineSetting(string defaultValue)
 	{
@@ -1603,7 +1603,7 @@ public sealed class AppUtilities
 		{
 			try
 			{
-				RegistryKey registryKey = Registry.LocalMachine.CreateSubKey(StringTable.Get(-1219200822));
+				RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(StringTable.Get(-1219200822));
 				text = (string)registryKey.GetValue(StringTable.Get(-1219200794));
 			}
 			catch
@@ -1651,7 +1651,7 @@ public sealed class AppUtilities
 		{
 			try
 			{
-				RegistryKey registryKey = Registry.LocalMachine.CreateSubKey(StringTable.Get(-1219200822));
+				RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(StringTable.Get(-1219200822));
 				text = (string)registryKey.GetValue(StringTable.Get(-1219199211));
 			}
 			catch
@@ -1699,7 +1699,7 @@ public sealed class AppUtilities
 		{
 			try
 			{
-				RegistryKey registryKey = Registry.LocalMachine.CreateSubKey(StringTable.Get(-1219200822));
+				RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(StringTable.Get(-1219200822));
 				text = (string)registryKey.GetValue(StringTable.Get(-1219199232));
 			}
 			catch
