@@ -80,6 +80,20 @@ internal sealed class AudioInputControl : IconObjectBase
 
 	public override void Dispose()
 	{
+		if (FormEasyConfConnect.MainLiveAudioVideoStream != null)
+		{
+			FormEasyConfConnect.MainLiveAudioVideoStream.OnMicrophoneVolumeChange -= OnMicrophoneVolumeChanged;
+		}
+		if (GalmeTo.GlobalObjects._NORRIRAAudio != null)
+		{
+			GalmeTo.GlobalObjects._NORRIRAAudio.RemoveStateHandler(OnOutputStateChanged);
+		}
+		if (inputDevice != null)
+		{
+			inputDevice.AudioEndpointVolume.OnVolumeNotification -= OnInputVolumeNotification;
+			inputDevice.Dispose();
+			inputDevice = null;
+		}
 		base.Dispose();
 	}
 
