@@ -113,8 +113,8 @@ public sealed partial class AudioStreamPlayer
                             {
                                 // Tops the output buffer up in 10 ms blocks of sampleRate / 100
                                 // samples. At 48 kHz the 60 ms buffer is 5760 bytes, so adding
-                                // stops once 5278 bytes are buffered.
-                                while (waveBuffer.BufferedBytes < waveBuffer.BufferLength - sampleRate / 100 - 2)
+                                // stops once 4800 bytes are buffered.
+                                while (waveBuffer.BufferedBytes < waveBuffer.BufferLength - sampleRate / 100 * 2)
                                 {
                                     byte[] samples = ReadMixedBytes(sampleRate / 100);
 
