@@ -133,7 +133,7 @@ namespace CameraNameDisplay
 			if (!GlobalObjects.IsSlowMachine)
 			{
 				for (int i = 0; i < AudioBuffer.Length; i++)
-					CurrentVolume.ComputeAverage((ushort)Math.Abs(AudioBuffer[i]));
+					CurrentVolume.ComputeAverage((ushort)Math.Abs((int)AudioBuffer[i]));
 			}
 		}
 
@@ -170,6 +170,10 @@ namespace CameraNameDisplay
 										enhancer.Write(buffer);
 										enhancer.Read(audio, out var request);
 									}
+								}
+								else
+								{
+									Buffer.BlockCopy(buffer, 0, audio, 0, buffer.Length);
 								}
 							}
 							else
