@@ -445,9 +445,12 @@ namespace CameraNameDisplay
                 get
                 {
                     int TotalDataAvailable = 0;
-                    foreach (SampleTimestampCombo e in sampleAndTimestampList)
-                        if (e != null)
-                            TotalDataAvailable += e.sample.Length;
+                    lock (bufferLocker)
+                    {
+                        foreach (SampleTimestampCombo e in sampleAndTimestampList)
+                            if (e != null)
+                                TotalDataAvailable += e.sample.Length;
+                    }
                     return TotalDataAvailable;
                 }
             }
