@@ -198,13 +198,18 @@ internal sealed class DesktopCapture : CameraSource, IDisposable
         width = (width >> 1 << 1);
         height = (height >> 1 << 1);
         // A source wider than 1920 is scaled to 1920 wide, keeping the aspect ratio. For example,
-        // 2560x1440 gives 1920x1080, and 3840x1600 gives 1920x800. Otherwise the target size keeps
-        // its current value.
+        // 2560x1440 gives 1920x1080, and 3840x1600 gives 1920x800. Otherwise the target size is
+        // the source size.
         bool flag = width > 1920;
         if (flag)
         {
             wjpegWidth = 1920;
             wjpegHeight = 1920 * height / width;
+        }
+        else
+        {
+            wjpegWidth = width;
+            wjpegHeight = height;
         }
         hookWidthScreenshot = 400;
         // The preview is always 400 wide, with its height taken from the aspect ratio. For
@@ -795,6 +800,7 @@ internal sealed class DesktopCapture : CameraSource, IDisposable
         // The flag is set before the wake, so CaptureLoop sees it as soon as it wakes and returns.
         forceClosing = true;
         prepareScreenshotEvent.Set();
+        captureThread?.Join();
 
         screenshotTex?.Dispose();
         screenshotTexTarget?.Dispose();
@@ -871,12 +877,14 @@ internal sealed class DesktopCapture : CameraSource, IDisposable
 
                     // Returns a clone, so the caller's bitmap is not the shared frameBitmap.
                     result = (Bitmap)frameBitmap.Clone();
+                    tex.Dispose();
                 }
                 else
                 {
                     result = null;
                 }
             }
+            texture2D?.Dispose();
         }
         else
         {
