@@ -101,9 +101,9 @@ namespace EasyConfConnect
                     CreateLocalIconObjects(_template);
                     TemplateHandler.Instance.RecalculateRenderSize();
                     RenderFullTemplate(TemplateHandler.Instance.RenderSize);
-                    // The handler is added on every Initialize and is never removed in the code
-                    // shown. Initializing the same instance twice would render twice on each size
-                    // change.
+                    // Any earlier subscription is removed first, so initializing the same instance
+                    // twice still renders once per size change. Dispose removes the handler.
+                    TemplateHandler.Instance.RenderSizeChanged -= RenderFullTemplate;
                     TemplateHandler.Instance.RenderSizeChanged += RenderFullTemplate;
                 }
             });
@@ -199,10 +199,7 @@ namespace EasyConfConnect
                     // reference template's image is used as long as a reference exists. If neither
                     // applies, no image is drawn and only the fill colour or transparency shows.
                     if (imageBackGroundHash == null || !_template.UseImagebackground) {
-                        if (_referenceTemplate != null)
-                        {
-                            imageBackGroundHash = _referenceTemplate.ImageBackGroundHash;
-                        }
+                        imageBackGroundHash = _referenceTemplate?.ImageBackGroundHash;
                     }
                     if (imageBackGroundHash != null)
                     {
@@ -274,8 +271,8 @@ namespace EasyConfConnect
                         // label colour is the stroke colour.
                         g.SetLineWidth(iconobject.LabelFontSize);
                         var c = System.Drawing.Color.FromArgb(iconobject.LabelColor).ToOSColor();
-                        c.SetFill();
-                        c.SetStroke();
+                        g.SetFillColor(c.CGColor);
+                        g.SetStrokeColor(c.CGColor);
                         var mayBeDisposedLater = iconobject.GetRectangle(_template.Width, _template.Height, size);
                         mayBeDisposedLater.ToMACOSRect();
                         g.StrokeRect(mayBeDisposedLater);
@@ -575,13 +572,14 @@ namespace EasyConfConnect
         }
 
         /// <summary>
-        /// Dispose does not unsubscribe RenderSizeChanged or dispose the local controls. A render
+        /// Dispose unsubscribes RenderSizeChanged but does not dispose the local controls. A render
         /// that is already queued can still create new images after this.
         /// </summary>
         public void Dispose()
         {
             lock (activeTemplateLocker)
             {
+                TemplateHandler.Instance.RenderSizeChanged -= RenderFullTemplate;
                 if (bitmapFront != null)
                 {
                     bitmapFront.Dispose();
