@@ -84,7 +84,7 @@ namespace EasyConfConnect
 						}
 						// A raised hand reserves a square, one line high, for the hand icon.
 						var raiseHandWidth = person.RaiseHandStatus ? lineHeight : 0;
-						ImageHandler.OSDrawText(g, person.Name, left + textpadding, top, rect.Width - textpadding - raiseHandWidth, 0, color.ToOSColor(), fontName, fontSize, fontStyle, EnumAllignment.Left);
+						ImageHandler.OSDrawText(g, person.Name, left + textpadding, top, columnWidth - textpadding - raiseHandWidth, 0, color.ToOSColor(), fontName, fontSize, fontStyle, EnumAllignment.Left);
 						g.OSDrawLine(color.ToOSColor(), left + lineLeftThickness/2, top, left + lineLeftThickness/2, top + lineHeight, lineLeftThickness);
 						if (iconobject.speechTimeSettings.border == enumBorderGenerators.All)
 						{
@@ -103,6 +103,10 @@ namespace EasyConfConnect
 						// screen. The list is rebuilt on every draw.
 						allDrawnPersons.Add(new PersonAndPosition(person, position));
 					}
+					if (columnIndex == 0)
+					{
+						newTotalLines += lineHeight;
+					}
 					columnIndex++;
 					// After the last column, wrap to the first column of the next row.
 					if (columnIndex >= columnCountMax)
@@ -110,7 +114,6 @@ namespace EasyConfConnect
 						columnIndex = 0;
 						top += lineHeight;
 					}
-					newTotalLines += lineHeight;
 				};
 				var participants = FormEasyConfConnect.MainLiveAudioVideoStream.Participants;
 				// Clear before drawing so hit areas from the previous scroll position are dropped.
