@@ -210,7 +210,7 @@ namespace EasyConfConnect
 
 						if (votingActivity != null)
 						{
-							if ((_iconObject.iconobject.Value - 1) < votingActivity.Voting.VotingResults.VotingTotalResults.VotingAnswerResults.VotingAnswerResultContainer.Count) {
+							if (_iconObject.iconobject.Value >= 1 && (_iconObject.iconobject.Value - 1) < votingActivity.Voting.VotingResults.VotingTotalResults.VotingAnswerResults.VotingAnswerResultContainer.Count) {
 								var rect = _iconObject.iconobject.GetRectangle(_template.Width, _template.Height, renderSize);
 								var barHeight = 5;
 
@@ -299,9 +299,8 @@ namespace EasyConfConnect
 
 						String message4 = "-";
 
-						// Only the answer count is checked here, but the index is applied to the
-						// result container, so both lists are assumed to line up by position.
-						if (!(_iconObject.iconobject.Value > (votingActivity?.Voting.Answers.AnswerContainer.Count ?? 0)))
+						// The index is checked against the result container it is applied to.
+						if (!(_iconObject.iconobject.Value > (votingActivity?.Voting.VotingResults.VotingTotalResults.VotingAnswerResults.VotingAnswerResultContainer.Count ?? 0)))
 						{
 							message4 = votingActivity.Voting.VotingResults.VotingTotalResults.VotingAnswerResults.VotingAnswerResultContainer[_iconObject.iconobject.Value - 1].NumberOfCasts.ToString();
 
@@ -646,8 +645,7 @@ namespace EasyConfConnect
 		AppKit.NSImage GetVoteButtonImage(int answerID)
 		{
 			var votingInfo = FormEasyConfConnect.MainLiveAudioVideoStream.VotingInfo;
-			// If no answer has this ID, IndexOf(null) yields -1, which would then be used as the
-			// array index.
+			// If no answer has this ID, IndexOf(null) yields -1, and the generic touch icon is used.
 			var index = votingInfo.Answers.IndexOf(votingInfo.Answers.Find(a => a.ID == answerID));
 			// The value 254 is compared as the voted answer ID; when it matches, every answer
 			// button gets its answer image rather than the generic touch icon.
@@ -663,6 +661,8 @@ namespace EasyConfConnect
 				// With more than 6 answers the image at position 0 is always used, whatever the
 				// answer's index.
 				var i = votingInfo.Answers.Count > 6 ? 0 : index;
+				if (i < 0)
+					return ImageHandler.GetImageByHash(_template.TouchIconImageHash) as AppKit.NSImage;
 				return ImageHandler.GetImageByHash(arr[i]) as AppKit.NSImage;
 			}
 			else {
@@ -723,7 +723,7 @@ namespace EasyConfConnect
 		internal static void PaintText(CoreGraphics.CGContext g, string name, ClassIconObjectPair _iconObject, ClassTemplateLayout template)
 		{
 			// Empty or whitespace-only text and hidden objects draw nothing.
-			if (name.Trim() == "" || _iconObject.ActiveButtonState == EnumControlButtonActiveState.HiddenState)
+			if (name == null || name.Trim() == "" || _iconObject.ActiveButtonState == EnumControlButtonActiveState.HiddenState)
 				return;
 
 			Size renderSize = TemplateHandler.Instance.RenderSize;
