@@ -297,6 +297,7 @@ namespace EasyConfConnect
         /// </summary>
         private long FindEquivalant(long id, TemplateOrientation orient)
         {
+            if (id == -1) return id;
             if (id == _templateIdStartTemplate)if (orient==TemplateOrientation.Portriat) return _templateIdStartTemplate_portrait!=-1? _templateIdStartTemplate_portrait : id ;
             if (id == _templateIdVotingStart)if (orient == TemplateOrientation.Portriat) return _templateIdVotingStart_portrait != -1 ? _templateIdVotingStart_portrait : id ;
             if (id == _templateIdVotingSpectate)if (orient == TemplateOrientation.Portriat) return _templateIdVotingSpectate_portrait != -1 ? _templateIdVotingSpectate_portrait : id ;
