@@ -379,7 +379,7 @@ namespace EasyConfConnectMACOS
             }
         }
 
-        [Export("ScrollWheel:")]
+        [Export("scrollWheel:")]
         public override void ScrollWheel(NSEvent theEvent)
         {
             // Mouse coordinates are flipped to a top-left origin and shifted up by
@@ -620,7 +620,10 @@ namespace EasyConfConnectMACOS
             if (renew)
             {
                 if (previewLayer != null)
+                {
+                    previewLayer.RemoveFromSuperLayer();
                     previewLayer.Dispose();
+                }
                 previewLayer = null;
             }
 
@@ -846,10 +849,11 @@ namespace EasyConfConnectMACOS
 
             sessionQueue = new DispatchQueue("com.easyconfconnectios.camerasessionqueue");
             setupResult = AVCamSetupResult.Success;
-            // The queue is held suspended while camera permission is checked. Resume is called
-            // after the check, but the permission callback is asynchronous and may set
-            // CameraNotAuthorized after ConfigureSession has already read setupResult.
+            // The queue is held suspended while camera permission is checked. When access is
+            // requested, the permission callback resumes it after setting setupResult.
             sessionQueue.Suspend();
+            var queue = sessionQueue;
+            bool resumeInCallback = false;
 
             // Camera authorization is requested only on macOS 10.14 and later.
             if (NSProcessInfo.ProcessInfo.IsOperatingSystemAtLeastVersion(new NSOperatingSystemVersion(10, 14, 0)))
@@ -857,13 +861,17 @@ namespace EasyConfConnectMACOS
                 try
                 {
                     if (AVCaptureDevice.GetAuthorizationStatus(AVMediaType.Video) != AVAuthorizationStatus.Authorized)
+                    {
                         AVCaptureDevice.RequestAccessForMediaType(AVMediaType.Video, (granted) =>
                         {
                             if (!granted)
                             {
                                 setupResult = AVCamSetupResult.CameraNotAuthorized;
                             }
+                            queue.Resume();
                         });
+                        resumeInCallback = true;
+                    }
                 }
                 catch (Exception e)
                 {
@@ -871,7 +879,8 @@ namespace EasyConfConnectMACOS
                     Console.WriteLine(msg);
                 }
             }
-            sessionQueue.Resume();
+            if (!resumeInCallback)
+                sessionQueue.Resume();
             sessionQueue.DispatchAsync(() =>
             {
                 try
