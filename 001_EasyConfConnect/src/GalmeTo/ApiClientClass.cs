@@ -304,7 +304,7 @@ namespace GalmeTo
                                                 EasyConfConnect.FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.AddUIcontrolTunnelCommand(GenerateHeader(EnumServerCommandType.Acknowledge, 0, 0), EnumTunnelCommands.TunnelData);
                                                 break;
                                             case EnumServerCommandType.ConnectionUpdated:
-                                                if (bufferWithData.Length >= 8)
+                                                if (bufferWithData.Length >= 8 && GlobalObjects.mainDisplay._ExtraControlScreenOutput != null)
                                                 {
                                                     lock (GlobalObjects.mainDisplay._ExtraControlScreenOutput.newImageLocker)
                                                     {
