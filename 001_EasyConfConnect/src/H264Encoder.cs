@@ -262,7 +262,8 @@ public sealed partial class H264Encoder : IDisposable
 		this.encodeFrame(this.encoderHandle, kSrcPic.cux().axr(), this.frameInfo.axr());
 		void* source = this.frameInfo.axq().cva.cut.ToPointer();
 		IntPtr destination = kIdsYUV420P.GetBuffer().axr();
-		Buffer.MemoryCopy(source, destination.ToPointer(), (long)this.frameInfo.axq().czz, (long)this.frameInfo.axq().czz);
+		long destinationSize = (long)this.encodeWidth * this.encodeHeight;
+		Buffer.MemoryCopy(source, destination.ToPointer(), destinationSize, Math.Min((long)this.frameInfo.axq().czz, destinationSize));
 		// The packet gets its own array, separate from the native output memory.
 		byte[] array = new byte[this.frameInfo.axq().czz];
 		Marshal.Copy(this.frameInfo.axq().cva.cut, array, 0, this.frameInfo.axq().czz);
