@@ -196,17 +196,16 @@ namespace HelperClasses
     public static class StringExtention
     {
         /// <summary>
-        /// The first piece of the split is skipped, so the text must start with a non-digit. For
-        /// "a12b3" the result is {12, 3}, but for "12b3" it is {3}.
+        /// Returns the numbers in the text in order: {12, 3} for both "a12b3" and "12b3".
         /// </summary>
         public static int[] GetNumbers(this string input)
         {
-            string[] numbers = Regex.Split(input, @"\D+");
+            string[] numbers = Array.FindAll(Regex.Split(input, @"\D+"), s => s.Length > 0);
             // Returns null, not an empty array, when the text holds no digits.
-            if (numbers.Length <= 1) return null;
-            int[] r = new int[numbers.Length - 1];
-            for (int i = 1; i < numbers.Length; i++)
-                r[i - 1] = int.Parse(numbers[i]);
+            if (numbers.Length == 0) return null;
+            int[] r = new int[numbers.Length];
+            for (int i = 0; i < numbers.Length; i++)
+                r[i] = int.Parse(numbers[i]);
             return r;
         }
     }
