@@ -35,7 +35,9 @@ public sealed class HighResolutionClock
         long rawElapsed = this.GetRawElapsed();
         long ticksPerSecond = 10000000L;
         long frequency = Stopwatch.Frequency;
-        long result = rawElapsed * ticksPerSecond / frequency;
+        long seconds = rawElapsed / frequency;
+        long remainder = rawElapsed % frequency;
+        long result = seconds * ticksPerSecond + remainder * ticksPerSecond / frequency;
         return result;
     }
 
