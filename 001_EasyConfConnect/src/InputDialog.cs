@@ -159,9 +159,8 @@ public sealed class InputDialog : Form
         {
             try
             {
-                string programFiles = Environment.ExpandEnvironmentVariables(@"%PROGRAMFILES%");
-                // E.g. C:\Program Files becomes C:\Program Files (x86).
-                string programFiles86 = programFiles + @" (x86)";
+                // E.g. C:\Program Files (x86) on 64-bit Windows, whatever the bitness of this process.
+                string programFiles86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
 
                 string fullPathTogWebChatApp = Path.Combine(programFiles86, ApplicationFullName);
                 Process.Start(fullPathTogWebChatApp);
