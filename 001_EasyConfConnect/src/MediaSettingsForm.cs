@@ -199,7 +199,7 @@ public sealed class MediaSettingsForm : Form
 		}
 		FillLanguageCombo();
 		initialized = true;
-		showControlWindowButton.Text = nameof(Application.ProductVersion) + ResourceStrings.Text3;
+		Text = Application.ProductVersion + ResourceStrings.Text3;
 	}
 
 	internal static int selectedVideoWidth = -1;
