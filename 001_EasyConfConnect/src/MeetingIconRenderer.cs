@@ -258,6 +258,9 @@ internal sealed class MeetingIconRenderer : IClassIconObjectPainter
 
                 if (activity != null)
                 {
+                    if (so.iconobject.Value < 1)
+                        so.iconobject.Value = 1;
+
                     // Value is a 1-based answer number. Value n draws the result at index n-1.
                     if (so.iconobject.Value - 1 < activity.Voting.VotingResults.VotingTotalResults.VotingAnswerResults.VotingAnswerResultContainer.Count)
                     {
@@ -344,7 +347,7 @@ internal sealed class MeetingIconRenderer : IClassIconObjectPainter
 
                     // If activity is null the comparison is false and no number is drawn. Value is
                     // 1-based, so answer 1 reads entry 0 of the result container.
-                    if (so.iconobject.Value <= activity?.Voting.Answers.AnswerContainer.Count)
+                    if (so.iconobject.Value <= activity?.Voting.VotingResults.VotingTotalResults.VotingAnswerResults.VotingAnswerResultContainer.Count)
                     {
                         var number = activity.Voting.VotingResults.VotingTotalResults.VotingAnswerResults.VotingAnswerResultContainer[so.iconobject.Value - 1].NumberOfCasts;
                         String text = number.ToString();
@@ -786,6 +789,8 @@ internal sealed class MeetingIconRenderer : IClassIconObjectPainter
             // With more than 6 answers every answered button uses the first image of the set.
             // Otherwise the image at the answer's list position is used.
             Int32 realposition = Answer.Answers.Count > 6 ? 0 : position;
+            if (realposition < 0)
+                return TextRenderer.LoadImage(CurrentTemplate.TouchIconImageHash);
             return TextRenderer.LoadImage(res[realposition]);
         }
         // Buttons whose answer was not chosen show the plain touch icon.
