@@ -23,6 +23,9 @@ public class Memory
 	);
 
 	[DllImport("/usr/lib/libSystem.dylib")]
+	private static extern int mach_port_deallocate(IntPtr task, uint name);
+
+	[DllImport("/usr/lib/libSystem.dylib")]
 	private static extern int vm_deallocate(
 		IntPtr target_task, IntPtr address, int size
 	);
@@ -72,6 +75,7 @@ public class Memory
 			int count = THREAD_INFO_MAX;
 
 			kr = thread_info(cpuTreads[i], THREAD_BASIC_INFO, ref th_info, ref count);
+			mach_port_deallocate(self, (uint)threadPorts[i]);
 			// Threads flagged as idle are left out of the total.
 			if (th_info.flags != TH_FLAGS_IDLE)
 			{
