@@ -786,13 +786,14 @@ public sealed class MicrophoneCapture : IDisposable
                 if (GetSampleRate() != 0)
                 {
                     StartDerivativeCapture();
-                    EncodeDerivative();
+                    lock (derivativeSource) EncodeDerivative();
                 }
                 Thread.Sleep(10);
             }
             catch (ThreadAbortException)
             {
                 running = false;
+                Thread.ResetAbort();
             }
         }
 
@@ -918,7 +919,7 @@ public sealed class MicrophoneCapture : IDisposable
     private bool myIsRecording = false;
 
     /// <summary>
-    /// Converts one block to 16-bit mono at GetSampleRate(); a zero-length block yields an empty
+    /// Converts one block to 16-bit mono at 16000 Hz; a zero-length block yields an empty
     /// array.
     /// </summary>
     public byte[] ResampleToMono16(byte[] byteBuffer, int bytesRecorded, WaveFormat myWaveFormat)
@@ -939,7 +940,7 @@ public sealed class MicrophoneCapture : IDisposable
                 RightVolume = 1f
             };
 
-            WdlResamplingSampleProvider resampler = new WdlResamplingSampleProvider(ConvertStereoIntoMono, GetSampleRate());
+            WdlResamplingSampleProvider resampler = new WdlResamplingSampleProvider(ConvertStereoIntoMono, 16000);
 
             // Perform the conversion:
             var k = new SampleToWaveProvider16(resampler);
@@ -1119,6 +1120,10 @@ public sealed class MicrophoneCapture : IDisposable
                                 promeHandle.Free();
 
                                 Buffer.BlockCopy(conv, 0, converted, (bufferSize) * 2, (bufferSize) * 2);
+                            }
+                            else
+                            {
+                                Buffer.BlockCopy(compressedFrame, 0, converted, 0, compressedFrame.Length);
                             }
 
                             ApplyBoost();
@@ -1438,6 +1443,19 @@ public sealed class MicrophoneCapture : IDisposable
                 captureAudioData_Thread.Join(2000);
             }
             captureAudioData_Thread = null;
+
+            StopCapture();
+
+            lock (SyncRoot)
+            {
+                if (Processor != null)
+                {
+                    Processor.Release();
+                    Processor = null;
+                }
+            }
+
+            DataReady.Close();
 
             if (myReceivingCompression != null)
             {
