@@ -148,8 +148,8 @@ namespace NameSpaceMeetingPresenter
         {
             webcamEventArgs = e;
 
-            VideoWidth = e.Height;
-            VideoHeight = e.Stride;
+            VideoWidth = e.Width;
+            VideoHeight = e.Height;
 
             // This handler only increments. It never resets or bounds these counters, and it does
             // not touch CurrentAmountOfFrames30.
