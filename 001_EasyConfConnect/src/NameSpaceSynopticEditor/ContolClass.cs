@@ -521,26 +521,26 @@ namespace NameSpaceSynopticEditor
     [Serializable()]
     public class GenericColorSettings
     {
-        public int VoteIconColors0 = ColorTranslator.ToHtml(Color.FromArgb(141, 170, 248)).GetHashCode();
-        public int VoteIconColors1 = ColorTranslator.ToHtml(Color.FromArgb(241, 137, 104)).GetHashCode();
-        public int VoteIconColors2 = ColorTranslator.ToHtml(Color.FromArgb(121, 211, 145)).GetHashCode();
-        public int VoteIconColors3 = ColorTranslator.ToHtml(Color.FromArgb(160, 141, 253)).GetHashCode();
-        public int VoteIconColors4 = ColorTranslator.ToHtml(Color.FromArgb(213, 177, 255)).GetHashCode();
-        public int VoteIconColors5 = ColorTranslator.ToHtml(Color.FromArgb(254, 231, 192)).GetHashCode();
+        public int VoteIconColors0 = Color.FromArgb(141, 170, 248).ToArgb();
+        public int VoteIconColors1 = Color.FromArgb(241, 137, 104).ToArgb();
+        public int VoteIconColors2 = Color.FromArgb(121, 211, 145).ToArgb();
+        public int VoteIconColors3 = Color.FromArgb(160, 141, 253).ToArgb();
+        public int VoteIconColors4 = Color.FromArgb(213, 177, 255).ToArgb();
+        public int VoteIconColors5 = Color.FromArgb(254, 231, 192).ToArgb();
 
         public int[] VoteIconColorsParliament = null;
         public int[] VoteIconColorsMulti = null;
 
-        public int AciveMicColor = ColorTranslator.ToHtml(Color.ForestGreen).GetHashCode();
-        public int ActiveRequestColor = ColorTranslator.ToHtml(Color.Red).GetHashCode();
-        public int ActiveResponseColor = ColorTranslator.ToHtml(Color.Orange).GetHashCode();
-        public int ActiveAttendanceColor = ColorTranslator.ToHtml(Color.Yellow).GetHashCode();
-        public int ActiveRemoteAttendanceColor = ColorTranslator.ToHtml(Color.MediumPurple).GetHashCode();
-        public int ActiveVotingAttendanceColor = ColorTranslator.ToHtml(Color.Purple).GetHashCode();
-        public int ActiveRemoteWaitingListColor = ColorTranslator.ToHtml(Color.MediumPurple).GetHashCode();
+        public int AciveMicColor = Color.ForestGreen.ToArgb();
+        public int ActiveRequestColor = Color.Red.ToArgb();
+        public int ActiveResponseColor = Color.Orange.ToArgb();
+        public int ActiveAttendanceColor = Color.Yellow.ToArgb();
+        public int ActiveRemoteAttendanceColor = Color.MediumPurple.ToArgb();
+        public int ActiveVotingAttendanceColor = Color.Purple.ToArgb();
+        public int ActiveRemoteWaitingListColor = Color.MediumPurple.ToArgb();
 
         public int ListSelectionColor = GalmeTo.StaticHelpers.Colour_Selected;
-        public int ListActiveColor = ColorTranslator.ToHtml(Color.SeaGreen).GetHashCode();
+        public int ListActiveColor = Color.SeaGreen.ToArgb();
         public int ListMicColor = System.Drawing.Color.DarkGreen.ToArgb();
         public int ListReqColor = System.Drawing.Color.DarkRed.ToArgb();
         public int ListResponseColor = System.Drawing.Color.Orange.ToArgb();
@@ -548,11 +548,11 @@ namespace NameSpaceSynopticEditor
         public int ListRemoteAttendanceColor = System.Drawing.Color.MediumPurple.ToArgb();
 
         public int VoteCastedColorOnly = GalmeTo.StaticHelpers.Colour_VoteCastedOnly;
-        public int WaitingColor = ColorTranslator.ToHtml(Color.GhostWhite).GetHashCode();
+        public int WaitingColor = Color.GhostWhite.ToArgb();
 
         public int DropdownBodyColor = GalmeTo.StaticHelpers.Colour_MiddleFilling;
         public int DropdownActiveItemColor = GalmeTo.StaticHelpers.Colour_Selected;
-        public int DropdownInactiveItemColor = ColorTranslator.ToHtml(GalmeTo.StaticHelpers.inactiveDropDownColor).GetHashCode();
+        public int DropdownInactiveItemColor = GalmeTo.StaticHelpers.inactiveDropDownColor.ToArgb();
         public int ListBorderColor = System.Drawing.Color.Black.ToArgb();
         public int ColorTransparency = 50;
         public int ColorTransparencyFloodFill = 50;
