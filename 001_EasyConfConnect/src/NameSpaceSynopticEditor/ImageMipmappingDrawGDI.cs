@@ -24,9 +24,9 @@ namespace NameSpaceSynopticEditor
 
         public Image GetImage(int Width, int Height)
         {
-            // This locks on the instance, while Dispose locks on ImageLocker, so a lookup and a
-            // Dispose can run at the same time.
-            lock (this)
+            // This locks on ImageLocker, as Dispose does, so a lookup and a
+            // Dispose cannot run at the same time.
+            lock (ImageLocker)
             {
                 int width = Width;
                 int height = Height;
