@@ -125,6 +125,7 @@ namespace NameSpaceSynopticEditor
 			this.MaxLabelWidth = b.MaxLabelWidth;
 			this.UseMaxLabelWidth = b.UseMaxLabelWidth;
 			this.CrunchTxt = b.CrunchTxt;
+			this.Anchors = b.Anchors;
 		}
 		public override void Dispose()
 		{
