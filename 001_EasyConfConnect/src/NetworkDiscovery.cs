@@ -82,7 +82,7 @@ public sealed class NetworkDiscovery {
                         // address change ends the inner loop and starts a new pass.
                         while (true) {
                             try {
-                                bool closing = GlobalObjects.ForceClosing;
+                                bool closing = GlobalObjects.ForceClosing || this.stopRequested;
                                 if (closing) {
                                     break;
                                 }
@@ -173,15 +173,16 @@ public sealed class NetworkDiscovery {
                                     }
                                 }
                                 while (true) {
-                                    // Closing or a stop request ends the thread. A network change
-                                    // only ends this inner loop.
+                                    // Closing, a stop request or a network change ends this inner
+                                    // loop. The outer loop then ends the thread unless the network
+                                    // changed.
                                     bool forceClosing = GlobalObjects.ForceClosing;
                                     if (forceClosing) {
-                                        return;
+                                        break;
                                     }
                                     bool stopping = this.stopRequested;
                                     if (stopping) {
-                                        return;
+                                        break;
                                     }
                                     bool changed = this.networkChanged;
                                     if (changed) {
@@ -254,8 +255,8 @@ public sealed class NetworkDiscovery {
                                     // can end the wait early.
                                     this.wakeEvent.WaitOne(this.interval);
                                 }
-                                // Reached only after a network change. The sockets are closed so
-                                // the next pass can bind the same ports again.
+                                // Reached after a network change, a stop request or closing. The
+                                // sockets are closed so the next pass can bind the same ports again.
                                 for (int l = 0; l < broadcastClients.Count; l++) {
                                     try {
                                         broadcastClients[l].Client.Close();
@@ -299,9 +300,9 @@ public sealed class NetworkDiscovery {
 
     public void Shutdown() {
         stopRequested = true;
-        wakeEvent.Set();
+        wakeEvent?.Set();
         Thread.Sleep(100);
-        wakeEvent.Dispose();
+        wakeEvent?.Dispose();
     }
 
     private void OnNetworkAddressChanged(object sender, EventArgs e) {
