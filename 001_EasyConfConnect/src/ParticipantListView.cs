@@ -116,7 +116,7 @@ internal sealed class ParticipantListView : IconObjectBase
                      // When a hand is raised, a square one line high is held back for the icon, so
                      // the text box loses that much width.
                      int rectHeight = line.RaiseHandStatus ? LineHeight : 0;
-                     TextRenderer.DrawMultilineText(g, line.Name, columnX + x, y, position.Width - x - rectHeight, 0,
+                     TextRenderer.DrawMultilineText(g, line.Name, columnX + x, y, columnWidth - x - rectHeight, 0,
                          GraphicsHelper.GetColorWithAlpha(color, -1), font,
                           fontSize, style, GalmeTo.EnumAllignment.STRETCH, 0);
 
@@ -149,6 +149,7 @@ internal sealed class ParticipantListView : IconObjectBase
                  }
 
                  // Update column and row positions
+                 bool startsRow = itemCount == 0;
                  itemCount++;
                  // The row advances only after every column is filled, so participants fill rows
                  // left to right.
@@ -158,7 +159,7 @@ internal sealed class ParticipantListView : IconObjectBase
                      y += LineHeight;
                  }
 
-                 TotalLines += LineHeight;
+                 if (startsRow) TotalLines += LineHeight;
 
 
              };
