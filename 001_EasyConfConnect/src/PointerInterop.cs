@@ -774,8 +774,8 @@ internal static partial class PointerInterop
         bool retrieved = PointerInterop.GetCursorInfo(ref info);
         if (retrieved)
         {
-            bool suppressed = info.Flags == CursorFlags.Suppressed;
-            if (suppressed) 
+            bool showing = (info.Flags & CursorFlags.Showing) != 0;
+            if (showing) 
                 return true;
         }
 
