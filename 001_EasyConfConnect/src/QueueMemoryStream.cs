@@ -63,9 +63,8 @@ public class QueueMemoryStream<T> : IDisposable
 			int destOffset, int remainingBytesToRead)
 	{
 		int bytesRead = Math.Min(srcBuffer.Length, remainingBytesToRead);
-		// Buffer.BlockCopy counts bytes, not elements. The lengths match only when T is one byte
-		// wide, as with byte.
-		Buffer.BlockCopy(srcBuffer, 0, destBuffer, destOffset, bytesRead);
+		// Array.Copy counts elements, so the lengths match for any T.
+		Array.Copy(srcBuffer, 0, destBuffer, destOffset, bytesRead);
 		if (bytesRead < srcBuffer.Length)  // Slow/inefficient, but "simple" to write here
 			srcBuffer = Trim(srcBuffer, bytesRead);
 		else
@@ -77,7 +76,7 @@ public class QueueMemoryStream<T> : IDisposable
 	{ // Trim off the beginning of the buffer
 		int newCount = buffer.Length - firstByteToKeep;
 		T[] newBuffer = new T[newCount];
-		Buffer.BlockCopy(buffer, firstByteToKeep, newBuffer, 0, newCount);
+		Array.Copy(buffer, firstByteToKeep, newBuffer, 0, newCount);
 		return newBuffer;
 	}
 	public bool EnableDebugMessages = false;
