@@ -107,6 +107,7 @@ internal sealed class RegistrySettingsStore : GlobalSharedDataLib.Net.LoadStoreS
                         }
                         catch
                         {
+                            return false;
                         }
 
                         base.LastHash = hash;

@@ -100,7 +100,7 @@ namespace EasyConfConnect
                             }
                             catch
                             {
-
+                                return false;
                             }
                             LastHash = hash;
                         }
