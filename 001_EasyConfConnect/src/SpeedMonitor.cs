@@ -20,7 +20,8 @@ public sealed class SpeedMonitor
     public SpeedMonitor()
     {
         NetworkList = NetworkInterface.GetAllNetworkInterfaces();
-        UsedNetwork = NetworkList.Where(a => a.NetworkInterfaceType == NetworkInterfaceType.Ethernet && a.OperationalStatus == OperationalStatus.Up).First();
+        UsedNetwork = NetworkList.Where(a => a.NetworkInterfaceType == NetworkInterfaceType.Ethernet && a.OperationalStatus == OperationalStatus.Up).FirstOrDefault()
+            ?? NetworkList.Where(a => a.OperationalStatus == OperationalStatus.Up && a.NetworkInterfaceType != NetworkInterfaceType.Loopback).FirstOrDefault();
         StartMonitoring();
     }
 
@@ -91,12 +92,14 @@ public sealed class SpeedMonitor
         while (!Disposing)
         {
             await Task.Delay(SampleIntervalMs);
-            Task.Run(this.SendReceived);
+            await Task.Run(this.SendReceived);
         }
     }
 
     private void SendReceived()
     {
+        if (UsedNetwork == null)
+            return;
         var received = GetReceived();
         if (!Disposing)
             ReceivedOn20Seconds?.Invoke(received);
