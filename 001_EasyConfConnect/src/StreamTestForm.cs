@@ -122,7 +122,7 @@ public sealed class StreamTestForm : Form
                         }
                         // The account index is embedded as three digits, so each account gets a
                         // distinct system id; fileIndex 7 becomes "007".
-                        string systemId = $"9beff5ff-8594-4f14-a83f-156c00{fileIndex:000}4";
+                        string systemId = $"9beff5ff-8594-4f14-a83f-156c0000{fileIndex:000}4";
                         byte[] data = File.ReadAllBytes(accountFiles[fileIndex]);
                         HomeUserAccountData accountData = Serialization.DeserializeObject<HomeUserAccountData>(Chart.Instance.DeCryptDecrompress(data, 2));
                         // Stays null if the video file cannot be read; that session then connects
@@ -148,7 +148,14 @@ public sealed class StreamTestForm : Form
                             break;
                         }
                     }
-                    catch { }
+                    catch
+                    {
+                        fileIndex++;
+                        if (fileIndex >= accountFiles.Count)
+                        {
+                            break;
+                        }
+                    }
                 }
             }
             catch { }
@@ -295,6 +302,10 @@ public sealed class StreamTestForm : Form
     }
     void disconnectButton_Click(object sender, EventArgs e)
     {
+        if (Sessions.Count == 0)
+        {
+            return;
+        }
         int idx = random.Next(0, Sessions.Count);
         Sessions[idx].Connection.StreamChannel.SingleDisconnectThisConnection = true;
     }
