@@ -18,18 +18,18 @@ public static class StringExtensions
 
     public static int[] SplitToInts(this string text)
     {
-        string[] array = System.Text.RegularExpressions.Regex.Split(text, "\\D+");
+        string[] array = Array.FindAll(System.Text.RegularExpressions.Regex.Split(text, "\\D+"), s => s.Length > 0);
         int[] result;
-        if (array.Length <= 1)
+        if (array.Length == 0)
         {
             result = null;
         }
         else
         {
-            int[] array2 = new int[array.Length - 1];
-            for (int i = 1; i < array.Length; i++)
+            int[] array2 = new int[array.Length];
+            for (int i = 0; i < array.Length; i++)
             {
-                array2[i - 1] = int.Parse(array[i]);
+                array2[i] = int.Parse(array[i]);
             }
             result = array2;
         }
