@@ -303,7 +303,6 @@ internal sealed class ParticipantListView : IconObjectBase
                 if (FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.Istechnician)
                 {
                     mSelectedLine = line.Participant;
-                    SynopticCanvas.OnParticipantSelected(mSelectedLine);
                     TemplateHandler.Instance.UpdateScreen();
                 }
                 break;

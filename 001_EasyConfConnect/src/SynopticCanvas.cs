@@ -110,12 +110,12 @@ internal sealed partial class SynopticCanvas : IDisposable {
 	}
 
 	/// <summary>
-	/// Dispose frees the old bitmaps first. A zero width or height makes the Bitmap constructor
+	/// The old bitmaps are freed first. A zero width or height makes the Bitmap constructor
 	/// throw.
 	/// </summary>
 	internal void Resize(Size ppz) {
 		lock (SynopticCanvas.syncRoot) {
-			this.Dispose();
+			this.DisposeImages();
 			this.mainImage = new Bitmap(ppz.Width, ppz.Height);
 			this.overlayImage = new Bitmap(ppz.Width, ppz.Height);
 			this.backgroundImage = new Bitmap(ppz.Width, ppz.Height);
@@ -142,6 +142,23 @@ internal sealed partial class SynopticCanvas : IDisposable {
 				} else {
 					this.interactionHandler.ControlDragged(this.selectedPair, startPoint, endPoint);
 				}
+			}
+		}
+	}
+
+	private void DisposeImages() {
+		lock (SynopticCanvas.syncRoot) {
+			if (this.overlayImage != null) {
+				this.overlayImage.Dispose();
+				this.overlayImage = null;
+			}
+			if (this.mainImage != null) {
+				this.mainImage.Dispose();
+				this.mainImage = null;
+			}
+			if (this.backgroundImage != null) {
+				this.backgroundImage.Dispose();
+				this.backgroundImage = null;
 			}
 		}
 	}
@@ -177,9 +194,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 				// When the layout has no image or disables it, the fallback layout's image is
 				// used, if there is one.
 				if (imageHash == null || !this.currentLayout.UseImagebackground) {
-					if (this.fallbackLayout != null) {
-						imageHash = this.fallbackLayout.ImageBackGroundHash;
-					}
+					imageHash = this.fallbackLayout?.ImageBackGroundHash;
 				}
 				if (imageHash != null) {
 					// Load failures are ignored so the static icons are still drawn. The image is
@@ -540,18 +555,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 				}
 				classIconObjectPair.Dispose();
 			}
-			if (this.overlayImage != null) {
-				this.overlayImage.Dispose();
-				this.overlayImage = null;
-			}
-			if (this.mainImage != null) {
-				this.mainImage.Dispose();
-				this.mainImage = null;
-			}
-			if (this.backgroundImage != null) {
-				this.backgroundImage.Dispose();
-				this.backgroundImage = null;
-			}
+			this.DisposeImages();
 		}
 	}
 
