@@ -19,7 +19,7 @@ public sealed class ThumbnailCache
     public Image GetThumbnail(int width, int height)
     {
         // Returns the cached bitmap of exactly this size, or draws and caches a new one.
-        lock (this)
+        lock (_lockObject)
         {
             foreach (Image image in _scaledImages)
             {
