@@ -25,7 +25,8 @@ class VideoDecodeThreadHolder
 
 	public void AddBuffer(PacketAndStamp buf)
 	{
-		AllBuffers.Add(buf);
+		lock (AllBuffers)
+			AllBuffers.Add(buf);
 	}
 
 	private void VideoDecodeThreader()
@@ -37,12 +38,13 @@ class VideoDecodeThreadHolder
 				if (GlobalObjects.ForceClosing)
 					return;
 				// Only IDs 1 to 255 are checked. Packets with any other ID are dropped by the
-				// Clear below.
+				// removal below.
 				for (var i = 1; i < 256; i++)
 					Decode(i);
-				// Clears every leftover packet, including any added after its ID was scanned, so
-				// each pass starts empty.
-				AllBuffers.Clear();
+				// Drops leftover packets whose ID is outside the scanned range; packets added
+				// after their ID was scanned are kept for the next pass.
+				lock (AllBuffers)
+					AllBuffers.RemoveAll(p => p == null || p.ID == 0);
 				// Sleeps about 16 ms, which allows roughly 60 passes a second.
 				Thread.Sleep(16);
 			}
