@@ -15,7 +15,7 @@ public static class Web
         // no value maps to "", and repeated keys are merged into one comma-separated value.
         return uri.Query.TrimStart('?')
                         .Split(new[] { '&', ';' }, StringSplitOptions.RemoveEmptyEntries)
-                        .Select(parameter => parameter.Split(new[] { '=' }, StringSplitOptions.RemoveEmptyEntries))
+                        .Select(parameter => parameter.Split(new[] { '=' }, StringSplitOptions.None))
                         .GroupBy(parts => parts[0], 
                                  parts => parts.Length > 2 ? string.Join("=", parts, 1, parts.Length - 1) 
                                                            : (parts.Length > 1 ? parts[1] : ""))
