@@ -208,9 +208,13 @@ namespace EasyConfConnectLibV2
 
         public void Connect(HomeUserAccountData accountData)
         {
-            // A second Connect call clears all meeting state from the previous session before the
-            // new channel is created.
-            if (streamChannel != null) Reset();
+            // A second Connect call clears all meeting state from the previous session and ends its
+            // channel before the new channel is created.
+            if (streamChannel != null)
+            {
+                Reset();
+                Disconnect();
+            }
 
             if (accountData != null)
             {
@@ -292,6 +296,8 @@ namespace EasyConfConnectLibV2
 
                 streamChannel.OnMessageReceived -= (type, data) =>
                     log.Debug($"Message received: {type}, data size: {data.Length}");
+                streamChannel.OnRejectedReasonChange -= StreamChannel_OnRejectedReasonChange;
+                streamChannel.ActiveStatusUpdated -= StreamChannel_ActiveStatusUpdated;
                 streamChannel.OnDisconnected -= StreamChannel_OnDisconnected;
                 streamChannel.OnStreamMessageReceived -= StreamChannel_OnStreamMessageReceived;
                 streamChannel.OnMessageReceived -= StreamChannel_OnMessageReceived;
@@ -769,10 +775,13 @@ namespace EasyConfConnectLibV2
 
             // When the microphone is inactive, every status except Requested, including Approved,
             // drops to NotRequested. A pending request survives.
-            if(seatActivity.Seat.SeatData.MicrophoneActive && participant.MicrophoneStatus != RequestStatus.Approved)
+            if(seatActivity.Seat.SeatData.MicrophoneActive)
             { 
-                participant.MicrophoneStatus = RequestStatus.Approved;
-                participant.MicrophoneStatusListOrder = ++microphoneStatusListOrder;
+                if (participant.MicrophoneStatus != RequestStatus.Approved)
+                {
+                    participant.MicrophoneStatus = RequestStatus.Approved;
+                    participant.MicrophoneStatusListOrder = ++microphoneStatusListOrder;
+                }
             }
             else if (participant.MicrophoneStatus != RequestStatus.Requested)
             {

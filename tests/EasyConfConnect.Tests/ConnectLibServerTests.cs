@@ -5,6 +5,7 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using ConferenceServer;
 using EasyConfConnectLibV2;
+using EasyConfConnectLibV2.Net;
 using EasyConfConnectLibV2.Net.Models;
 using EasyConfConnectLibV2.Net.Models.Api;
 using GlobalSharedDataLib.GalmeTo.Models;
@@ -136,6 +137,12 @@ namespace EasyConfConnect.Tests
             WaitFor(() => lib.MeetingInfo.Approved && lib.CurrentParticipant != null, "approval");
             Assert.Equal(account.RemoteAuthenticationID, lib.MeetingInfo.RemoteAuthenticationID);
             Assert.Equal("Ada Lovelace", lib.CurrentParticipant.Name);
+
+            // Connecting again ends the earlier connection's threads.
+            ReceiveStreamClass earlier = lib.StreamChannel;
+            lib.Connect(hash);
+            Assert.False(earlier.started);
+            WaitFor(() => lib.MeetingInfo.Approved && lib.CurrentParticipant != null, "approval again");
         }
 
         [Fact]
