@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using ConferenceServer;
 using EasyConfConnectLibV2;
@@ -143,6 +145,25 @@ namespace EasyConfConnect.Tests
             lib.Connect(hash);
             Assert.False(earlier.started);
             WaitFor(() => lib.MeetingInfo.Approved && lib.CurrentParticipant != null, "approval again");
+        }
+
+        [Fact]
+        public void AServerThatClosesDuringTheHandshakeIsConnectedAgain()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var account = new HomeUserAccountData { ServerAddress = "127.0.0.1", ServerPort = ((IPEndPoint)listener.LocalEndpoint).Port };
+            NewLib().Connect(account);
+
+            // The handshake request announces 16 bytes; the server closes after sending 2 of them.
+            using (TcpClient first = listener.AcceptTcpClient())
+            {
+                byte[] request = Packetization.GenerateHeaderAndRawDataTCP(new byte[16], enumMviStreamingTCP.ConnectHandshakeRequest);
+                first.GetStream().Write(request, 0, 10);
+            }
+
+            Assert.True(listener.AcceptTcpClientAsync().Wait(20000), "no new connection");
+            listener.Stop();
         }
 
         [Fact]

@@ -686,8 +686,13 @@ namespace EasyConfConnectLibV2.Net {
 													recc += recc2;
 												} else {
 													_waithandle.WaitOne(1);
+													DisconnectedReason = EnumDisconnectedReason.ClientNotConnected;
+													break;
 												}
 											}
+										}
+										if (DisconnectedReason != EnumDisconnectedReason.NotSet) {
+											continue;
 										}
 
 										byte[] tmpReceivedData = null;
