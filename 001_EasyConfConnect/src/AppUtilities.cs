@@ -879,15 +879,15 @@ public sealed class AppUtilities
 		{
 			list.Add(key);
 		}
-		bool flag;
+		bool repeat;
 		do
 		{
-			flag = true;
-			bool flag2;
+			repeat = true;
+			bool suffixAdded;
 			int i;
 			do
 			{
-				flag2 = false;
+				suffixAdded = false;
 				for (i = 0; i < list.Count; i++)
 				{
 					for (int j = 0; j < list.Count; j++)
@@ -899,23 +899,23 @@ public sealed class AppUtilities
 							// every value is distinct, so the reverse lookup in FindLanguageKey
 							// maps each text to one key. Each pass is quadratic in the key count.
 							GlobalObjects.Language2[list[i]] = GlobalObjects.Language2[list[j]] + StringTable.Get(-1219231353);
-							flag2 = true;
+							suffixAdded = true;
 							break;
 						}
 					}
-					if (flag2)
+					if (suffixAdded)
 					{
 						break;
 					}
 				}
 			}
-			while (flag2);
-			if (!flag2)
+			while (suffixAdded);
+			if (!suffixAdded)
 			{
-				flag = false;
+				repeat = false;
 			}
 		}
-		while (flag);
+		while (repeat);
 	}
 
 	internal static string FindLanguageKey(string text)

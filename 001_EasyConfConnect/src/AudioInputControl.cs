@@ -376,23 +376,20 @@ internal sealed class AudioInputControl : IconObjectBase
 		// must hold at least one entry.
 		if (inputDevice == null || inputDevice.ID != GlobalObjects.topSettings.applicationSettings.audioInputs[0].ID)
 		{
-			bool flag = inputDevice != null;
-			if (flag)
+			if (inputDevice != null)
 			{
 				inputDevice.Dispose();
 			}
 			inputDevice = null;
 			inputDevice = FindInputDevice();
 		}
-		bool flag2 = inputDevice != null;
-		if (flag2)
+		if (inputDevice != null)
 		{
 			inputDevice.AudioEndpointVolume.OnVolumeNotification -= OnInputVolumeNotification;
 			inputDevice.AudioEndpointVolume.OnVolumeNotification += OnInputVolumeNotification;
 			// The shared flag means the mute state is read from the device only on the first
 			// subscription by any instance. After that, the application flag takes precedence.
-			bool flag3 = !volumeSubscribed;
-			if (flag3)
+			if (!volumeSubscribed)
 			{
 				SetMicEnabled(!inputDevice.AudioEndpointVolume.Mute);
 			}
@@ -402,8 +399,7 @@ internal sealed class AudioInputControl : IconObjectBase
 			SetInputVolume(inputDevice.AudioEndpointVolume.MasterVolumeLevelScalar * 85f);
 			// A device at full scale cannot hold a saved preference above 85, so that saved value
 			// is restored to the slider instead.
-			bool flag4 = GetInputVolume() == 85f && GlobalObjects.topSettings.applicationSettings.audioInputs[0].CurrentPreferred.preferredVolume > 85;
-			if (flag4)
+			if (GetInputVolume() == 85f && GlobalObjects.topSettings.applicationSettings.audioInputs[0].CurrentPreferred.preferredVolume > 85)
 			{
 				SetInputVolume(GlobalObjects.topSettings.applicationSettings.audioInputs[0].CurrentPreferred.preferredVolume);
 			}
@@ -434,11 +430,11 @@ internal sealed class AudioInputControl : IconObjectBase
 
 	internal static void ToggleMicMute()
 	{
-		bool flag = IsMicEnabled();
+		bool wasEnabled = IsMicEnabled();
 		SetMicEnabled(!IsMicEnabled());
 		// The device endpoint is written only when turning the microphone back on. Muting changes
 		// the application flag alone.
-		if (!flag)
+		if (!wasEnabled)
 		{
 			MMDevice mmdevice = FindInputDevice();
 			if (mmdevice != null)
@@ -467,17 +463,16 @@ internal sealed class AudioInputControl : IconObjectBase
 		// microphone request is accepted.
 		float num = Data.MasterVolume * 85f;
 		Participant currentParticipant = FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant;
-		bool flag;
+		bool microphoneAccepted;
 		if (currentParticipant == null)
 		{
-			flag = false;
+			microphoneAccepted = false;
 		}
 		else
 		{
-			flag = (currentParticipant.MicrophoneStatus == RequestStatus.Accepted);
+			microphoneAccepted = (currentParticipant.MicrophoneStatus == RequestStatus.Accepted);
 		}
-		bool flag2 = flag;
-		if (flag2)
+		if (microphoneAccepted)
 		{
 			FormEasyConfConnect.MainLiveAudioVideoStream.UpdateMicVolume((int)num);
 		}
@@ -502,8 +497,7 @@ internal sealed class AudioInputControl : IconObjectBase
 					// This returns the first active capture device whose ID matches, or null if
 					// that device is absent or inactive.
 					MMDevice mmdevice = enumerator.Current;
-					bool flag = mmdevice.ID == GlobalObjects.topSettings.applicationSettings.audioInputs[0].ID;
-					if (flag)
+					if (mmdevice.ID == GlobalObjects.topSettings.applicationSettings.audioInputs[0].ID)
 					{
 						MMDevice result2 = mmdevice;
 						return result2;
@@ -522,42 +516,37 @@ internal sealed class AudioInputControl : IconObjectBase
 
 	private void ApplyInputVolume()
 	{
-		bool flag = inputDevice == null || inputDevice.ID != GlobalObjects.topSettings.applicationSettings.audioInputs[0].ID;
-		if (flag)
+		if (inputDevice == null || inputDevice.ID != GlobalObjects.topSettings.applicationSettings.audioInputs[0].ID)
 		{
-			bool flag2 = inputDevice != null;
-			if (flag2)
+			if (inputDevice != null)
 			{
 				inputDevice.Dispose();
 			}
 			inputDevice = null;
 			inputDevice = FindInputDevice();
 		}
-		bool flag3 = inputDevice != null;
-		if (flag3)
+		if (inputDevice != null)
 		{
 			// This reverses the 85 scale: 60 becomes about 0.706. Anything above 85 pins the
 			// device at 1.0, while the unclamped value is still saved as the preference.
 			float num = GetInputVolume() / 85f;
-			bool flag4 = num > 1f;
-			if (flag4)
+			if (num > 1f)
 			{
 				num = 1f;
 			}
 			inputDevice.AudioEndpointVolume.MasterVolumeLevelScalar = num;
 			GlobalObjects.topSettings.applicationSettings.audioInputs[0].CurrentPreferred.preferredVolume = (int)GetInputVolume();
 			Participant currentParticipant = FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant;
-			bool flag5;
+			bool microphoneAccepted;
 			if (currentParticipant == null)
 			{
-				flag5 = false;
+				microphoneAccepted = false;
 			}
 			else
 			{
-				flag5 = (currentParticipant.MicrophoneStatus == RequestStatus.Accepted);
+				microphoneAccepted = (currentParticipant.MicrophoneStatus == RequestStatus.Accepted);
 			}
-			bool flag6 = flag5;
-			if (flag6)
+			if (microphoneAccepted)
 			{
 				FormEasyConfConnect.MainLiveAudioVideoStream.UpdateMicVolume((int)GetInputVolume());
 			}
@@ -567,8 +556,7 @@ internal sealed class AudioInputControl : IconObjectBase
 	private void ApplyOutputVolume()
 	{
 		MMDevice mmdevice = GetOutputDevice();
-		bool flag = mmdevice != null;
-		if (flag)
+		if (mmdevice != null)
 		{
 			try
 			{
@@ -599,8 +587,7 @@ internal sealed class AudioInputControl : IconObjectBase
 		if (control != null)
 		{
 			Enum @enum = control.kind;
-			bool flag = @enum is VolumeAction;
-			if (flag)
+			if (@enum is VolumeAction)
 			{
 				switch ((VolumeAction)@enum)
 				{
@@ -628,8 +615,7 @@ internal sealed class AudioInputControl : IconObjectBase
 		if (control != null)
 		{
 			Enum @enum = control.kind;
-			bool flag = @enum is VolumeAction;
-			if (flag)
+			if (@enum is VolumeAction)
 			{
 				switch ((VolumeAction)@enum)
 				{
@@ -663,12 +649,10 @@ internal sealed class AudioInputControl : IconObjectBase
 
 	internal override void SetCorners(Point pos, Point dragPoint)
 	{
-		bool flag = activeControl != null;
-		if (flag)
+		if (activeControl != null)
 		{
 			Enum @enum = activeControl.kind;
-			bool flag2 = @enum is VolumeAction;
-			if (flag2)
+			if (@enum is VolumeAction)
 			{
 				switch ((VolumeAction)@enum)
 				{

@@ -200,8 +200,7 @@ internal sealed class DesktopCapture : CameraSource, IDisposable
         // A source wider than 1920 is scaled to 1920 wide, keeping the aspect ratio. For example,
         // 2560x1440 gives 1920x1080, and 3840x1600 gives 1920x800. Otherwise the target size is
         // the source size.
-        bool flag = width > 1920;
-        if (flag)
+        if (width > 1920)
         {
             wjpegWidth = 1920;
             wjpegHeight = 1920 * height / width;

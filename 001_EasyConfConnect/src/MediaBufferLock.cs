@@ -59,8 +59,7 @@ internal sealed class MediaBufferLock : COMBase, System.IDisposable
 
         public void Unlock()
         {
-            bool flag = this.locked;
-            if (flag)
+            if (this.locked)
             {
                 bool isBufferNotNull = this.buffer2D != null;
                 if (isBufferNotNull)

@@ -187,8 +187,7 @@ public sealed class MediaSettingsForm : Form
 		}
 		base.Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath);
 		autoShowControlCheckBox.Checked = GlobalObjects.topSettings.AutoOpenControlWindow;
-		bool flag = FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.ShowManageButtons;
-		SetAdvancedTabVisible(flag);
+		SetAdvancedTabVisible(FormEasyConfConnect.MainLiveAudioVideoStream.StreamChannel.ShowManageButtons);
 		localVideoVisibleCheckBox.Checked = GlobalObjects.topSettings.ShowVideoWindowLocal;
 		remoteVideoVisibleCheckBox.Checked = GlobalObjects.topSettings.ShowVideoWindow_1;
 		faceVideoVisibleCheckBox.Checked = GlobalObjects.topSettings.ShowVideoWindow_2;

@@ -20,9 +20,7 @@ internal sealed class RegistrySettingsStore : GlobalSharedDataLib.Net.LoadStoreS
             byte[] array = (byte[])registryKey.GetValue(
                 GlobalSharedDataLib.Net.LoadStoreSettings.Registryname);
             
-            bool flag = array != null;
-
-            if (flag)
+            if (array != null)
             {
                 // A value shorter than 20 bytes throws here and, like a hash mismatch or a missing
                 // value, yields default(T).
@@ -78,9 +76,7 @@ internal sealed class RegistrySettingsStore : GlobalSharedDataLib.Net.LoadStoreS
                         Thread.Sleep(100);
 
                         byte[] array2 = GlobalSharedDataLib.Net.Utilities.Serialization.SerializeObject(a);
-                        bool flag = GlobalSharedDataLib.Net.LoadStoreSettings.CompareBytes(array, array2);
-
-                        if (flag)
+                        if (GlobalSharedDataLib.Net.LoadStoreSettings.CompareBytes(array, array2))
                         {
                             break;
                         }

@@ -9,12 +9,10 @@ internal static class ShutdownNotifier
 	{
 		// A call that arrives while an earlier one is still showing returns without doing
 		// anything.
-		bool flag = isShowing;
-		if (!flag)
+		if (!isShowing)
 		{
 			isShowing = true;
-			bool flag2 = value;
-			if (flag2)
+			if (value)
 			{
 				MessageBox.Show(StringTable.ctw(-1219223692));
 			}

@@ -39,11 +39,9 @@ public sealed class VolumeMeter : Control
 
     protected override void Dispose(Boolean disposing)
     {
-        Boolean flag = disposing;
-        if (flag)
+        if (disposing)
         {
-            flag = (this.components != null);
-            if (flag)
+            if (this.components != null)
             {
                 this.components.Dispose();
             }
