@@ -48,8 +48,7 @@ public sealed class AppUtilities
 
 	public static string TruncateText(string text, int maxLength)
 	{
-		string result = text.Substring(0, Math.Min(text.Length, maxLength));
-		return result;
+		return text.Substring(0, Math.Min(text.Length, maxLength));
 	}
 
 	[DllImport("msvcrt.dll", EntryPoint = "memcmp", CallingConvention = CallingConvention.Cdecl)]
@@ -349,8 +348,7 @@ public sealed class AppUtilities
 	{
 		// DayOfYear is at most 366, so the keys sort chronologically. Day 45 of year Y gives Y *
 		// 1000 + 45.
-		int result = date.Year * 1000 + date.DayOfYear;
-		return result;
+		return date.Year * 1000 + date.DayOfYear;
 	}
 
 	internal static string NormalizeText(string text)
@@ -363,8 +361,7 @@ public sealed class AppUtilities
 		text = text.Replace(StringTable.Get(-1219230046), StringTable.Get(-1219202812));
 		text = text.Replace(StringTable.Get(-1219202806), StringTable.Get(-1219202766));
 		text = text.Replace(StringTable.Get(-1219222133), StringTable.Get(-1219202760));
-		string result = text;
-		return result;
+		return text;
 	}
 
 	internal static bool IsEmptyAfterStrip(string text)
@@ -382,14 +379,12 @@ public sealed class AppUtilities
 
 	internal static string FormatDateTime(DateTime dateTime)
 	{
-		string result = string.Format(StringTable.Get(-1219202770), dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, dateTime.Minute, dateTime.Second);
-		return result;
+		return string.Format(StringTable.Get(-1219202770), dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, dateTime.Minute, dateTime.Second);
 	}
 
 	internal static string FormatDate(DateTime date)
 	{
-		string result = string.Format(StringTable.Get(-1219202692), date.Year, date.Month, date.Day);
-		return result;
+		return string.Format(StringTable.Get(-1219202692), date.Year, date.Month, date.Day);
 	}
 
 	internal static string FormatTimeSpan(TimeSpan span)
@@ -971,16 +966,14 @@ public sealed class AppUtilities
 	internal static byte[] ComputeSha1(byte[] data)
 	{
 		SHA1 sHA = new SHA1CryptoServiceProvider();
-		byte[] result = sHA.ComputeHash(data);
-		return result;
+		return sHA.ComputeHash(data);
 	}
 
 	internal static byte[] ComputeSha1(MemoryStream stream)
 	{
 		SHA1 sHA = new SHA1CryptoServiceProvider();
 		// Hashes from the stream's current position to its end.
-		byte[] result = sHA.ComputeHash(stream);
-		return result;
+		return sHA.ComputeHash(stream);
 	}
 
 	internal static string BytesToHexString(byte[] bytes)
@@ -1013,8 +1006,7 @@ public sealed class AppUtilities
 
 	internal static byte[] LoadCachedFile(byte[] hash, string name)
 	{
-		byte[] result = LoadCachedFile(hash);
-		return result;
+		return LoadCachedFile(hash);
 	}
 
 	/// <summary>
@@ -1235,8 +1227,7 @@ public sealed class AppUtilities
 		catch
 		{
 		}
-		byte[] result = list.ToArray();
-		return result;
+		return list.ToArray();
 	}
 
 	internal static string NormalizeWhitespace(string text)
@@ -1410,8 +1401,7 @@ public sealed class AppUtilities
 	internal static string FormatLogLine(string message)
 	{
 		DateTime dateTime = DateTime.Now;
-		string result = string.Format(StringTable.Get(-1219200654), dateTime.Second, dateTime.Millisecond, message);
-		return result;
+		return string.Format(StringTable.Get(-1219200654), dateTime.Second, dateTime.Millisecond, message);
 	}
 
 	private static void RunUdpSender()

@@ -421,7 +421,6 @@ internal sealed class AudioInputVolumeControl : IconObjectBase
         ratio = Math.Min(1f, Math.Max(ratio, 0f));
         float value = GetMinLevel() + (GetMaxLevel() - GetMinLevel()) * ratio;
 
-        float result = value;
-        return result;
+        return value;
     }
 }

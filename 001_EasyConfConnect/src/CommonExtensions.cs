@@ -24,8 +24,7 @@ public static class CommonExtensions
 
     public static string StripSeparators(this string value)
     {
-        var result = System.Text.RegularExpressions.Regex.Replace(value, "[ :-]", string.Empty);
-        return result;
+        return System.Text.RegularExpressions.Regex.Replace(value, "[ :-]", string.Empty);
     }
     public static System.Drawing.Rectangle IntersectWith(this System.Drawing.Rectangle a, System.Drawing.Rectangle b)
     {

@@ -22,8 +22,7 @@ public sealed class HighResolutionClock
     public long GetRawElapsed()
     {
         long timestamp = Stopwatch.GetTimestamp();
-        long result = timestamp - this.baseTimestamp;
-        return result;
+        return timestamp - this.baseTimestamp;
     }
 
     /// <summary>
@@ -37,15 +36,13 @@ public sealed class HighResolutionClock
         long frequency = Stopwatch.Frequency;
         long seconds = rawElapsed / frequency;
         long remainder = rawElapsed % frequency;
-        long result = seconds * ticksPerSecond + remainder * ticksPerSecond / frequency;
-        return result;
+        return seconds * ticksPerSecond + remainder * ticksPerSecond / frequency;
     }
 
     public long GetTicks()
     {
         // Ticks are counted from the Unix epoch, not DateTime's year-one origin.
-        long result = this.baseTicks + this.GetElapsedTicks();
-        return result;
+        return this.baseTicks + this.GetElapsedTicks();
     }
 
     private long baseTicks;

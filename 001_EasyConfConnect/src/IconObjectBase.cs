@@ -16,8 +16,7 @@ public abstract class IconObjectBase : ClassIconObjectPair
     internal virtual Boolean HitTest(Int32 x, Int32 y, Int32 offsetX, Int32 offsetY, Size size)
     {
         Rectangle rectangle = iconobject.GetRectangle(offsetX, offsetY, size);
-        Boolean result = rectangle.Contains(x, y);
-        return result;
+        return rectangle.Contains(x, y);
     }
 
     /// <summary>
@@ -26,8 +25,7 @@ public abstract class IconObjectBase : ClassIconObjectPair
     /// </summary>
     internal virtual ClassIconObjectPair GetObjectAt(Int32 x, Int32 y)
     {
-        ClassIconObjectPair result = this;
-        return result;
+        return this;
     }
 
     internal abstract void SetLocation(Int32 x, Int32 y);

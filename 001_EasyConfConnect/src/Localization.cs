@@ -90,8 +90,7 @@ static class Localization
     }
     internal static string TranslateKey(string key)
     {
-        string text = Translate(key, currentLanguage);
-        return text;
+        return Translate(key, currentLanguage);
     }
     static string Translate(string key, string language)
     {

@@ -53,8 +53,7 @@ internal sealed class MediaBufferLock : COMBase, System.IDisposable
 
             // Unlock acts only after a successful lock, so repeated Unlock calls do nothing.
             this.locked = Succeeded(result);
-            int num3 = result;
-            return num3;
+            return result;
         }
 
         public void Unlock()

@@ -260,8 +260,7 @@ public sealed class MediaSettingsForm : Form
 				// The key is the device ID, which input preferences are compared against.
 				string key = ((MMDevice)a.Device).ID;
 				WasapiSpace.WasapiInterface.AudioDeviceComboItem wasapiAudioDeviceComboItem = a;
-				LabelItem result = new LabelItem(key, wasapiAudioDeviceComboItem.Description);
-				return result;
+				return new LabelItem(key, wasapiAudioDeviceComboItem.Description);
 			}).ToList();
 			FillInputCombo(list, microphoneComboBox, GlobalObjects.topSettings.applicationSettings.audioInputs[0]);
 			inputComboReady = false;
@@ -274,8 +273,7 @@ public sealed class MediaSettingsForm : Form
 
 				string key = ((MMDevice)a.Device).ID;
 				WasapiSpace.WasapiInterface.AudioDeviceComboItem wasapiAudioDeviceComboItem = a;
-				LabelItem result = new LabelItem(key, wasapiAudioDeviceComboItem.Description);
-				return result;
+				return new LabelItem(key, wasapiAudioDeviceComboItem.Description);
 			}).ToList();
 			FillOutputCombo(array);
 			outputComboReady = false;

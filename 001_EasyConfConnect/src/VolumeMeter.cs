@@ -137,8 +137,7 @@ public sealed class VolumeMeter : Control
             CreateParams createParams = base.CreateParams;
             // 32 is WS_EX_TRANSPARENT.
             createParams.ExStyle |= 32;
-            CreateParams result = createParams;
-            return result;
+            return createParams;
         }
     }
 
@@ -148,8 +147,7 @@ public sealed class VolumeMeter : Control
     {
         get
         {
-            String result = this.text;
-            return result;
+            return this.text;
         }
 
         set
@@ -165,8 +163,7 @@ public sealed class VolumeMeter : Control
     {
         get
         {
-            Int32 result = this.steps;
-            return result;
+            return this.steps;
         }
 
         set
@@ -205,8 +202,7 @@ public sealed class VolumeMeter : Control
     {
         get
         {
-            Int32 result = this.volume;
-            return result;
+            return this.volume;
         }
 
         set
