@@ -10,7 +10,7 @@ internal sealed partial class SynopticCanvas
 		/// renderer, builds the icon pairs, sizes the canvas and draws it; the bitmaps go to the
 		/// rendered handlers. The canvas redraws at every later render size.
 		/// </summary>
-		public void dzp()
+		public void Run()
 		{
 			lock (SynopticCanvas.syncRoot)
 			{

@@ -100,25 +100,25 @@ internal sealed partial class SynopticCanvas : IDisposable {
 	/// <summary>
 	/// Rendering runs on the thread pool, and this call returns at once.
 	/// </summary>
-	internal void BeginRender(ClassTemplateLayout pw, IMouseEventListener hza, IClassIconObjectPainter hzc) {
+	internal void BeginRender(ClassTemplateLayout layout, IMouseEventListener handler, IClassIconObjectPainter renderer) {
 		RenderRequest request = new RenderRequest();
 		request.owner = this;
-		request.layout = pw;
-		request.handler = hza;
-		request.renderer = hzc;
-		Task.Run(new Action(request.dzp));
+		request.layout = layout;
+		request.handler = handler;
+		request.renderer = renderer;
+		Task.Run(new Action(request.Run));
 	}
 
 	/// <summary>
 	/// The old bitmaps are freed first. A zero width or height makes the Bitmap constructor
 	/// throw.
 	/// </summary>
-	internal void Resize(Size ppz) {
+	internal void Resize(Size size) {
 		lock (SynopticCanvas.syncRoot) {
 			this.DisposeImages();
-			this.mainImage = new Bitmap(ppz.Width, ppz.Height);
-			this.overlayImage = new Bitmap(ppz.Width, ppz.Height);
-			this.backgroundImage = new Bitmap(ppz.Width, ppz.Height);
+			this.mainImage = new Bitmap(size.Width, size.Height);
+			this.overlayImage = new Bitmap(size.Width, size.Height);
+			this.backgroundImage = new Bitmap(size.Width, size.Height);
 			this.UpdateBackgroundImage();
 			this.RedrawVisuals();
 			// This is a post-increment, so the first logged value is 0.
@@ -127,7 +127,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 	}
 
 	/// <summary>
-	/// start and end are fractions of the size from za(). For example, 0.25 on a width of 1920
+	/// start and end are fractions of the render size. For example, 0.25 on a width of 1920
 	/// gives 480, and the result is truncated toward zero.
 	/// </summary>
 	internal void HandleDragRegion(PointF start, PointF end) {
@@ -212,7 +212,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 		}
 	}
 
-	private void DrawStaticIcons(Graphics kcm_, List<ClassIconObject> iconObjects) {
+	private void DrawStaticIcons(Graphics graphics, List<ClassIconObject> iconObjects) {
 		lock (SynopticCanvas.syncRoot) {
 			Size size = TemplateHandler.Instance.RenderSize;
 			foreach (ClassIconObject classIconObject in iconObjects) {
@@ -225,7 +225,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 				{
 					Pen pen = new Pen(Color.FromArgb(classIconObject.LabelColor), classIconObject.LabelFontSize);
 					try {
-						kcm_.DrawRectangle(pen, classIconObject.GetRectangle(this.currentLayout.Width, this.currentLayout.Height, size));
+						graphics.DrawRectangle(pen, classIconObject.GetRectangle(this.currentLayout.Width, this.currentLayout.Height, size));
 					} finally {
 						if (pen != null) {
 							((IDisposable)pen).Dispose();
@@ -239,7 +239,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 						try {
 							Image image;
 							if ((image = TextRenderer.LoadImage(classIconObject.IconImageHash)) != null) {
-								kcm_.DrawImage(image, classIconObject.GetRectangle(this.currentLayout.Width, this.currentLayout.Height, size));
+								graphics.DrawImage(image, classIconObject.GetRectangle(this.currentLayout.Width, this.currentLayout.Height, size));
 							}
 						} catch {
 						}
@@ -253,9 +253,9 @@ internal sealed partial class SynopticCanvas : IDisposable {
 					// 126.
 					SolidBrush solidBrush = new SolidBrush(Color.FromArgb(60, 0, 0, 0));
 					try {
-						CompositingMode compositingMode = kcm_.CompositingMode;
-						kcm_.FillRectangle(solidBrush, classIconObject.GetRectangle(this.currentLayout.Width, this.currentLayout.Height, size));
-						kcm_.CompositingMode = compositingMode;
+						CompositingMode compositingMode = graphics.CompositingMode;
+						graphics.FillRectangle(solidBrush, classIconObject.GetRectangle(this.currentLayout.Width, this.currentLayout.Height, size));
+						graphics.CompositingMode = compositingMode;
 					} finally {
 						if (solidBrush != null) {
 							((IDisposable)solidBrush).Dispose();
@@ -321,19 +321,19 @@ internal sealed partial class SynopticCanvas : IDisposable {
 		}
 	}
 
-	internal void HandleMouseUp(MouseButtons hzd, float hze, float hzf) {
+	internal void HandleMouseUp(MouseButtons button, float x, float y) {
 		Size size = TemplateHandler.Instance.RenderSize;
-		int num = (int)(hze * size.Width);
-		int num2 = (int)(hzf * size.Height);
+		int pixelX = (int)(x * size.Width);
+		int pixelY = (int)(y * size.Height);
 		// FindObjectAt also replaces selectedPair, so a click changes the selection that dragging
 		// uses.
-		ClassIconObjectPair hzg = this.FindObjectAt(new Point(num, num2));
-		if (hzg != null) {
-			IconObjectBase iconObject = hzg as IconObjectBase;
+		ClassIconObjectPair clickedPair = this.FindObjectAt(new Point(pixelX, pixelY));
+		if (clickedPair != null) {
+			IconObjectBase iconObject = clickedPair as IconObjectBase;
 			if (iconObject != null) {
-				iconObject.SetLocation(num, num2);
+				iconObject.SetLocation(pixelX, pixelY);
 			} else {
-				this.interactionHandler.ControlClicked(hzg);
+				this.interactionHandler.ControlClicked(clickedPair);
 			}
 		}
 	}
@@ -383,8 +383,8 @@ internal sealed partial class SynopticCanvas : IDisposable {
 	/// <summary>
 	/// currentParticipant is static, so every canvas shares the last selection.
 	/// </summary>
-	internal static void OnParticipantSelected(object ppz) {
-		SynopticCanvas.currentParticipant = (Participant)ppz;
+	internal static void OnParticipantSelected(object participant) {
+		SynopticCanvas.currentParticipant = (Participant)participant;
 		TemplateHandler.Instance.UpdateScreen();
 		if (FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant.Istechnician) {
 			GlobalObjects.StreamCameras[4].VideoChannelDecodeNumber = SynopticCanvas.currentParticipant.VideoChannel;
@@ -401,34 +401,34 @@ internal sealed partial class SynopticCanvas : IDisposable {
 		}
 	}
 
-	private void LinkPinnedObject(ClassIconObjectPair kcm_) {
-		if (kcm_.iconobject.PinnedId != Guid.Empty) {
+	private void LinkPinnedObject(ClassIconObjectPair pair) {
+		if (pair.iconobject.PinnedId != Guid.Empty) {
 			foreach (ClassIconObjectPair classIconObjectPair in this.iconPairs) {
-				if (classIconObjectPair.iconobject.UniqueIdentifier == kcm_.iconobject.PinnedId) {
-					kcm_.PinnedObject = classIconObjectPair;
+				if (classIconObjectPair.iconobject.UniqueIdentifier == pair.iconobject.PinnedId) {
+					pair.PinnedObject = classIconObjectPair;
 					break;
 				}
 			}
 		}
 	}
 
-	internal void HandleMouseWheel(int kcm_, float param1, float param2) {
+	internal void HandleMouseWheel(int delta, float x, float y) {
 		if (this.currentLayout != null) {
 			Size size = TemplateHandler.Instance.RenderSize;
-			int num = (int)(param1 * size.Width);
-			int num2 = (int)(param2 * size.Height);
-			ClassIconObjectPair classIconObjectPair = this.FindObjectAt(new Point(num, num2));
+			int pixelX = (int)(x * size.Width);
+			int pixelY = (int)(y * size.Height);
+			ClassIconObjectPair classIconObjectPair = this.FindObjectAt(new Point(pixelX, pixelY));
 			if (classIconObjectPair != null) {
 				IconObjectBase iconObject = classIconObjectPair as IconObjectBase;
 				if (iconObject != null) {
 					// A negative wheel delta resizes, and any other value moves the object.
-					if (kcm_ < 0) {
-						iconObject.SetSize(num, num2);
+					if (delta < 0) {
+						iconObject.SetSize(pixelX, pixelY);
 					} else {
-						iconObject.Offset(num, num2);
+						iconObject.Offset(pixelX, pixelY);
 					}
 				} else {
-					this.interactionHandler.ControlScrolled(classIconObjectPair, kcm_);
+					this.interactionHandler.ControlScrolled(classIconObjectPair, delta);
 				}
 			}
 		}
@@ -571,7 +571,7 @@ internal sealed partial class SynopticCanvas : IDisposable {
 		}
 	}
 
-	private void OnRenderCompleted(Task hzf) {
+	private void OnRenderCompleted(Task task) {
 		lock (SynopticCanvas.syncRoot) {
 			this.RedrawVisuals();
 		}
