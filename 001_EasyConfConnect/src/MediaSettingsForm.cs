@@ -591,12 +591,12 @@ public sealed class MediaSettingsForm : Form
 
 	private void LocalVideoButton_Click(object sender, EventArgs e)
 	{
-		FormEasyConfConnect.main.kgs();
+		FormEasyConfConnect.main.ShowLocalVideoWindow();
 	}
 
 	private void RemoteVideoButton_Click(object sender, EventArgs e)
 	{
-		FormEasyConfConnect.main.kgv();
+		FormEasyConfConnect.main.ShowRemoteVideoWindow();
 	}
 
 	private void FaceVideoVisibleCheckBox_CheckedChanged(object sender, EventArgs e)
@@ -606,7 +606,7 @@ public sealed class MediaSettingsForm : Form
 
 	private void FaceWindowButton_Click(object sender, EventArgs e)
 	{
-		FormEasyConfConnect.main.kgy();
+		FormEasyConfConnect.main.ShowFaceVideoWindow();
 	}
 
 	private void HearWhenSpeakingCheckBox_CheckedChanged(object sender, EventArgs e)

@@ -52,7 +52,7 @@ namespace EasyConfConnect
         /// <summary>
         /// Shows the window of the local camera (video slot 0).
         /// </summary>
-        internal void kgs()
+        internal void ShowLocalVideoWindow()
         {
             _ExtraScreenOutputLocal = ShowVideoWindow(_ExtraScreenOutputLocal, 0);
         }
@@ -60,7 +60,7 @@ namespace EasyConfConnect
         /// <summary>
         /// Shows the window of the first extra video (slot 2).
         /// </summary>
-        internal void kgv()
+        internal void ShowRemoteVideoWindow()
         {
             _ExtraScreenOutput1 = ShowVideoWindow(_ExtraScreenOutput1, 2);
         }
@@ -68,7 +68,7 @@ namespace EasyConfConnect
         /// <summary>
         /// Shows the window of the second extra video (slot 3).
         /// </summary>
-        internal void kgy()
+        internal void ShowFaceVideoWindow()
         {
             _ExtraScreenOutput2 = ShowVideoWindow(_ExtraScreenOutput2, 3);
         }
