@@ -149,18 +149,18 @@ internal sealed class AudioInputControl : IconObjectBase
 		int num2 = rc.Bottom - offset;
 		int num3 = rc.Top + offset;
 		int num4 = num2 - num3;
-		GraphicsHelper.qq(gr, color, num, num2, num, num3, 2);
+		GraphicsHelper.DrawLine(gr, color, num, num2, num, num3, 2);
 		// Level 0..1 is measured up from the bottom because screen y grows downward. For example,
 		// bottom 200, top 100 and level 0.3 give y 170.
 		int num5 = (int)((float)num2 - (float)num4 * level);
-		GraphicsHelper.qq(gr, colorSelected, num, num2, num, num5, 2);
+		GraphicsHelper.DrawLine(gr, colorSelected, num, num2, num, num5, 2);
 		Rectangle rc2 = new Rectangle(num - diameter, num5 - diameter, 2 * diameter, 2 * diameter);
-		GraphicsHelper.qr(gr, colorSelected, rc2);
+		GraphicsHelper.FillEllipse(gr, colorSelected, rc2);
 		// A negative peakLevel means no peak bar is drawn.
 		if (peakLevel >= 0f)
 		{
 			int num6 = (int)((float)num2 - (float)num4 * peakLevel);
-			GraphicsHelper.qq(gr, colorSelected, num, num2, num, num6, 10);
+			GraphicsHelper.DrawLine(gr, colorSelected, num, num2, num, num6, 10);
 		}
 	}
 
@@ -176,11 +176,11 @@ internal sealed class AudioInputControl : IconObjectBase
 		graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
 		graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 		GenericColorSettings colorSettings = TemplateHandler.Instance.ActiveTemplate.GetColorSettings();
-		Color bodyColor = GraphicsHelper.qt(colorSettings.DropdownBodyColor, -1);
-		Color activeColor = GraphicsHelper.qt(colorSettings.DropdownActiveItemColor, -1);
+		Color bodyColor = GraphicsHelper.GetColor(colorSettings.DropdownBodyColor, -1);
+		Color activeColor = GraphicsHelper.GetColor(colorSettings.DropdownActiveItemColor, -1);
 		Rectangle rectangle = iconobject.GetRectangle(layout.Width, layout.Height, TemplateHandler.Instance.RenderSize);
 		ActiveButtonState = (IsMicEnabled() ? GalmeTo.EnumControlButtonActiveState.Active : GalmeTo.EnumControlButtonActiveState.Inactive);
-		GraphicsHelper.qp(graphics, bodyColor, rectangle);
+		GraphicsHelper.DrawRectangle(graphics, bodyColor, rectangle);
 		if (!isCollapsed)
 		{
 			// A slider region is the track (HeightSliders) with SliderTopMargin above and below it,
@@ -200,7 +200,7 @@ internal sealed class AudioInputControl : IconObjectBase
 			popupHeight = Math.Max(sliderHeight + columnWidth, channelRows * rowHeight);
 			popupLeft = rectangle.Left;
 			popupTop = rectangle.Top - popupHeight;
-			GraphicsHelper.qp(graphics, activeColor, new Rectangle(popupLeft, popupTop, popupWidth, popupHeight));
+			GraphicsHelper.DrawRectangle(graphics, activeColor, new Rectangle(popupLeft, popupTop, popupWidth, popupHeight));
 			int left = popupLeft;
 			if (showInputSection)
 			{
@@ -224,9 +224,9 @@ internal sealed class AudioInputControl : IconObjectBase
 				Rectangle row = new Rectangle(left, top, channelsWidth, rowHeight);
 				if (i == GlobalObjects.topSettings.applicationSettings.ChannelNumber)
 				{
-					GraphicsHelper.qp(graphics, bodyColor, row);
+					GraphicsHelper.DrawRectangle(graphics, bodyColor, row);
 				}
-				TextRenderer.DrawMultilineText(graphics, channels[i], row.Left, row.Top, row.Width, 0, GraphicsHelper.qt(iconobject.LabelColor, -1), iconobject.LabelFontName, (int)iconobject.LabelFontSize, iconobject.LabelFontStyle, GalmeTo.EnumAllignment.left, 0);
+				TextRenderer.DrawMultilineText(graphics, channels[i], row.Left, row.Top, row.Width, 0, GraphicsHelper.GetColor(iconobject.LabelColor, -1), iconobject.LabelFontName, (int)iconobject.LabelFontSize, iconobject.LabelFontStyle, GalmeTo.EnumAllignment.left, 0);
 				controlButtons.Add(new RegionInfo(row, i, VolumeAction.SetChannel));
 				top += rowHeight;
 			}
@@ -238,7 +238,7 @@ internal sealed class AudioInputControl : IconObjectBase
 		{
 			Rectangle imageRectangle = rectangle;
 			imageRectangle.Inflate(-6, -6);
-			GraphicsHelper.qn(graphics, image, imageRectangle, 1f);
+			GraphicsHelper.DrawImage(graphics, image, imageRectangle, 1f);
 		}
 	}
 
@@ -253,13 +253,13 @@ internal sealed class AudioInputControl : IconObjectBase
 		Color colorSelected;
 		if (!enabled)
 		{
-			color = GraphicsHelper.qt(Color.Gray);
+			color = GraphicsHelper.GetColor(Color.Gray);
 			colorSelected = color;
 		}
 		else
 		{
-			color = GraphicsHelper.qt(iconobject.LabelColor, -1);
-			colorSelected = GraphicsHelper.qu(color);
+			color = GraphicsHelper.GetColor(iconobject.LabelColor, -1);
+			colorSelected = GraphicsHelper.Dimmed(color);
 		}
 		float level = (volume - (float)minVolume) / (float)(maxVolume - minVolume);
 		DrawVolumeSlider(graphics, color, colorSelected, slider, SliderTopMargin, SliderTopMargin / 2, level, peakLevel);

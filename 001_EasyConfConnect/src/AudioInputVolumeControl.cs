@@ -104,8 +104,8 @@ internal sealed class AudioInputVolumeControl : IconObjectBase
         g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
         g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 
-        Color bodyColor = GraphicsHelper.qt(TemplateHandler.Instance.ActiveTemplate.GetColorSettings().DropdownBodyColor, -1);
-        Color activeColor = GraphicsHelper.qt(TemplateHandler.Instance.ActiveTemplate.GetColorSettings().DropdownActiveItemColor, -1);
+        Color bodyColor = GraphicsHelper.GetColor(TemplateHandler.Instance.ActiveTemplate.GetColorSettings().DropdownBodyColor, -1);
+        Color activeColor = GraphicsHelper.GetColor(TemplateHandler.Instance.ActiveTemplate.GetColorSettings().DropdownActiveItemColor, -1);
 
         Rectangle rectangle = iconobject.GetRectangle(layout.Width, layout.Height, TemplateHandler.Instance.RenderSize);
 
@@ -113,7 +113,7 @@ internal sealed class AudioInputVolumeControl : IconObjectBase
         this.ActiveButtonState = (inputEnabled ? EnumControlButtonActiveState.Active : EnumControlButtonActiveState.Inactive);
         if (collapsed)
         {
-            GraphicsHelper.qp(g, bodyColor, rectangle);
+            GraphicsHelper.DrawRectangle(g, bodyColor, rectangle);
         }
         else
         {
@@ -125,8 +125,8 @@ internal sealed class AudioInputVolumeControl : IconObjectBase
             panelX = rectangle.X;
             panelY = rectangle.Y - panelHeight + rectangle.Height;
             Rectangle panelRectangle = new Rectangle(panelX, panelY, panelWidth, panelHeight - rectangle.Height);
-            GraphicsHelper.qp(g, activeColor, panelRectangle);
-            GraphicsHelper.qp(g, bodyColor, rectangle);
+            GraphicsHelper.DrawRectangle(g, activeColor, panelRectangle);
+            GraphicsHelper.DrawRectangle(g, bodyColor, rectangle);
             Rectangle gaugeRectangle = panelRectangle;
             // This leaves Width - Padding (35 for a 60-wide button) below the gauge for the mute
             // indicator.
@@ -135,13 +135,13 @@ internal sealed class AudioInputVolumeControl : IconObjectBase
             Color gaugeBackColor;
             if (!inputEnabled)
             {
-                gaugeColor = GraphicsHelper.qt(System.Drawing.Color.Gray);
+                gaugeColor = GraphicsHelper.GetColor(System.Drawing.Color.Gray);
                 gaugeBackColor = gaugeColor;
             }
             else
             {
-                gaugeColor = GraphicsHelper.qt(iconobject.LabelColor, -1);
-                gaugeBackColor = GraphicsHelper.qu(gaugeColor);
+                gaugeColor = GraphicsHelper.GetColor(iconobject.LabelColor, -1);
+                gaugeBackColor = GraphicsHelper.Dimmed(gaugeColor);
             }
             float inputLevel = -1f;
             // The input level is clamped at 3276 and scaled to 0..1, so 1638 draws half the meter.
@@ -177,7 +177,7 @@ internal sealed class AudioInputVolumeControl : IconObjectBase
         {
             Rectangle src = rectangle;
             src.Inflate(-6, -6); // Rétrécir le rectangle de l'icône pour l'affichage.
-            GraphicsHelper.qn(g, image, src, 1f);
+            GraphicsHelper.DrawImage(g, image, src, 1f);
         }
     }
 

@@ -50,7 +50,7 @@ internal static partial class AvatarRenderer
                 // The initials are fitted into a box spanning 15–85% of the width and 30–75% of
                 // the height. At 300×300 that is (45, 90, 210, 135).
                 RectangleF rectangleF = new RectangleF((float)size.Width * 0.15f, (float)size.Height * 0.3f, (float)size.Width * 0.7f, (float)size.Height * 0.45f);
-                RectangleF rect = LayoutHelper.ccp(image.Width, image.Height, rectangleF, 0f, HorizontalAlignmentEnum.Center, VerticalAlignmentEnum.Center, 10000f, 10000f);
+                RectangleF rect = LayoutHelper.GetRectangle(image.Width, image.Height, rectangleF, 0f, HorizontalAlignmentEnum.Center, VerticalAlignmentEnum.Center, 10000f, 10000f);
                 graphics.DrawImage(image, rect);
                 image.Dispose();
             }

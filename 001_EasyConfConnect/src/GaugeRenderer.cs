@@ -10,16 +10,16 @@ internal static class GaugeRenderer
         int h = l.Bottom - p;
         int i = l.Top + p;
         int j = h - i;
-        GraphicsHelper.qq(a, b, s, h, s, i, 2);
+        GraphicsHelper.DrawLine(a, b, s, h, s, i, 2);
         int u = (int)(h - j * level);
-        GraphicsHelper.qq(a, e, s, h, s, u, 2);
+        GraphicsHelper.DrawLine(a, e, s, h, s, u, 2);
         System.Drawing.Rectangle realy = new System.Drawing.Rectangle(s - r, u - r, 2 * r, 2 * r);
-        GraphicsHelper.qr(a, e, realy);
+        GraphicsHelper.FillEllipse(a, e, realy);
         // A negative marker draws no marker.
         if (marker >= 0f)
         {
             int n = (int)(h - j * marker);
-            GraphicsHelper.qq(a, e, s, h, s, n, 10);
+            GraphicsHelper.DrawLine(a, e, s, h, s, n, 10);
         }
     }
 }

@@ -4,8 +4,8 @@ using System.Drawing.Imaging;
 /// <summary>
 /// The GDI+ drawing calls of the icon classes. Colours come as ARGB ints (Color.ToArgb) from the
 /// templates; an alpha of -1 keeps the colour's own alpha, any other value (0..255) replaces it.
-/// Several names are the same call: qn = DrawImage = DrawTransparentImage, qp = the 3-argument
-/// DrawRectangle (a fill), qq = DrawLine, qt = GetColor = GetColorWithAlpha = ToColor.
+/// Several names are the same call: DrawImage = DrawTransparentImage, GetColor = GetColorWithAlpha
+/// = ToColor. The 3-argument DrawRectangle is a fill.
 /// </summary>
 internal static class GraphicsHelper
 {
@@ -26,14 +26,10 @@ internal static class GraphicsHelper
 
     internal static Color ToColor(int argb, int alpha) => GetColor(argb, alpha);
 
-    internal static Color qt(int argb, int alpha) => GetColor(argb, alpha);
-
-    internal static Color qt(Color color) => GetColor(color);
-
     /// <summary>
     /// The dimmed form of a colour: the same colour at half its alpha.
     /// </summary>
-    internal static Color qu(Color color)
+    internal static Color Dimmed(Color color)
     {
         return Color.FromArgb(color.A / 2, color);
     }
@@ -60,8 +56,6 @@ internal static class GraphicsHelper
 
     internal static void DrawImage(Graphics g, Image image, Rectangle rect, float alpha) => DrawTransparentImage(g, image, rect, alpha);
 
-    internal static void qn(Graphics g, Image image, Rectangle rect, float alpha) => DrawTransparentImage(g, image, rect, alpha);
-
     /// <summary>
     /// Fills rect with color.
     /// </summary>
@@ -73,25 +67,21 @@ internal static class GraphicsHelper
         }
     }
 
-    internal static void qp(Graphics g, Color color, Rectangle rect) => DrawRectangle(g, color, rect);
-
     /// <summary>
-    /// Clips all later drawing to rect, until DrawFilledRectangel or AddBitmapToGraphics.
+    /// Clips all later drawing to rect, until ResetClip.
     /// </summary>
-    internal static void DrawRectangle(Graphics g, Rectangle rect)
+    internal static void SetClip(Graphics g, Rectangle rect)
     {
         g.SetClip(rect);
     }
 
     /// <summary>
-    /// Ends the clip set by the 2-argument DrawRectangle.
+    /// Ends the clip set by SetClip.
     /// </summary>
-    internal static void DrawFilledRectangel(Graphics g)
+    internal static void ResetClip(Graphics g)
     {
         g.ResetClip();
     }
-
-    internal static void AddBitmapToGraphics(Graphics g) => DrawFilledRectangel(g);
 
     internal static void DrawLine(Graphics g, Color color, int x1, int y1, int x2, int y2, int width)
     {
@@ -100,8 +90,6 @@ internal static class GraphicsHelper
             g.DrawLine(pen, x1, y1, x2, y2);
         }
     }
-
-    internal static void qq(Graphics g, Color color, int x1, int y1, int x2, int y2, int width) => DrawLine(g, color, x1, y1, x2, y2, width);
 
     internal static void DrawRectangleOutline(Graphics g, Color color, Rectangle rect, int width)
     {
@@ -114,7 +102,7 @@ internal static class GraphicsHelper
     /// <summary>
     /// Fills the circle (or ellipse) inside rect: a slider knob or an indicator dot.
     /// </summary>
-    internal static void qr(Graphics g, Color color, Rectangle rect)
+    internal static void FillEllipse(Graphics g, Color color, Rectangle rect)
     {
         using (SolidBrush brush = new SolidBrush(color))
         {
@@ -126,7 +114,7 @@ internal static class GraphicsHelper
     /// Fills rect with rounded corners: the body of an indicator. A radius of -1 rounds the ends
     /// fully (half the height), so a dot inset by a sixth of the height sits centred in either end.
     /// </summary>
-    internal static void qs(Graphics g, Color color, Rectangle rect, int radius)
+    internal static void FillRoundedRectangle(Graphics g, Color color, Rectangle rect, int radius)
     {
         if (radius < 0)
             radius = rect.Height / 2;

@@ -1,7 +1,7 @@
 using GalmeTo;
 
 /// <summary>
-/// Places an image of a given size in a box: GetRectangle and ccp are the same call, the one of
+/// Places an image of a given size in a box: GetRectangle is the call of
 /// BoxPictureHelper.FitImageToRectangle.
 /// </summary>
 internal static class LayoutHelper
@@ -17,8 +17,4 @@ internal static class LayoutHelper
         return BoxPictureHelper.FitImageToRectangle(imageWidth, imageHeight, Rectangle.Round(box), (int)margin,
             horizontal, vertical, (int)maxWidth, (int)maxHeight);
     }
-
-    internal static Rectangle ccp(float imageWidth, float imageHeight, RectangleF box, float margin,
-        HorizontalAlignmentEnum horizontal, VerticalAlignmentEnum vertical, float maxWidth, float maxHeight)
-        => GetRectangle(imageWidth, imageHeight, box, margin, horizontal, vertical, maxWidth, maxHeight);
 }

@@ -836,14 +836,14 @@ internal sealed class MeetingIconRenderer : IClassIconObjectPainter
     {
         var rectangel = ctc.iconobject.GetRectangle(CurrentTemplate.Width, CurrentTemplate.Height, TemplateHandler.Instance.RenderSize);
 
-        GraphicsHelper.DrawRectangle(g, rectangel);
+        GraphicsHelper.SetClip(g, rectangel);
 
         if (ctc.FontIsActive == true && ctc.iconobject.UseActiveFont == true)
             TextRenderer.DrawOutlinedText(g, text, rectangel, ctc.iconobject.ActiveLabelFontGlow, GraphicsHelper.GetColor(ctc.iconobject.ActiveLabelColor, -1), ctc.iconobject.ActiveLabelFontName, (Int32)ctc.iconobject.ActiveLabelFontSize, ctc.iconobject.ActiveLabelFontStyle, ctc.iconobject.TextAllignment);
         else
             TextRenderer.DrawOutlinedText(g, text, rectangel, ctc.iconobject.LabelFontGlow, GraphicsHelper.GetColor(ctc.iconobject.LabelColor, -1), ctc.iconobject.LabelFontName, (Int32)ctc.iconobject.LabelFontSize, ctc.iconobject.LabelFontStyle, ctc.iconobject.TextAllignment);
 
-        GraphicsHelper.DrawFilledRectangel(g);
+        GraphicsHelper.ResetClip(g);
     }
 
 

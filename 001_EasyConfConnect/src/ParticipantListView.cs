@@ -68,7 +68,7 @@ internal sealed class ParticipantListView : IconObjectBase
         // must run before any scrolling.
         Rectangle position = iconobject.GetRectangle(parentLayout.Width, parentLayout.Height, synopticSize);
 
-        GraphicsHelper.DrawRectangle(g, position);
+        GraphicsHelper.SetClip(g, position);
         int borderWidth = 4;
         int columns = iconobject.speechTimeSettings.Columns;
         int itemCount = 0;
@@ -279,7 +279,7 @@ internal sealed class ParticipantListView : IconObjectBase
                 scrollbarX, scrollbarY, scrollbarX, scrollbarY + scrollbarHeight, borderWidth);
         }
 
-        GraphicsHelper.AddBitmapToGraphics(g);
+        GraphicsHelper.ResetClip(g);
 
         // The outline is drawn after the rows and scrollbar so it stays on top of them.
         if (iconobject.speechTimeSettings.border != enumBorderGenerators.None)

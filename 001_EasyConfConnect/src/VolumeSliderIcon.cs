@@ -93,8 +93,8 @@ internal sealed class VolumeSliderIcon : IconObjectBase {
             graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
             graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 
-            var bodyColor = GraphicsHelper.qt(TemplateHandler.Instance.ActiveTemplate.GetColorSettings().DropdownBodyColor, -1);
-            var activeColor = GraphicsHelper.qt(TemplateHandler.Instance.ActiveTemplate.GetColorSettings().DropdownActiveItemColor, -1);
+            var bodyColor = GraphicsHelper.GetColor(TemplateHandler.Instance.ActiveTemplate.GetColorSettings().DropdownBodyColor, -1);
+            var activeColor = GraphicsHelper.GetColor(TemplateHandler.Instance.ActiveTemplate.GetColorSettings().DropdownActiveItemColor, -1);
 
             Rectangle rectangle = iconobject.GetRectangle(layout.Width, layout.Height, TemplateHandler.Instance.RenderSize);
 
@@ -103,7 +103,7 @@ internal sealed class VolumeSliderIcon : IconObjectBase {
             ActiveButtonState = outputEnabled && Math.Round(GetVolume(), 2) != 0 ? GalmeTo.EnumControlButtonActiveState.Active : GalmeTo.EnumControlButtonActiveState.Inactive;
 
             if (collapsed) {
-                GraphicsHelper.qp(graphics, bodyColor, rectangle);
+                GraphicsHelper.DrawRectangle(graphics, bodyColor, rectangle);
             }
             else {
 
@@ -116,8 +116,8 @@ internal sealed class VolumeSliderIcon : IconObjectBase {
                 panelY = rectangle.Y - panelHeight + rectangle.Height;
 
                 var bg = new Rectangle(panelX, panelY, panelWidth, panelHeight - rectangle.Height);
-                GraphicsHelper.qp(graphics, activeColor, bg);
-                GraphicsHelper.qp(graphics, bodyColor, rectangle);
+                GraphicsHelper.DrawRectangle(graphics, activeColor, bg);
+                GraphicsHelper.DrawRectangle(graphics, bodyColor, rectangle);
 
 
                 var gaugeBounds = bg;
@@ -128,12 +128,12 @@ internal sealed class VolumeSliderIcon : IconObjectBase {
                 Color text_color;
                 Color fill_color;
                 if (!outputEnabled) {
-                    text_color = GraphicsHelper.qt(Color.Gray);
+                    text_color = GraphicsHelper.GetColor(Color.Gray);
                     fill_color = text_color;
                 }
                 else {
-                    text_color = GraphicsHelper.qt(iconobject.LabelColor, -1);
-                    fill_color = GraphicsHelper.qu(text_color);
+                    text_color = GraphicsHelper.GetColor(iconobject.LabelColor, -1);
+                    fill_color = GraphicsHelper.Dimmed(text_color);
                 }
 
                 // -1 is passed as the peak when there is no device.
@@ -174,7 +174,7 @@ internal sealed class VolumeSliderIcon : IconObjectBase {
             if (image != null) {
                 var imageBounds = rectangle;
                 imageBounds.Inflate(-6, -6);
-                GraphicsHelper.qn(graphics, image, imageBounds, 1f);
+                GraphicsHelper.DrawImage(graphics, image, imageBounds, 1f);
             }
         }
     }

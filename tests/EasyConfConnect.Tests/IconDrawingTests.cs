@@ -32,7 +32,7 @@ namespace EasyConfConnect.Tests
             Assert.Equal(new Rectangle(2, 20, 96, 60), Call("LayoutHelper", "GetRectangle", 16f, 10f, new RectangleF(0, 0, 100, 100), 2f,
                 HorizontalAlignmentEnum.Center, VerticalAlignmentEnum.Center, 10000f, 10000f));
             // At most 45x30: the width limits, 45x28, centred in the 96x96 inner box.
-            Assert.Equal(new Rectangle(27, 36, 45, 28), Call("LayoutHelper", "ccp", 16f, 10f, new RectangleF(0, 0, 100, 100), 2f,
+            Assert.Equal(new Rectangle(27, 36, 45, 28), Call("LayoutHelper", "GetRectangle", 16f, 10f, new RectangleF(0, 0, 100, 100), 2f,
                 HorizontalAlignmentEnum.Center, VerticalAlignmentEnum.Center, 45f, 30f));
             // Right and bottom alignment put the free space before the image.
             Assert.Equal(new Rectangle(40, 10, 50, 50), Call("LayoutHelper", "GetRectangle", 1f, 1f, new RectangleF(10, 10, 80, 50), 0f,
@@ -45,7 +45,7 @@ namespace EasyConfConnect.Tests
             int argb = Color.FromArgb(200, 10, 20, 30).ToArgb();
             Assert.Equal(Color.FromArgb(200, 10, 20, 30), Call("GraphicsHelper", "GetColor", argb, -1));
             Assert.Equal(Color.FromArgb(75, 10, 20, 30), Call("GraphicsHelper", "GetColor", argb, 75));
-            Assert.Equal(Color.FromArgb(100, 10, 20, 30), Call("GraphicsHelper", "qu", Color.FromArgb(200, 10, 20, 30)));
+            Assert.Equal(Color.FromArgb(100, 10, 20, 30), Call("GraphicsHelper", "Dimmed", Color.FromArgb(200, 10, 20, 30)));
         }
 
         [Fact]
