@@ -15,7 +15,7 @@ public sealed partial class H264Encoder : IDisposable
 
 	private SafeNativeHandle encoderHandle;
 
-	private Holder<kl> frameInfo;
+	private Holder<SFrameBSInfo> frameInfo;
 
 	internal int encodeWidth;
 
@@ -25,30 +25,30 @@ public sealed partial class H264Encoder : IDisposable
 
 	private float maxFrameRate;
 
-	private readonly ho.hx initialize;
+	private readonly ISVCEncoderVtbl.InitializeDelegate initialize;
 
-	private readonly ho.ht initializeExt;
+	private readonly ISVCEncoderVtbl.InitializeExtDelegate initializeExt;
 
-	private readonly ho.hu getDefaultParams;
+	private readonly ISVCEncoderVtbl.GetDefaultParamsDelegate getDefaultParams;
 
-	private readonly ho.hr uninitialize;
+	private readonly ISVCEncoderVtbl.UninitializeDelegate uninitialize;
 
-	private readonly ho.hw encodeFrame;
+	private readonly ISVCEncoderVtbl.EncodeFrameDelegate encodeFrame;
 
-	private readonly ho.hq encodeParameterSets;
+	private readonly ISVCEncoderVtbl.EncodeParameterSetsDelegate encodeParameterSets;
 
-	private readonly ho.hs forceIntraFrame;
+	private readonly ISVCEncoderVtbl.ForceIntraFrameDelegate forceIntraFrame;
 
-	private readonly ho.hp setOption;
+	private readonly ISVCEncoderVtbl.SetOptionDelegate setOption;
 
-	private readonly ho.hv getOption;
+	private readonly ISVCEncoderVtbl.GetOptionDelegate getOption;
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	private H264Encoder.FrameEncodedHandler frameEncoded;
 
 	private GCHandle pinnedHandle;
 
-	private kk sourcePicture = null;
+	private SourcePictureBuffer sourcePicture = null;
 
 	private ByteBuffer outputBuffer = null;
 
@@ -67,64 +67,64 @@ public sealed partial class H264Encoder : IDisposable
 		this.encodeHeight = height;
 		this.bitrate = iBitrate;
 		this.maxFrameRate = fMaxFrameRate;
-		ni version;
-		jv.cnt(out version);
+		OpenH264Version version;
+		OpenH264Library.WelsGetCodecVersionEx(out version);
 		Console.WriteLine(string.Format("OpenH264 Video Codec Version={0}.{1}.{2}.{3}", new object[]
 		{
-			version.ekh,
-			version.eki,
-			version.ekk,
-			version.ekj
+			version.Major,
+			version.Minor,
+			version.Reserved,
+			version.Revision
 		}));
 		SafeNativeHandle handle;
-		int result = jv.cnr(out handle);
+		int result = OpenH264Library.WelsCreateSVCEncoder(out handle);
 		if (result != 0)
 		{
 			throw new Exception(string.Format("Err on WelsCreateSVCEncoder with code: {0}", result));
 		}
 		this.encoderHandle = handle;
-		// The handle points to a pointer to the function table. The field order of ho must match
-		// the native table.
+		// The handle points to a pointer to the function table. The field order of
+		// ISVCEncoderVtbl must match the native table.
 		IntPtr vtable = Marshal.PtrToStructure<IntPtr>(this.encoderHandle.DangerousGetHandle());
-		ho structure = Marshal.PtrToStructure<ho>(vtable);
-		this.initialize = Marshal.GetDelegateForFunctionPointer<ho.hx>(structure.bwv);
-		this.initializeExt = Marshal.GetDelegateForFunctionPointer<ho.ht>(structure.bww);
-		this.getDefaultParams = Marshal.GetDelegateForFunctionPointer<ho.hu>(structure.bwx);
-		this.uninitialize = Marshal.GetDelegateForFunctionPointer<ho.hr>(structure.bwy);
-		this.encodeFrame = Marshal.GetDelegateForFunctionPointer<ho.hw>(structure.bwz);
-		this.encodeParameterSets = Marshal.GetDelegateForFunctionPointer<ho.hq>(structure.bxa);
-		this.forceIntraFrame = Marshal.GetDelegateForFunctionPointer<ho.hs>(structure.bxb);
-		this.setOption = Marshal.GetDelegateForFunctionPointer<ho.hp>(structure.bxc);
-		this.getOption = Marshal.GetDelegateForFunctionPointer<ho.hv>(structure.bxd);
-		Holder<ff> paramHolder = new Holder<ff>(new ff());
+		ISVCEncoderVtbl structure = Marshal.PtrToStructure<ISVCEncoderVtbl>(vtable);
+		this.initialize = Marshal.GetDelegateForFunctionPointer<ISVCEncoderVtbl.InitializeDelegate>(structure.Initialize);
+		this.initializeExt = Marshal.GetDelegateForFunctionPointer<ISVCEncoderVtbl.InitializeExtDelegate>(structure.InitializeExt);
+		this.getDefaultParams = Marshal.GetDelegateForFunctionPointer<ISVCEncoderVtbl.GetDefaultParamsDelegate>(structure.GetDefaultParams);
+		this.uninitialize = Marshal.GetDelegateForFunctionPointer<ISVCEncoderVtbl.UninitializeDelegate>(structure.Uninitialize);
+		this.encodeFrame = Marshal.GetDelegateForFunctionPointer<ISVCEncoderVtbl.EncodeFrameDelegate>(structure.EncodeFrame);
+		this.encodeParameterSets = Marshal.GetDelegateForFunctionPointer<ISVCEncoderVtbl.EncodeParameterSetsDelegate>(structure.EncodeParameterSets);
+		this.forceIntraFrame = Marshal.GetDelegateForFunctionPointer<ISVCEncoderVtbl.ForceIntraFrameDelegate>(structure.ForceIntraFrame);
+		this.setOption = Marshal.GetDelegateForFunctionPointer<ISVCEncoderVtbl.SetOptionDelegate>(structure.SetOption);
+		this.getOption = Marshal.GetDelegateForFunctionPointer<ISVCEncoderVtbl.GetOptionDelegate>(structure.GetOption);
+		Holder<SEncParamBase> paramHolder = new Holder<SEncParamBase>(new SEncParamBase());
 		try
 		{
 			if (bCamera)
 			{
-				paramHolder.axq().ber = H264.EUsageType.CAMERA_VIDEO_REAL_TIME;
+				paramHolder.Value().UsageType = H264.EUsageType.CAMERA_VIDEO_REAL_TIME;
 			}
 			else
 			{
-				paramHolder.axq().ber = H264.EUsageType.SCREEN_CONTENT_REAL_TIME;
+				paramHolder.Value().UsageType = H264.EUsageType.SCREEN_CONTENT_REAL_TIME;
 			}
-			paramHolder.axq().bes = encodeWidth;
-			paramHolder.axq().bet = encodeHeight;
-			paramHolder.axq().beu = bitrate;
+			paramHolder.Value().PicWidth = encodeWidth;
+			paramHolder.Value().PicHeight = encodeHeight;
+			paramHolder.Value().TargetBitrate = bitrate;
 			if (bCamera)
 			{
-				paramHolder.axq().bev = H264.RC_MODES.RC_QUALITY_MODE;
+				paramHolder.Value().RateControlMode = H264.RC_MODES.RC_QUALITY_MODE;
 			}
 			else
 			{
-				paramHolder.axq().bev = H264.RC_MODES.RC_OFF_MODE;
+				paramHolder.Value().RateControlMode = H264.RC_MODES.RC_OFF_MODE;
 			}
-			paramHolder.axq().bew = maxFrameRate;
-			result = initialize(encoderHandle, paramHolder.axr());
+			paramHolder.Value().MaxFrameRate = maxFrameRate;
+			result = initialize(encoderHandle, paramHolder.Address());
 			Holder<int> frameSkipHolder = new Holder<int>(0);
 			try
 			{
 				// Zero turns off rate-control frame skipping.
-				setOption(encoderHandle, H264.ENCODER_OPTION.ENCODER_OPTION_RC_FRAME_SKIP, frameSkipHolder.axr());
+				setOption(encoderHandle, H264.ENCODER_OPTION.ENCODER_OPTION_RC_FRAME_SKIP, frameSkipHolder.Address());
 			}
 			finally
 			{
@@ -136,7 +136,7 @@ public sealed partial class H264Encoder : IDisposable
 			Holder<int> levelHolder = new Holder<int>(52);
 			try
 			{
-				setOption(encoderHandle, H264.ENCODER_OPTION.ENCODER_OPTION_LEVEL, levelHolder.axr());
+				setOption(encoderHandle, H264.ENCODER_OPTION.ENCODER_OPTION_LEVEL, levelHolder.Address());
 			}
 			finally
 			{
@@ -160,7 +160,7 @@ public sealed partial class H264Encoder : IDisposable
 		Holder<int> traceHolder = new Holder<int>(2);
 		try
 		{
-			setOption(encoderHandle, H264.ENCODER_OPTION.ENCODER_OPTION_TRACE_LEVEL, traceHolder.axr());
+			setOption(encoderHandle, H264.ENCODER_OPTION.ENCODER_OPTION_TRACE_LEVEL, traceHolder.Address());
 		}
 		finally
 		{
@@ -169,8 +169,8 @@ public sealed partial class H264Encoder : IDisposable
 				((IDisposable)traceHolder).Dispose();
 			}
 		}
-		this.frameInfo = new Holder<kl>(new kl());
-		this.sourcePicture = new kk(encodeWidth, encodeHeight);
+		this.frameInfo = new Holder<SFrameBSInfo>(new SFrameBSInfo());
+		this.sourcePicture = new SourcePictureBuffer(encodeWidth, encodeHeight);
 		this.outputBuffer = new ByteBuffer(encodeWidth * encodeHeight);
 	}
 
@@ -252,22 +252,22 @@ public sealed partial class H264Encoder : IDisposable
 	/// <summary>
 	/// frameEncoded is invoked without a null check, so a handler must be registered first.
 	/// </summary>
-	public unsafe void EncodeAndNotify(kk kSrcPic, ByteBuffer kIdsYUV420P, bool bForceIFrame)
+	public unsafe void EncodeAndNotify(SourcePictureBuffer kSrcPic, ByteBuffer kIdsYUV420P, bool bForceIFrame)
 	{
 		if (bForceIFrame)
 		{
 			this.forceIntraFrame(this.encoderHandle, true);
 		}
-		kSrcPic.cux().axq().jxs = clock.GetTicks() / 10000L;
-		this.encodeFrame(this.encoderHandle, kSrcPic.cux().axr(), this.frameInfo.axr());
-		void* source = this.frameInfo.axq().cva.cut.ToPointer();
-		IntPtr destination = kIdsYUV420P.GetBuffer().axr();
+		kSrcPic.Picture().Value().TimeStamp = clock.GetTicks() / 10000L;
+		this.encodeFrame(this.encoderHandle, kSrcPic.Picture().Address(), this.frameInfo.Address());
+		void* source = this.frameInfo.Value().Layer0.BitstreamBuffer.ToPointer();
+		IntPtr destination = kIdsYUV420P.GetBuffer().Address();
 		long destinationSize = (long)this.encodeWidth * this.encodeHeight;
-		Buffer.MemoryCopy(source, destination.ToPointer(), destinationSize, Math.Min((long)this.frameInfo.axq().czz, destinationSize));
+		Buffer.MemoryCopy(source, destination.ToPointer(), destinationSize, Math.Min((long)this.frameInfo.Value().FrameSizeInBytes, destinationSize));
 		// The packet gets its own array, separate from the native output memory.
-		byte[] array = new byte[this.frameInfo.axq().czz];
-		Marshal.Copy(this.frameInfo.axq().cva.cut, array, 0, this.frameInfo.axq().czz);
-		this.frameEncoded(this, new EncodedPacket(array, this.frameInfo.axq().czz, (H264.FrameType)this.frameInfo.axq().czy));
+		byte[] array = new byte[this.frameInfo.Value().FrameSizeInBytes];
+		Marshal.Copy(this.frameInfo.Value().Layer0.BitstreamBuffer, array, 0, this.frameInfo.Value().FrameSizeInBytes);
+		this.frameEncoded(this, new EncodedPacket(array, this.frameInfo.Value().FrameSizeInBytes, (H264.FrameType)this.frameInfo.Value().FrameType));
 	}
 
 	public unsafe int EncodeBuffer(byte[] pixelsBGRA, int iWidth, int iHeight)
@@ -292,7 +292,7 @@ public sealed partial class H264Encoder : IDisposable
 			{
 				GCHandle gchandle = GCHandle.Alloc(pixelsBGRA, GCHandleType.Pinned);
 				IntPtr intPtr = gchandle.AddrOfPinnedObject();
-				Buffer.MemoryCopy(intPtr.ToPointer(), this.sourcePicture.cux().axq().jxm.ToPointer(), (long)pixelsBGRA.Length, (long)pixelsBGRA.Length);
+				Buffer.MemoryCopy(intPtr.ToPointer(), this.sourcePicture.Picture().Value().Plane0.ToPointer(), (long)pixelsBGRA.Length, (long)pixelsBGRA.Length);
 				this.EncodeAndNotify(this.sourcePicture, this.outputBuffer, this.forceKeyFrame);
 				this.forceKeyFrame = false;
 				gchandle.Free();
@@ -305,7 +305,7 @@ public sealed partial class H264Encoder : IDisposable
 				GCHandle gchandle2 = GCHandle.Alloc(pixelsBGRA, GCHandleType.Pinned);
 				IntPtr intPtr = gchandle2.AddrOfPinnedObject();
 				byte* source = (byte*)intPtr.ToPointer();
-				byte* destination = (byte*)this.sourcePicture.cux().axq().jxm.ToPointer();
+				byte* destination = (byte*)this.sourcePicture.Picture().Value().Plane0.ToPointer();
 				NativeLibrary.jty(source, new Dimensions(iWidth, iHeight), iWidth, destination, new Dimensions(this.encodeWidth, this.encodeHeight), this.encodeWidth);
 				NativeLibrary.jty(source + iWidth * iHeight, new Dimensions(iWidth / 2, iHeight / 2), iWidth / 2, destination + this.encodeWidth * this.encodeHeight, new Dimensions(this.encodeWidth / 2, this.encodeHeight / 2), this.encodeWidth / 2);
 				NativeLibrary.jty(source + iWidth * iHeight + iWidth * iHeight / 4, new Dimensions(iWidth / 2, iHeight / 2), iWidth / 2, destination + this.encodeWidth * this.encodeHeight + this.encodeWidth * this.encodeHeight / 4, new Dimensions(this.encodeWidth / 2, this.encodeHeight / 2), this.encodeWidth / 2);

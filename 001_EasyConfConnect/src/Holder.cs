@@ -3,8 +3,8 @@ using System.Runtime.InteropServices;
 
 /// <summary>
 /// Keeps one value at a fixed address while native code uses it. An array is pinned as it is, so
-/// axr() is the address of its first element; any other value lives in a pinned one-element array,
-/// so a struct's fields set through axq() are the bytes native code reads and writes.
+/// Address() is the address of its first element; any other value lives in a pinned one-element array,
+/// so a struct's fields set through Value() are the bytes native code reads and writes.
 /// </summary>
 internal sealed class Holder<T> : IDisposable
 {
@@ -19,13 +19,13 @@ internal sealed class Holder<T> : IDisposable
     }
 
     /// <summary>The held value in place.</summary>
-    internal ref T axq()
+    internal ref T Value()
     {
         return ref cell[0];
     }
 
     /// <summary>The pinned address handed to native code.</summary>
-    internal IntPtr axr()
+    internal IntPtr Address()
     {
         return pin.AddrOfPinnedObject();
     }

@@ -5,30 +5,30 @@ using System.Runtime.InteropServices;
 /// The exported functions of the OpenH264 library (codec_api.h). On a machine without the library
 /// the first call throws DllNotFoundException, which leaves the H264Encoder constructor.
 /// </summary>
-internal static class jv
+internal static class OpenH264Library
 {
     private const string Library = "openh264.dll";
 
     /// <summary>WelsCreateSVCEncoder: 0 on success; the handle then points at the encoder's function table.</summary>
     [DllImport(Library, EntryPoint = "WelsCreateSVCEncoder", CallingConvention = CallingConvention.Cdecl)]
-    internal static extern int cnr(out SafeNativeHandle encoder);
+    internal static extern int WelsCreateSVCEncoder(out SafeNativeHandle encoder);
 
     /// <summary>WelsGetCodecVersionEx.</summary>
     [DllImport(Library, EntryPoint = "WelsGetCodecVersionEx", CallingConvention = CallingConvention.Cdecl)]
-    internal static extern void cnt(out ni version);
+    internal static extern void WelsGetCodecVersionEx(out OpenH264Version version);
 }
 
 /// <summary>OpenH264Version: major, minor, revision, reserved.</summary>
 [StructLayout(LayoutKind.Sequential)]
-internal struct ni
+internal struct OpenH264Version
 {
-    public uint ekh;
+    public uint Major;
 
-    public uint eki;
+    public uint Minor;
 
-    public uint ekj;
+    public uint Revision;
 
-    public uint ekk;
+    public uint Reserved;
 }
 
 /// <summary>
@@ -36,59 +36,59 @@ internal struct ni
 /// Each method takes the encoder itself first.
 /// </summary>
 [StructLayout(LayoutKind.Sequential)]
-internal struct ho
+internal struct ISVCEncoderVtbl
 {
-    public IntPtr bwv; // Initialize
+    public IntPtr Initialize;
 
-    public IntPtr bww; // InitializeExt
+    public IntPtr InitializeExt;
 
-    public IntPtr bwx; // GetDefaultParams
+    public IntPtr GetDefaultParams;
 
-    public IntPtr bwy; // Uninitialize
+    public IntPtr Uninitialize;
 
-    public IntPtr bwz; // EncodeFrame
+    public IntPtr EncodeFrame;
 
-    public IntPtr bxa; // EncodeParameterSets
+    public IntPtr EncodeParameterSets;
 
-    public IntPtr bxb; // ForceIntraFrame
+    public IntPtr ForceIntraFrame;
 
-    public IntPtr bxc; // SetOption
+    public IntPtr SetOption;
 
-    public IntPtr bxd; // GetOption
+    public IntPtr GetOption;
 
     /// <summary>Initialize(const SEncParamBase*).</summary>
     [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-    internal delegate int hx(SafeNativeHandle encoder, IntPtr param);
+    internal delegate int InitializeDelegate(SafeNativeHandle encoder, IntPtr param);
 
     /// <summary>InitializeExt(const SEncParamExt*).</summary>
     [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-    internal delegate int ht(SafeNativeHandle encoder, IntPtr param);
+    internal delegate int InitializeExtDelegate(SafeNativeHandle encoder, IntPtr param);
 
     /// <summary>GetDefaultParams(SEncParamExt*).</summary>
     [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-    internal delegate int hu(SafeNativeHandle encoder, IntPtr param);
+    internal delegate int GetDefaultParamsDelegate(SafeNativeHandle encoder, IntPtr param);
 
     /// <summary>Uninitialize().</summary>
     [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-    internal delegate int hr(SafeNativeHandle encoder);
+    internal delegate int UninitializeDelegate(SafeNativeHandle encoder);
 
     /// <summary>EncodeFrame(const SSourcePicture*, SFrameBSInfo*).</summary>
     [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-    internal delegate int hw(SafeNativeHandle encoder, IntPtr sourcePicture, IntPtr frameInfo);
+    internal delegate int EncodeFrameDelegate(SafeNativeHandle encoder, IntPtr sourcePicture, IntPtr frameInfo);
 
     /// <summary>EncodeParameterSets(SFrameBSInfo*).</summary>
     [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-    internal delegate int hq(SafeNativeHandle encoder, IntPtr frameInfo);
+    internal delegate int EncodeParameterSetsDelegate(SafeNativeHandle encoder, IntPtr frameInfo);
 
     /// <summary>ForceIntraFrame(bool bIDR): a C++ bool, one byte.</summary>
     [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-    internal delegate int hs(SafeNativeHandle encoder, [MarshalAs(UnmanagedType.I1)] bool idr);
+    internal delegate int ForceIntraFrameDelegate(SafeNativeHandle encoder, [MarshalAs(UnmanagedType.I1)] bool idr);
 
     /// <summary>SetOption(ENCODER_OPTION, void*).</summary>
     [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-    internal delegate int hp(SafeNativeHandle encoder, H264.ENCODER_OPTION option, IntPtr value);
+    internal delegate int SetOptionDelegate(SafeNativeHandle encoder, H264.ENCODER_OPTION option, IntPtr value);
 
     /// <summary>GetOption(ENCODER_OPTION, void*).</summary>
     [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-    internal delegate int hv(SafeNativeHandle encoder, H264.ENCODER_OPTION option, IntPtr value);
+    internal delegate int GetOptionDelegate(SafeNativeHandle encoder, H264.ENCODER_OPTION option, IntPtr value);
 }

@@ -6,19 +6,19 @@ using System.Runtime.InteropServices;
 
 /// <summary>SEncParamBase: the parameters of ISVCEncoder::Initialize.</summary>
 [StructLayout(LayoutKind.Sequential)]
-internal struct ff
+internal struct SEncParamBase
 {
-    public H264.EUsageType ber;
+    public H264.EUsageType UsageType;
 
-    public int bes; // iPicWidth
+    public int PicWidth;
 
-    public int bet; // iPicHeight
+    public int PicHeight;
 
-    public int beu; // iTargetBitrate
+    public int TargetBitrate;
 
-    public H264.RC_MODES bev;
+    public H264.RC_MODES RateControlMode;
 
-    public float bew; // fMaxFrameRate
+    public float MaxFrameRate;
 }
 
 /// <summary>SSourcePicture: one input picture, its planes given by pointer and stride.</summary>
@@ -35,7 +35,7 @@ internal struct SourcePicture
 
     public int Stride3;
 
-    public IntPtr jxm; // pData[0], the Y plane
+    public IntPtr Plane0; // pData[0], the Y plane
 
     public IntPtr Plane1;
 
@@ -47,7 +47,7 @@ internal struct SourcePicture
 
     public int Height;
 
-    public long jxs; // uiTimeStamp, milliseconds
+    public long TimeStamp; // uiTimeStamp, milliseconds
 }
 
 /// <summary>SLayerBSInfo: one layer of an encoded frame.</summary>
@@ -71,26 +71,26 @@ internal struct LayerInfo
     public IntPtr NalLengths;
 
     /// <summary>pBsBuf. The layers of a frame lie one after another, so layer 0's buffer holds the whole frame.</summary>
-    public IntPtr cut;
+    public IntPtr BitstreamBuffer;
 }
 
 /// <summary>
 /// SFrameBSInfo: the output of EncodeFrame. C# has no inline arrays of structs, so
-/// sLayerInfo[MAX_LAYER_NUM_OF_FRAME = 128] is layer 0 (cva) followed by 127 more in nested pairs,
+/// sLayerInfo[MAX_LAYER_NUM_OF_FRAME = 128] is Layer0 followed by 127 more in nested pairs,
 /// which keeps the later fields at their native offsets on 32 and 64 bits.
 /// </summary>
 [StructLayout(LayoutKind.Sequential)]
-internal struct kl
+internal struct SFrameBSInfo
 {
     public int LayerCount;
 
-    public LayerInfo cva;
+    public LayerInfo Layer0;
 
     public Layers127 MoreLayers;
 
-    public int czy; // eFrameType
+    public int FrameType;
 
-    public int czz; // iFrameSizeInBytes
+    public int FrameSizeInBytes;
 
     public long TimeStamp;
 }

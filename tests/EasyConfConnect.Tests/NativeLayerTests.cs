@@ -24,16 +24,16 @@ namespace EasyConfConnect.Tests
         public void OpenH264StructuresKeepTheLibraryLayout()
         {
             Assert.Equal(8, IntPtr.Size);
-            Assert.Equal(24, Marshal.SizeOf(Native("ff")));            // SEncParamBase
-            Assert.Equal(16, Marshal.SizeOf(Native("ni")));            // OpenH264Version
-            Assert.Equal(24, Offset("SourcePicture", "jxm"));          // SSourcePicture.pData[0]
-            Assert.Equal(64, Offset("SourcePicture", "jxs"));          // uiTimeStamp
+            Assert.Equal(24, Marshal.SizeOf(Native("SEncParamBase")));
+            Assert.Equal(16, Marshal.SizeOf(Native("OpenH264Version")));
+            Assert.Equal(24, Offset("SourcePicture", "Plane0")); // SSourcePicture.pData[0]
+            Assert.Equal(64, Offset("SourcePicture", "TimeStamp")); // uiTimeStamp
             Assert.Equal(72, Marshal.SizeOf(Native("SourcePicture")));
-            Assert.Equal(32, Offset("LayerInfo", "cut"));              // SLayerBSInfo.pBsBuf
-            Assert.Equal(8, Offset("kl", "cva"));                      // SFrameBSInfo.sLayerInfo[0]
-            Assert.Equal(8 + 128 * 40, Offset("kl", "czy"));           // eFrameType after 128 layers
-            Assert.Equal(8 + 128 * 40 + 4, Offset("kl", "czz"));       // iFrameSizeInBytes
-            Assert.Equal(5144, Marshal.SizeOf(Native("kl")));
+            Assert.Equal(32, Offset("LayerInfo", "BitstreamBuffer")); // SLayerBSInfo.pBsBuf
+            Assert.Equal(8, Offset("SFrameBSInfo", "Layer0")); // SFrameBSInfo.sLayerInfo[0]
+            Assert.Equal(8 + 128 * 40, Offset("SFrameBSInfo", "FrameType")); // eFrameType after 128 layers
+            Assert.Equal(8 + 128 * 40 + 4, Offset("SFrameBSInfo", "FrameSizeInBytes")); // iFrameSizeInBytes
+            Assert.Equal(5144, Marshal.SizeOf(Native("SFrameBSInfo")));
         }
 
         [Fact]
@@ -41,11 +41,11 @@ namespace EasyConfConnect.Tests
         {
             Assert.Equal(8, IntPtr.Size);
             Assert.Equal(80, Offset("PointerInterop+PointerInfo", "PerformanceCounter"));
-            Assert.Equal(96, Marshal.SizeOf(Native("PointerInterop+PointerInfo")));       // POINTER_INFO
-            Assert.Equal(144, Marshal.SizeOf(Native("PointerInterop+TouchContact")));     // POINTER_TOUCH_INFO
-            Assert.Equal(120, Marshal.SizeOf(Native("PointerInterop+PointerPenInfo")));   // POINTER_PEN_INFO
-            Assert.Equal(24, Marshal.SizeOf(Native("PointerInterop+CursorInfo")));        // CURSORINFO
-            Assert.Equal(8, Marshal.SizeOf(Native("PointerInterop+ConfigEntry")));        // INTERACTION_CONTEXT_CONFIGURATION
+            Assert.Equal(96, Marshal.SizeOf(Native("PointerInterop+PointerInfo"))); // POINTER_INFO
+            Assert.Equal(144, Marshal.SizeOf(Native("PointerInterop+TouchContact"))); // POINTER_TOUCH_INFO
+            Assert.Equal(120, Marshal.SizeOf(Native("PointerInterop+PointerPenInfo"))); // POINTER_PEN_INFO
+            Assert.Equal(24, Marshal.SizeOf(Native("PointerInterop+CursorInfo"))); // CURSORINFO
+            Assert.Equal(8, Marshal.SizeOf(Native("PointerInterop+ConfigEntry"))); // INTERACTION_CONTEXT_CONFIGURATION
             Assert.Equal(80, Marshal.SizeOf(Native("PointerInterop+InteractionPayload"))); // INTERACTION_CONTEXT_OUTPUT
             Assert.Equal(56, Offset("PointerInterop+InteractionArgument", "State")); // railsState after two transforms and the velocities
         }

@@ -5,7 +5,7 @@ using System;
 /// U, then V) and the SSourcePicture pointing at its three planes, pinned too so its address can be
 /// passed to EncodeFrame.
 /// </summary>
-public sealed class kk : IDisposable
+public sealed class SourcePictureBuffer : IDisposable
 {
     // EVideoFormatType videoFormatI420.
     private const int VideoFormatI420 = 23;
@@ -14,16 +14,16 @@ public sealed class kk : IDisposable
 
     private Holder<SourcePicture> picture;
 
-    public kk(int width, int height)
+    public SourcePictureBuffer(int width, int height)
     {
         pixels = new ByteBuffer(width * height * 3 / 2);
-        IntPtr y = pixels.GetBuffer().axr();
+        IntPtr y = pixels.GetBuffer().Address();
         SourcePicture p = new SourcePicture();
         p.ColorFormat = VideoFormatI420;
         p.Stride0 = width;
         p.Stride1 = width / 2;
         p.Stride2 = width / 2;
-        p.jxm = y;
+        p.Plane0 = y;
         p.Plane1 = y + width * height;
         p.Plane2 = y + width * height + width * height / 4;
         p.Width = width;
@@ -31,7 +31,7 @@ public sealed class kk : IDisposable
         picture = new Holder<SourcePicture>(p);
     }
 
-    internal Holder<SourcePicture> cux()
+    internal Holder<SourcePicture> Picture()
     {
         return picture;
     }
