@@ -3,9 +3,9 @@ public sealed class ByteBuffer : System.IDisposable
 	private bool disposed = false;
 	[System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
 	private Holder<byte[]> buffer;
-	public ByteBuffer(int number)
+	public ByteBuffer(int size)
 	{
-		SetBuffer(new Holder<byte[]>(new byte[number]));
+		SetBuffer(new Holder<byte[]>(new byte[size]));
 	}
 	internal Holder<byte[]> GetBuffer()
 	{
@@ -17,13 +17,13 @@ public sealed class ByteBuffer : System.IDisposable
 	}
 	public void Dispose()
     {
-		Dispose3(true);
+		Dispose(true);
 		System.GC.SuppressFinalize(this);
 	}
     /// <summary>
     /// Repeat calls return at once because of the disposed flag.
     /// </summary>
-    protected void Dispose3(bool d)
+    protected void Dispose(bool disposing)
     {
         if (disposed)
         {

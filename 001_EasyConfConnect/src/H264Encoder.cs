@@ -252,16 +252,16 @@ public sealed partial class H264Encoder : IDisposable
 	/// <summary>
 	/// frameEncoded is invoked without a null check, so a handler must be registered first.
 	/// </summary>
-	public unsafe void EncodeAndNotify(SourcePictureBuffer kSrcPic, ByteBuffer kIdsYUV420P, bool bForceIFrame)
+	public unsafe void EncodeAndNotify(SourcePictureBuffer sourcePicture, ByteBuffer outputBuffer, bool forceKeyFrame)
 	{
-		if (bForceIFrame)
+		if (forceKeyFrame)
 		{
 			this.forceIntraFrame(this.encoderHandle, true);
 		}
-		kSrcPic.Picture().Value().TimeStamp = clock.GetTicks() / 10000L;
-		this.encodeFrame(this.encoderHandle, kSrcPic.Picture().Address(), this.frameInfo.Address());
+		sourcePicture.Picture().Value().TimeStamp = clock.GetTicks() / 10000L;
+		this.encodeFrame(this.encoderHandle, sourcePicture.Picture().Address(), this.frameInfo.Address());
 		void* source = this.frameInfo.Value().Layer0.BitstreamBuffer.ToPointer();
-		IntPtr destination = kIdsYUV420P.GetBuffer().Address();
+		IntPtr destination = outputBuffer.GetBuffer().Address();
 		long destinationSize = (long)this.encodeWidth * this.encodeHeight;
 		Buffer.MemoryCopy(source, destination.ToPointer(), destinationSize, Math.Min((long)this.frameInfo.Value().FrameSizeInBytes, destinationSize));
 		// The packet gets its own array, separate from the native output memory.
