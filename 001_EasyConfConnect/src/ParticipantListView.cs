@@ -149,7 +149,7 @@ internal sealed class ParticipantListView : IconObjectBase
                  }
 
                  // Update column and row positions
-                 bool startsRow = itemCount == 0;
+                 if (itemCount == 0) TotalLines += LineHeight;
                  itemCount++;
                  // The row advances only after every column is filled, so participants fill rows
                  // left to right.
@@ -158,8 +158,6 @@ internal sealed class ParticipantListView : IconObjectBase
                      itemCount = 0;
                      y += LineHeight;
                  }
-
-                 if (startsRow) TotalLines += LineHeight;
 
 
              };
