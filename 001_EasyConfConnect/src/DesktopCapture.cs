@@ -109,7 +109,7 @@ internal sealed class DesktopCapture : CameraSource, IDisposable
 
     private DateTime lastScreenshotTime = DateTime.Now;
 
-    private ScreenGridForm.MonitorInfo monitor;
+    internal ScreenGridForm.MonitorInfo monitor;
 
     private bool useGdiCapture = false;
 

@@ -416,11 +416,16 @@ public sealed class ScreenGridForm : Form
             foreach (CameraSource source in FormEasyConfConnect.main.pendingHooks)
             {
                 CameraThumbnail thumbnail = new CameraThumbnail(source, -1, -1);
-                // Display thumbnails are matched to the shared source by reference.
-                if (thumbnail.GetCameraSource() == FormEasyConfConnect.main.renderHook)
+                // The display captures are made anew above, so the shared display is matched by its
+                // output's device name, and renderHook moves to its new capture.
+                DesktopCapture activeCapture = FormEasyConfConnect.main.renderHook as DesktopCapture;
+                DesktopCapture displayCapture = thumbnail.GetCameraSource() as DesktopCapture;
+                if (activeCapture != null && displayCapture != null && displayCapture.monitor.GetOutput().Description.DeviceName == activeCapture.monitor.GetOutput().Description.DeviceName)
                 {
                     thumbnail.SimulateClick();
                     thumbnail.SetActive(FormEasyConfConnect.MainLiveAudioVideoStream.CurrentParticipant?.ScreenShareStatus == RequestStatus.Approved);
+                    displayCapture.SetStreaming(true);
+                    FormEasyConfConnect.main.renderHook = displayCapture;
                 }
 
                 thumbnail.Size = new Size(218, 127);

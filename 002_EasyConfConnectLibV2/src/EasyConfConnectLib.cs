@@ -714,9 +714,8 @@ namespace EasyConfConnectLibV2
         {
             var participant = Participants.Find(p => p.ID == participantActivity.Participant.guid);
 
-            // An unknown participant throws. Nothing in this class catches it, so it escapes the
-            // message handler.
-            if (participant == null) throw new NullReferenceException($"Participant activity could not be linked with internal participant list, ID: {participantActivity.Participant.guid}");
+            // An unknown participant is ignored, as in OnSeatActivity.
+            if (participant == null) return;
 
             participant.FirstName = participantActivity.Participant.ParticipantData.FirstName;
             participant.MiddleName = participantActivity.Participant.ParticipantData.MiddleName;

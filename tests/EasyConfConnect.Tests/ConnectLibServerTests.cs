@@ -183,6 +183,21 @@ namespace EasyConfConnect.Tests
         }
 
         [Fact]
+        public void ActivityOfAParticipantOutsideTheListLeavesTheConnectionAsItIs()
+        {
+            var ada = Join("Ada");
+            Participant before = ada.CurrentParticipant;
+            // Alan joins under an ID that Ada's list doesn't hold.
+            Server.Meeting.Participants.ParticipantContainer.Single(p => p.ParticipantData.FirstName == "Alan").guid = Guid.NewGuid();
+            Join("Alan");
+
+            ada.RaiseHand();
+            WaitFor(() => ada.CurrentParticipant.RaiseHandStatus, "hand raised");
+            Assert.Same(before, ada.CurrentParticipant);
+            Assert.Equal(ViewState.MeetingDelegate, ada.viewState);
+        }
+
+        [Fact]
         public void RequestAndUnrequestTheMicrophone()
         {
             var ada = Join("Ada");
